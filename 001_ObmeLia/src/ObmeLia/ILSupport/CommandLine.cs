@@ -1,0 +1,366 @@
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+using dnlib.DotNet;
+using dnlib.DotNet.MD;
+using dnlib.DotNet.Pdb;
+using dnlib.DotNet.Writer;
+using dnlib.Threading;
+using dnlib.Utils;
+using ObmeLia.Extensions;
+using ObmeLia.Memory;
+using ObmeLia.Threading;
+using ObmeLia.Collections.Generic;
+using ObmeLia.Comparison.Equality.Generic;
+
+namespace ObmeLia.ILSupport;
+
+public partial struct CommandLine
+{
+    /// <summary>
+    /// Shared default instance; every read of Empty returns this value, built with no options,
+    /// arguments or logger.
+    /// </summary>
+    private static readonly CommandLine _Empty = new CommandLine();
+    public static CommandLine Empty
+    {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        get => _Empty;
+    }
+    /// <summary>
+    /// Settings parsed from the command line. They are readonly, so a value is fixed once the
+    /// struct is built.
+    /// </summary>
+    public readonly ModuleCreationOptions ModuleCreationOptions;
+    public readonly Logger Logger;
+    public readonly string? Input;
+    public readonly string? Output;
+    public readonly string? PdbFileName;
+    public readonly string? PublicKeyFileName;
+    public readonly string? KeyFileName;
+    public readonly string? IdentityKeyFileName;
+    public readonly string? IdentityPublicKeyFileName;
+    public readonly HashSet<string>? Files;
+    public readonly HashSet<string>? AsmRefFiles;
+    public readonly HashSet<string>? PreSearchPaths;
+    public readonly HashSet<string>? PostSearchPaths;
+    public readonly DebugType DebugType;
+    public readonly bool AOTOptimize;
+    public readonly bool Overwrite;
+    public readonly bool NoStdLib;
+    public readonly bool NoGAC;
+    public readonly bool NoFrameworkRedirect;
+    public readonly bool DelaySign;
+    public readonly bool EnableJITcompileTracking;
+    public readonly bool DisableJITcompileOptimizer;
+    public readonly bool IsStrongNameSigned;
+    public readonly bool NoWinMDRefs;
+    public readonly AssemblyRefUser? CorLibRef;
+    public readonly bool? IsCorLib;
+    public readonly uint? FileAlignment;
+    public readonly uint? BaseAddress;
+    public readonly AssemblyAttributes? AssemblyAttributes;
+    public readonly ModuleKind? Kind;
+    public readonly ComImageFlags? ComImageFlags;
+    public readonly MetadataFlags? MetadataFlags;
+    public readonly FrameworkName? TargetFrameworkName;
+    public readonly CLRRuntimeReaderKind Runtime;
+    public readonly ConcurrentSet<CommandArg>? Extra;
+
+    /// <summary>
+    /// Tracks nesting depth across the ApplyTo overloads, which call each other for modules,
+    /// assemblies and contexts.
+    /// </summary>
+    private RecursionCounter applyToCounter;
+    /// <summary>
+    /// Created on first use, so a struct that never applies anything allocates no set.
+    /// </summary>
+    private HashSet<ModuleDef>? appliedModules;
+    private HashSet<AssemblyDef>? appliedAsmDefs;
+
+    /// <summary>
+    /// Returns false when the counter refuses a deeper level; callers then skip their work, so
+    /// cycles between modules and assemblies end.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private readonly bool Enter() => applyToCounter.Increment();
+    /// <summary>
+    /// Must pair with every Enter that returned true, so callers invoke it from a finally block.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private readonly void Exit() => applyToCounter.Decrement();
+
+    /// <summary>
+    /// Records a module as already handled. Returns false for null or for a module the set already
+    /// holds, so each module is configured at most once.
+    /// </summary>
+    [SkipLocalsInit]
+    private bool Add(ModuleDef? o)
+    {
+        if (o is null)
+            return false;
+        // Uses a comparer that checks every field, so two module objects with equal contents count
+        // as the same entry.
+        return (appliedModules ??= new(ModuleEqualityComparer.CompareAll)).Add(o);
+    }
+    /// <summary>
+    /// Same rule as the module overload, applied to assemblies with their own set and comparer.
+    /// </summary>
+    [SkipLocalsInit]
+    private bool Add(AssemblyDef? o)
+    {
+        if (o is null)
+            return false;
+        return (appliedAsmDefs ??= new(AssemblyComparer.AllComparer)).Add(o);
+    }
+
+    /// <summary>
+    /// Every constructor forwards to the three-argument form, passing null for each omitted
+    /// argument.
+    /// </summary>
+    public CommandLine() : this(options: null, args: null, logger: null) { }
+    public CommandLine(string?[]? args = null) : this(options: null, args: args, logger: null) { }
+    public CommandLine(string?[]? args = null, Logger? logger = null) : this(options: null, args: args, logger: logger) { }
+    public CommandLine(ModuleCreationOptions? options = null) : this(options: options, args: null, logger: null) { }
+    public CommandLine(ModuleCreationOptions? options = null, string?[]? args = null) : this(options: options, args: args, logger: null) { }
+
+    /// <summary>
+    /// The options must be set up before references are loaded, because loading reads the resolver
+    /// and runtime settings written by the first step.
+    /// </summary>
+    public void Init(out ListBuilder<ModuleDef>? loaded)
+    {
+        InitModuleCreationOptions();
+        LoadAllAssemblyReferences(out loaded);
+    }
+
+    /// <summary>
+    /// Copies the parsed settings into ModuleCreationOptions, so every module loaded with these
+    /// options gets the same resolver, corlib reference and PDB behaviour.
+    /// </summary>
+    [SkipLocalsInit]
+    public void InitModuleCreationOptions()
+    {
+        var options = ModuleCreationOptions;
+        ApplyTo(options.Context);
+        options.Runtime = Runtime;
+        options.CorLibAssemblyRef = CorLibRef;
+        // May be null, since PdbFileName is optional; TryToLoadPdbFromDisk below still lets a PDB
+        // be found next to the module.
+        options.PdbFileOrData = PdbFileName;
+        options.PdbOptions = PdbReaderOptions.None;
+        options.TryToLoadPdbFromDisk = true;
+    }
+
+    /// <summary>
+    /// Configures both resolvers held by a module context. Does nothing for a null context or when
+    /// the nesting limit is reached.
+    /// </summary>
+    [SkipLocalsInit]
+    public readonly void ApplyTo(ModuleContext? context)
+    {
+        if (context is not null && Enter())
+        {
+            try
+            {
+                ApplyTo(context.AssemblyResolver);
+                ApplyTo(context.Resolver);
+            }
+            finally {
+                // Runs even if a resolver setter throws, so the nesting depth stays balanced.
+                Exit();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Only the concrete dnlib AssemblyResolver exposes these switches; other IAssemblyResolver
+    /// implementations are left as they are.
+    /// </summary>
+    public readonly void ApplyTo(IAssemblyResolver? r)
+    {
+        if (r is not null && r is AssemblyResolver r0)
+        {
+            // Caching type definitions speeds up repeated lookups while assemblies are merged.
+            r0.EnableTypeDefCache = true;
+            // These are negated because the command-line flags turn features off, while the
+            // resolver properties turn them on.
+            r0.EnableFrameworkRedirect = !NoFrameworkRedirect;
+            r0.UseGAC = !NoGAC;
+            // The search paths are appended, so paths already on the resolver keep their place
+            // ahead of those from the command line.
+            if (r0.PreSearchPaths is {} vPre)
+            {
+                foreach (var s in PreSearchPaths!)
+                    vPre.Add(s);
+            }
+            if (r0.PostSearchPaths is {} vPost)
+            {
+                foreach (var s in PostSearchPaths!)
+                    vPost.Add(s);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Only the concrete dnlib Resolver has ProjectWinMDRefs; any other IResolver is ignored.
+    /// </summary>
+    public readonly void ApplyTo(IResolver? r)
+    {
+        if (r is not null && r is Resolver r0)
+            r0.ProjectWinMDRefs = !NoWinMDRefs;
+    }
+
+    /// <summary>
+    /// Configures a module and then its assembly. Each module is handled once, tracked through the
+    /// set filled by Add.
+    /// </summary>
+    [SkipLocalsInit]
+    [return:NotNullIfNotNull(nameof(module))]
+    public readonly void ApplyTo(ModuleDef? module)
+    {
+        if (module is not null && Enter())
+        {
+            AssemblyDefUser asmDef;
+            var cl = this;
+            if (cl.Add(module))
+            {
+                try
+                {
+                    cl = this;
+                    cl.ApplyTo2(module);
+                    AssemblyDef? asmDef2;
+                    // A module with no assembly gets one built for it only when a JIT flag is
+                    // requested, because those flags can be stored only on an assembly.
+                    if ((asmDef2 = module.Assembly) is null)
+                    {
+                        if (!(EnableJITcompileTracking || DisableJITcompileOptimizer))
+                            return;
+                        // The new assembly takes the module's name, and the module is linked both
+                        // ways: through module.Assembly and through asmDef2.Modules.
+                        module.Assembly = asmDef = new(module.Name);
+                        asmDef2 = asmDef;
+                        cl = this;
+                        cl.ApplyTo(asmDef2);
+                        asmDef2.Modules.Add(module);
+                        return;
+                    }
+                    cl = this;
+                    cl.ApplyTo(asmDef2);
+                }
+                finally {
+                    // Balances the Enter above on every path, including the early returns inside
+                    // the try block.
+                    Exit();
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Sets up the module itself and its context, without walking up to the assembly.
+    /// ApplyTo(AssemblyDef) uses it so that it does not recurse back into the assembly.
+    /// </summary>
+    private void ApplyTo2(ModuleDef? module)
+    {
+        if (module is not null && Enter() && Add(module))
+        {
+            try
+            {
+                module.EnableTypeDefFindCache = true;
+                ApplyTo(module.Context);
+            }
+            finally {
+                Exit();
+            }
+        }
+    }
+    /// <summary>
+    /// Applies the settings to every module of an assembly, then sets the assembly-level flags.
+    /// Each assembly is processed at most once.
+    /// </summary>
+    [SkipLocalsInit]
+    public void ApplyTo(AssemblyDef? asmDef)
+    {
+        if (asmDef is not null && Enter() && Add(asmDef))
+        {
+            try
+            {
+                // The cast assumes dnlib's lazy module list, which also implements IHasLock. Any
+                // other list type throws InvalidCastException.
+                IList<ModuleDef> modules = asmDef.Modules;
+                var alist = (ILazyList<ModuleDef>)modules;
+                // The read lock is held while the _NoLock accessors are used, so the count and the
+                // elements stay consistent during the loop.
+                var plock = ((IHasLock)modules).GetLock();
+                plock.EnterReadLock();
+                try
+                {
+                    int Count_NoLock = alist.Count_NoLock;
+                    // Walks from the last index down to 0. For example, a count of 3 visits
+                    // indices 2, 1 and 0.
+                    while (Count_NoLock-- > 0)
+                        ApplyTo2(alist.GetValue_NoLock(Count_NoLock));
+                }
+                finally { plock.ExitReadLock(); }
+                // The flags are only ever turned on. A false setting leaves any value the assembly
+                // already has.
+                if (EnableJITcompileTracking)
+                    asmDef.EnableJITcompileTracking = true;
+                if (DisableJITcompileOptimizer)
+                    asmDef.DisableJITcompileOptimizer = true;
+                // The attributes are ORed in, so bits already set on the assembly are kept.
+                if (AssemblyAttributes is {} assemblyAttributes)
+                    asmDef.Attributes |= assemblyAttributes;
+            }
+            finally {
+                Exit();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Prepares strong-name signing on the writer options. Nothing changes unless
+    /// IsStrongNameSigned is set and a key file is given.
+    /// </summary>
+    [SkipLocalsInit]
+    public readonly void InitStrongName(ModuleDef? module, ModuleWriterOptionsBase options)
+    {
+        if (module is not null && Enter())
+        {
+            try
+            {
+                StrongNamePublicKey nPK;
+                StrongNameKey kN;
+                if (IsStrongNameSigned)
+                {
+                    module.IsStrongNameSigned = true;
+                    string? kFN;
+                    // KeyFileName is required for signing. Without it the module is only marked as
+                    // signed and no key is loaded.
+                    if ((kFN = KeyFileName) is not null)
+                    {
+                        kN = new(FileX.ReadAllBytes(kFN!));
+                        // A separate public key file selects enhanced signing; without it, plain
+                        // signing is used.
+                        if ((kFN = PublicKeyFileName) is not null)
+                        {
+                            nPK = new(FileX.ReadAllBytes(kFN!));
+                            // When an identity key file is given, IdentityPublicKeyFileName is
+                            // read as well and must also be given.
+                            if ((kFN = IdentityKeyFileName) is not null)
+                                options.InitializeEnhancedStrongNameSigning(module, kN, nPK, new(FileX.ReadAllBytes(kFN!)), new(FileX.ReadAllBytes(IdentityPublicKeyFileName!)));
+                            else options.InitializeEnhancedStrongNameSigning(module, kN, nPK);
+                            options.StrongNamePublicKey = nPK;
+                        }
+                        else options.InitializeStrongNameSigning(module, kN);
+                        options.StrongNameKey = kN;
+                    }
+                }
+            }
+            finally {
+                Exit();
+            }
+        }
+    }
+}

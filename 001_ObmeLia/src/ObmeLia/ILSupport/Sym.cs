@@ -1,0 +1,67 @@
+using System.Runtime.CompilerServices;
+using DK.Diagnostics;
+
+#pragma warning disable CA1069
+
+namespace ObmeLia.ILSupport;
+
+internal static partial class Sym
+{
+
+	/// <summary>
+	/// The ASCII gap between lower and upper case letters; OR-ing it into a letter lowers it.
+	/// </summary>
+	public const char ToAsciiLower = (char)(Ascii.a - Ascii.A);
+	/// <summary>
+	/// The complement mask; AND-ing a lower-case letter with it gives upper case.
+	/// </summary>
+	public const char ToAsciiUpper = unchecked((char)~ToAsciiLower);
+
+	/// <summary>
+	/// The lowering mask repeated in each 16-bit lane, so two or four UTF-16 characters can be
+	/// lowered with one OR.
+	/// </summary>
+	public const uint ToAsciiLower32 = (uint)ToAsciiLower << 16 | ToAsciiLower;
+	public const ulong ToAsciiLower64 = (ulong)ToAsciiLower32 << 32 | ToAsciiLower32;
+
+																														#region P0001 (Word Characters)
+
+	/// <summary>
+	/// The shift test rejects every value of 128 or above before the table lookup, so the table
+	/// only needs ASCII entries.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	public static bool IsValidStartingWordChar(char c) => unchecked((uint)c >> 7) == 0 && ReadBool(in sW, c);
+
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	public static bool IsValidContinuingWordChar(char c) => unchecked((uint)c >> 7) == 0 && ReadBool(in cW, c);
+
+	/// <summary>
+	/// The int overload also rejects negative values, since they become large when cast to uint.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	public static bool IsValidStartingWordChar(int c) => unchecked((uint)c >> 7) == 0 && ReadBool(in sW, c);
+
+																														#endregion P0001 (Word Characters)
+																														#region P0002 (Op-Code/Label Characters)
+
+	/// <summary>Checks whether the character is a valid ASCII op-code or label mnemonic character.</summary>
+	/// <param name="c">The character to be checked.</param>
+	/// <returns>
+	/// Returns <see langword="true"/>, if <paramref name="c"/> is a valid ASCII op-code or label mnemonic character, and
+	/// <see langword="false"/> if otherwise.
+	/// </returns>
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	public static bool IsValidStartingOpCodeOrLabelChar(char c) => unchecked((uint)c >> 7) == 0 && ReadBool(in sO, c);
+
+	/// <summary>Checks whether the character is a valid ASCII op-code or label mnemonic character.</summary>
+	/// <param name="c">The character to be checked.</param>
+	/// <returns>
+	/// Returns <see langword="true"/>, if <paramref name="c"/> is a valid ASCII op-code or label mnemonic character, and
+	/// <see langword="false"/> if otherwise.
+	/// </returns>
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	public static bool IsValidContinuingOpCodeOrLabelChar(char c) => unchecked((uint)c >> 7) == 0 && ReadBool(in cO, c);
+
+																														#endregion P0002 (Op-Code/Label Characters)
+}
