@@ -2,6 +2,8 @@ using System;
 using System.Runtime.CompilerServices;
 using dnlib.DotNet;
 using ObmeLia.ILSupport;
+using ObmeLia.ILSupport.Extensions;
+using static ObmeLia.Comparison.Equality.Generic.AssemblyComparerX;
 
 internal static partial class AssemblyNameComparer
 {

@@ -9,6 +9,7 @@ using System.Runtime.Versioning;
 using System.Security;
 using System.Security.Permissions;
 using System.Threading;
+using ObmeLia;
 
 #nullable enable
 
@@ -144,6 +145,75 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
 
         head  = q;
         count = 1;
+    }
+
+    /// <summary>
+    /// Adds value at the tail, just before the head in the circle; an empty queue's sentinel takes
+    /// the value itself. Locks are tried as in TryDequeue: head l for writing, then the head's prev
+    /// link and the tail's next link; on any failure all are released and the attempt restarts.
+    /// </summary>
+    public void Enqueue( object value )
+    {
+        var w = new SpinWait( );
+
+        ref var l = ref this.l;
+        ref var v = ref p;
+        while(true)
+        {
+            ReaderWriterLockSlim QL = Interlocked.CompareExchange( ref l, null, null ), LP, TN;
+            if(QL.TryEnterWriteLock( 0 ))
+            {
+                try
+                {
+                    if(!(LP = Interlocked.CompareExchange( ref v, null, null )).TryEnterWriteLock( 0 ))
+                        goto retry;
+
+                    try
+                    {
+                        Node h = head;
+                        if(h.value == null)
+                            h.value = value;
+                        else
+                        {
+                            Node t = h.prev!;
+                            // With one node the tail is the head, whose next lock is taken here too.
+                            if(!(TN = t.n).TryEnterWriteLock( 0 ))
+                                goto retry;
+
+                            try
+                            {
+                                var a = new Node( );
+                                a.value = value;
+                                a.next  = h;
+                                a.prev  = t;
+                                t.next  = a;
+                                h.prev  = a;
+                            }
+                            finally
+                            {
+                                TN.ExitWriteLock( );
+                            }
+                        }
+
+                        Interlocked.Add( ref count, 1 );
+                        Interlocked.Add( ref version, 1 );
+                        return;
+                    }
+                    finally
+                    {
+                        LP.ExitWriteLock( );
+                    }
+                }
+                finally
+                {
+                    QL.ExitWriteLock( );
+                }
+            }
+
+        retry:
+
+            w.SpinOnce( );
+        }
     }
 
     /// <summary>
@@ -592,7 +662,7 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
                 try
                 {
                      r = null;
-                     L.l.ExitReadLock();
+                     L.Lock.ExitReadLock();
                 }
                 finally
                 {

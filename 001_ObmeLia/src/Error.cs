@@ -625,6 +625,11 @@ internal static class Error
         return new IlFormatException(pending?.Position ?? Position.Default, pending?.FileName);
     }
 
+    public static IlFormatException IlFormatException(in IlTokenReader tokenReader, string message)
+    {
+        return new IlFormatException(message, in tokenReader);
+    }
+
     public static IlFormatException IlFormatException_MemberNotFound(IAssembly? asm, in IlTokenReader tokenReader)
     {
         return new IlFormatException($"Assembly not found. Name: '{asm?.FullName}'", in tokenReader);

@@ -44,6 +44,7 @@ internal static class ThrowArgX
             // The '@' lets a keyword be used as a member name, but the text returned is the bare
             // word "file".
             case ThrowArg.@file: return "file";
+            case ThrowArg.destFile: return "destFile";
             case ThrowArg.directory: return "directory";
             case ThrowArg.writer: return "writer";
             case ThrowArg.reader: return "reader";
@@ -67,6 +68,7 @@ internal static class ThrowArgX
             case ThrowArg.lib: return "lib";
             case ThrowArg.asmDef: return "asmDef";
             case ThrowArg.comparer: return "comparer";
+            case ThrowArg.comparison: return "comparison";
             case ThrowArg.current: return "current";
             case ThrowArg.converter: return "converter";
             case ThrowArg.label: return "label";

@@ -1,4 +1,3 @@
-using ObmeLia.Reflection;
 using ObmeLia.Runtime.InteropServices;
 using System;
 using System.CodeDom.Compiler;
@@ -17,7 +16,6 @@ using System.Threading;
 
 namespace ObmeLia
 {
-    using static FlagsX;
     using static Internal2;
     using static ObmeLia.Memory.Unsafe;
     public static partial class ArrayX
@@ -76,25 +74,26 @@ namespace ObmeLia
             {
                 Throw.ArgumentNullException(source is null ? ThrowArg.source : ThrowArg.destination);
             }
-            MethodTable* pMethodTable;
+            Type pMethodTable;
             nuint cbCount;
-            // The raw byte move is used only when both arrays share one method table, are
+            // The raw byte move is used only when both arrays share one type, are
             // single-dimensional and hold at least count elements. Anything else goes to the
             // element-wise path.
-            if ((pMethodTable = MethodTable.GetMethodTable(source)) == MethodTable.GetMethodTable(destination) &&
-                !pMethodTable->IsMultiDimensionalArray &&
-                GetLengthNu(source) >= count && GetLengthNu(destination) >= count)
+            if ((pMethodTable = source.GetType()) == destination.GetType() &&
+                pMethodTable.IsSZArray &&
+                source.GetLengthNu() >= count && destination.GetLengthNu() >= count)
             {
+                Type elementType = pMethodTable.GetElementType()!;
                 // Byte length is element size times count; 1 000 000 000 longs need 8 000 000 000
                 // bytes, beyond 32 bits, which is why the count is native-sized.
-                cbCount = pMethodTable->ComponentSize * count;
+                cbCount = (nuint)RuntimeHelpers.SizeOf(elementType.TypeHandle) * count;
                 ref byte arrayDataReference = ref GetArrayDataReference(source);
                 ref byte arrayDataReference2 = ref GetArrayDataReference(destination);
 
                 // Arrays holding references must be moved with the write barrier so the garbage
                 // collector sees the new references; a plain memmove is only for data without GC
                 // pointers.
-                if (pMethodTable->ContainsGCPointers)
+                if (elementType.IsReferenceOrContainsReferences())
                 {
                     Memory.Unsafe.BulkMoveWithWriteBarrier(ref arrayDataReference2, ref arrayDataReference, cbCount);
                 }
@@ -108,6 +107,28 @@ namespace ObmeLia
                 CopyImpl(source, (uint)source.GetLowerBound(0), destination, (uint)destination.GetLowerBound(0), count, reliable: false);
             }
         }
+        /// <summary>
+        /// Checks the range against both arrays, from each one's lower bound, as Array.Copy does,
+        /// then copies element by element.
+        /// </summary>
+        private static void CopyImpl(Array source, uint sourceIndex, Array destination, uint destinationIndex, nuint count, bool reliable)
+        {
+            if (sourceIndex - (uint)source.GetLowerBound(0) + count > source.GetLengthNu()) throw Error.ArgumentException_LongerThanArray(ThrowArg.source);
+            if (destinationIndex - (uint)destination.GetLowerBound(0) + count > destination.GetLengthNu()) throw Error.ArgumentException_LongerThanArray(ThrowArg.destination);
+            CopySlow(source, sourceIndex, destination, destinationIndex, count);
+        }
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static object? InternalGetValue(Array array, nint index) => array.GetValue((long)index);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static void InternalSetValue(Array array, nint index, object? value)
+        {
+            if (_Array_InternalSetValue is not null) _Array_InternalSetValue(array, value, index);
+            else array.SetValue(value, (long)index);
+        }
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Clear(Array array) => Array.Clear(array);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Clear(Array array, int index, int length) => Array.Clear(array, index, length);
         private static bool IsSimpleCopy(Array sourceArray, Array destinationArray) => _Array_IsSimpleCopy?.Invoke(sourceArray, destinationArray) ?? false;
         private static void CopySlow(Array sourceArray, int sourceIndex, Array destinationArray, int destinationIndex, int count)
         {
@@ -171,14 +192,24 @@ namespace ObmeLia
         public static readonly Type TypeOf_Enum = typeof(Enum);
         public static readonly Type TypeOf_String = typeof(string);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static string ToString2(this nuint value) => ToString(in value);
+        public static string ToString2(this nuint value) => value.ToString();
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static string ToString2(this nint value) => ToString(in value);
+        public static string ToString2(this nint value) => value.ToString();
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [CLSCompliant(false)]
         public static unsafe nuint GetLengthNu<T>(this T[] array) => (nuint)(Unsafe.As<PinnedArray>(array).Length);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static unsafe nint GetLengthN<T>(this T[] array) => (nint)(Unsafe.As<PinnedArray>(array).Length);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static ref T GetArrayDataReference<T>(T[] array) => ref MemoryMarshal.GetArrayDataReference(array);
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static ref byte GetArrayDataReference(Array array) => ref MemoryMarshal.GetArrayDataReference(array);
+        /// <summary>
+        /// Turns a readonly reference into a writable one to the same location, for the interlocked
+        /// reads below.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static ref T Deref<T>(in T source) => ref Unsafe.AsRef(in source);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool IsRuntimeProvided(this Type type) => TypeOf_RuntimeType.IsAssignableFrom(type.UnderlyingSystemType.GetType());
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -257,6 +288,20 @@ namespace ObmeLia
             // Doubling can pass the cap; the cap is returned only when the old size was still
             // below it, so a table already at the cap goes on to GetPrime instead of staying put.
             return num > 0x7FFFFFC3 && 0x7FFFFFC3 > oldSize ? 0x7FFFFFC3 : GetPrime(num);
+        }
+        /// <summary>
+        /// The smallest prime at or above min whose predecessor is not a multiple of 101, so it
+        /// cannot share a factor with the hash multiplier; min itself when none fits below 2^31.
+        /// </summary>
+        [SkipLocalsInit]
+        public static uint GetPrime(uint min)
+        {
+            for (uint i = min | 1; i < 0x7FFFFFFF; i += 2)
+            {
+                if (IsPrime(i) && (i - 1) % 101 != 0)
+                    return i;
+            }
+            return min;
         }
         [SkipLocalsInit]
         public static bool IsPrime(uint candidate)
@@ -343,6 +388,10 @@ namespace ObmeLia
     internal static partial class StringBuilderCache
     {
         public const ushort DefaultCapacity = 260;
+        /// <summary>
+        /// Builders released beyond the per-thread slot; shared by all threads.
+        /// </summary>
+        private static readonly ConcurrentLinkedQueue Q;
         [ThreadStatic]
         private static StringBuilder? B;
         [SkipLocalsInit]
@@ -613,7 +662,7 @@ namespace ObmeLia
         [MethodImpl(MethodImplOptions.NoInlining)]
         private PinnedArray() => throw new InvalidOperationException();
     }
-    internal static class SEQ
+    internal static partial class SEQ
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public unsafe static bool @class(void* b) => *(long*)b == 32370038940631139L &&

@@ -1,5 +1,4 @@
 using ObmeLia;
-using ObmeLia.Buffers;
 using ObmeLia.IL.Multith;
 using System;
 using System.Collections;
@@ -9,6 +8,8 @@ using System.Runtime.InteropServices;
 using System.Security;
 namespace ObmeLia
 {
+// Inside the namespace, so ArrayPool binds ObmeLia.Buffers ahead of the global System.Buffers.
+using ObmeLia.Buffers;
 [StructLayout(LayoutKind.Sequential,Pack=1)]
 internal partial struct ByteArrayBuilder : IDisposable
 {
@@ -92,6 +93,12 @@ internal partial struct ByteArrayBuilder : IDisposable
         Resize(ref arr,c);
         capacity=c;
     }
+    /// <summary>
+    /// The shared pool keeps no arrays, so moving the items to a pooled array of the new size is a
+    /// plain resize.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static void Resize(ref byte[] array, int newSize)=>Array.Resize(ref array,newSize);
 }
 /// <summary>
 /// Provides a list implementation which relies on shared ArrayPools.<para/>
@@ -99,7 +106,7 @@ internal partial struct ByteArrayBuilder : IDisposable
 /// Sophisticated logic prevents allocation of an array on shared heap as long as possible, reducing the number of small object allocations. This is important when using small lists are used at excessive rate with a quick access suffiency.
 /// </summary>
 [StructLayout(LayoutKind.Sequential,Pack=8)]
-internal partial struct ListBuilder<T>
+public partial struct ListBuilder<T>
     :IDisposable,
     IList<T>,
     IReadOnlyList<T>,
@@ -157,6 +164,12 @@ internal partial struct ListBuilder<T>
     public T elem;
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal ListBuilder(int l)=>(count,arr,elem,cap)=(default,default,default,l);
+    /// <summary>Starts with <paramref name="item"/> as the only item, held in elem.</summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public ListBuilder(T item)=>(count,arr,elem,cap)=(1,default,item,default);
+    /// <summary>Copies the first <paramref name="count"/> items; callers pass a count of 2 or more.</summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    private static void CopyCountGT1(T[] src, T[] dst, int count)=>Array.Copy(src,dst,count);
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void Dispose(){var arr=this.arr; try{this=default;}finally{if(arr!=null) ArrayPool<T>.SharedReturn(arr,true);}}
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -170,12 +183,12 @@ internal partial struct ListBuilder<T>
         get{
             // The unsigned compare also rejects negative indexes, because they become large
             // values.
-            if((uint)count<=(uint)index) Throw.ArgumentOutOfRangeException_Index();
+            if((uint)count<=(uint)index) Throw.ArgumentOutOfRangeException_Index(ThrowArg.index);
             var a=arr;
             return a!=null?a[index]:elem;
         }
         set{
-            if((uint)count<=(uint)index) Throw.ArgumentOutOfRangeException_Index();
+            if((uint)count<=(uint)index) Throw.ArgumentOutOfRangeException_Index(ThrowArg.index);
             var a=arr;
             if(a!=null) a[index]=value;
             else elem=value;
@@ -276,10 +289,10 @@ internal partial struct ListBuilder<T>
         ref var c=ref count;
         ref var aa=ref arr;
         var l=c;
-        if((uint)index>(uint)l) Throw.ArgumentOutOfRangeException_ListInsert();
+        if((uint)index>(uint)l) Throw.ArgumentOutOfRangeException_ListInsert(ThrowArg.index);
         if(l==0) elem=item;
         else{
-            ref var cp=ref cap;
+            ref var cp=ref this.cap;
             T[] a;
             var cap=cp;
             ref var array=ref arr;
@@ -346,7 +359,7 @@ internal partial struct ListBuilder<T>
     {
         ref var count=ref this.count;
         var l=count;
-        if((uint)l<=(uint)index) Throw.ArgumentOutOfRangeException_Index();
+        if((uint)l<=(uint)index) Throw.ArgumentOutOfRangeException_Index(ThrowArg.index);
         l=--this.count;
         var arr=this.arr;
         // When one item is left, it is the one at the other of indices 0 and 1. It moves to elem
@@ -484,6 +497,36 @@ internal partial struct ListBuilder<T>
         var i=IndexOf(item);
         if(i==-1) return false;
         else RemoveAt(i); return true;
+    }
+    public int IndexOf(T item, IEqualityComparer<T> comparer)
+    {
+        var c=this.count;
+        if(c>>>1==0) return c!=0 && comparer.Equals(elem, item)?0:-1;
+        var arr=this.arr;
+        for(int i=0;i!=c;i++)
+            if(comparer.Equals(arr[i], item)) return i;
+        return -1;
+    }
+    public bool Remove(T item, IEqualityComparer<T> comparer)
+    {
+        var i=IndexOf(item, comparer);
+        if(i==-1) return false;
+        else RemoveAt(i); return true;
+    }
+    /// <summary>Adds <paramref name="item"/> unless an equal item is already present; returns whether it was added.</summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public bool AddIfNotPresent(T item)=>AddIfNotPresent(item, EqualityComparer<T>.Default);
+    public bool AddIfNotPresent(T item, IEqualityComparer<T> comparer)
+    {
+        if(IndexOf(item, comparer)!=-1) return false;
+        Add(item); return true;
+    }
+    /// <summary>Copies the items into a new list, which the caller owns.</summary>
+    public IList<T> ToIList()
+    {
+        var list=new List<T>(count);
+        AddTo(list);
+        return list;
     }
     public void CopyTo(T[] array, int index) 
     {
@@ -660,7 +703,7 @@ internal static partial class Ordinal
     /// The upper char bound is the whole UTF-16 range when invariant globalization is switched on,
     /// and ASCII otherwise.
     /// </summary>
-    private static readonly char maxInvariantChar= GetSwitchValue("System.Globalization.Invariant", "DOTNET_SYSTEM_GLOBALIZATION_INVARIANT")?'\uFFFF':'\x7F';
+    private static readonly char maxInvariantChar= ObmeLia.Globalization.GlobalizationModeSettings.Invariant?'\uFFFF':'\x7F';
 }
 
 internal abstract class ConcurrentSetBase : System.Collections.IEnumerable

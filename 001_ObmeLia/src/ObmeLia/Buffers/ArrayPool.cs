@@ -44,6 +44,14 @@ namespace ObmeLia.Buffers
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected ArrayPool() { }
 
+        /// <summary>Rents a buffer of at least <paramref name="minimumLength"/> from <see cref="Shared"/>.</summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static T[] SharedRent(int minimumLength) => S.Rent(minimumLength);
+
+        /// <summary>Returns a buffer rented with <see cref="SharedRent"/> to <see cref="Shared"/>.</summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void SharedReturn(T[] array, bool clearArray = false) => S.Return(array, clearArray);
+
         /// <summary>Retrieves a buffer that is at least the requested length.</summary>
         /// <param name="minimumLength">The minimum length of the array.</param>
         /// <returns>An <see cref="T[]"/> buffer that is at least <paramref name="minimumLength"/> in length.</returns>

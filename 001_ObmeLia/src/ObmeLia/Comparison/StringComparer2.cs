@@ -7,7 +7,7 @@ using ObmeLia.Memory;
 namespace ObmeLia.Comparison
 {
     /// <summary>New string comparer options.</summary>
-    internal abstract class StringComparer2 : StringComparer
+    internal abstract class StringComparer2 : System.StringComparer
     {
         #region Singletons
         /// <summary>Gets a <see cref='StringComparer2'/> object that performs an ordinal (case-sensitive) comparison.</summary>

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 
-using ObmeLia.Buffers;
 using ObmeLia.Memory;
 using ObmeLia.Runtime.InteropServices;
 
@@ -18,6 +17,9 @@ using Unsafe = ObmeLia.Memory.Unsafe;
 
 namespace ObmeLia.Extensions
 {
+	// Inside the namespace, so ArrayPool binds ObmeLia.Buffers ahead of the global System.Buffers.
+	using ObmeLia.Buffers;
+
 	/// <summary>
 	/// Represents a static (Shared in Visual Basic) class containing methods for retrieving and manipulating file system information.
 	/// </summary>
@@ -874,6 +876,263 @@ namespace ObmeLia.Extensions
 			else secAttrs = default;
 
 			return secAttrs;
+		}
+
+		/// <summary>
+		/// The path is already full; the handle is opened by the framework, which applies the same
+		/// share, options and preallocation on every platform.
+		/// </summary>
+		private static SafeFileHandle _OpenHandle(string fullPath, FileMode mode, FileAccess access, FileShare share, FileOptions options, long preallocationSize) =>
+			File.OpenHandle(fullPath, mode, access, share, options, preallocationSize);
+
+		#endregion
+
+		#region GetFullPath
+
+		/// <summary>
+		/// Returns the absolute path for the specified path string.
+		/// </summary>
+		/// <param name="path">The file or directory for which to obtain absolute path information.</param>
+		public static string GetFullPath(this string path)
+		{
+			if (RuntimeInformationX.UseOriginalForFileX()) return Path.GetFullPath(path);
+			if (path == null) Throw.ArgumentNullException_path();
+			if (path.Length == 0) throw Error(3);
+			if (path.Contains('\0')) throw Error(2);
+			return Normalize(path);
+		}
+
+		/// <summary>
+		/// Asks the system for the full path; a result above the capacity is the size needed, so
+		/// the buffer grows and the call is repeated.
+		/// </summary>
+		private static void GetFullPathName(string path, ref byte* buffer, ref int position, ref int capacity, ref char[] resultPool)
+		{
+			uint result;
+			while ((result = GetFullPathNameW(path, (uint)capacity, buffer, null)) > (uint)capacity)
+				EnsureCapacity(ref buffer, ref capacity, ref resultPool, checked((int)result));
+			if (result == 0) throw GetExceptionForWin32Error(Marshal.GetLastWin32Error(), path);
+			position = (int)result;
+		}
+
+		#endregion
+
+		#region GetFileName
+
+		/// <summary>
+		/// Returns the file name and extension of the specified path string: the text after the
+		/// last directory separator, or <see langword="null"/> for a null path.
+		/// </summary>
+		public static string GetFileName(string path)
+		{
+			if (RuntimeInformationX.UseOriginalForFileX()) return Path.GetFileName(path);
+			if (path == null) return null;
+			fixed (char* buffer = path)
+			{
+				char* name = GetFileName(buffer, path.Length, out int length);
+				return length == path.Length ? path : new string(name, 0, length);
+			}
+		}
+
+		#endregion
+
+		#region Directory helpers
+
+		/// <summary>
+		/// Creates the directory at fullPath, and first any missing parent. A directory that already
+		/// exists is not an error.
+		/// </summary>
+		private static void _CreateDirectory(string fullPath, SECURITY_ATTRIBUTES* securityAttributes)
+		{
+			if (RuntimeInformationX.UseOriginalForFileX())
+			{
+				Directory.CreateDirectory(fullPath);
+				return;
+			}
+
+			string parent = GetDirectoryName(fullPath);
+			if (parent != null && !DirectoryExists(parent)) _CreateDirectory(parent, securityAttributes);
+
+			SECURITY_ATTRIBUTES secAttrs = securityAttributes != null ? *securityAttributes : default;
+			if (!CreateDirectory(fullPath, ref secAttrs))
+			{
+				int error = Marshal.GetLastWin32Error();
+				// 183 is ERROR_ALREADY_EXISTS; it is an error only when the name is a file.
+				if (error != 183 || !DirectoryExists(fullPath)) throw GetExceptionForWin32Error(error, fullPath);
+			}
+		}
+
+		/// <summary>
+		/// The length of the directory part of path, without trailing separators, or -1 when the
+		/// path is only a root.
+		/// </summary>
+		private static int GetDirectoryNameOffset(string path)
+		{
+			int rootLength, end = path.Length;
+			fixed (char* buffer = path) rootLength = GetRootLength(buffer, end);
+			if (end <= rootLength) return -1;
+			while (end > rootLength && !IsDirectorySeparator(path[--end])) ;
+			// Runs of separators, as in "C:\foo\\bar", are trimmed too.
+			while (end > rootLength && IsDirectorySeparator(path[end - 1])) end--;
+			return end;
+		}
+
+		/// <summary>
+		/// Turns every separator into <see cref="Path.DirectorySeparatorChar"/> and collapses runs of
+		/// them, except a leading pair, which starts a UNC path.
+		/// </summary>
+		private static string NormalizeDirectorySeparators(string path)
+		{
+			if (path.Length == 0) return path;
+			var builder = new System.Text.StringBuilder(path.Length);
+			int start = 0;
+			if (IsDirectorySeparator(path[0]))
+			{
+				start = 1;
+				builder.Append(Path.DirectorySeparatorChar);
+			}
+			for (int i = start; i < path.Length; i++)
+			{
+				char c = path[i];
+				if (IsDirectorySeparator(c))
+				{
+					if (i + 1 < path.Length && IsDirectorySeparator(path[i + 1])) continue;
+					c = Path.DirectorySeparatorChar;
+				}
+				builder.Append(c);
+			}
+			return builder.ToString();
+		}
+
+		/// <summary>
+		/// Reads the attributes of path. Returns 0 on success, else the Win32 error; a missing file
+		/// or directory is success with attributes -1 unless returnErrorOnNotFound is set.
+		/// </summary>
+		private static int FillAttributeInfo(string path, ref WIN32_FILE_ATTRIBUTE_DATA data, bool returnErrorOnNotFound)
+		{
+			int errorCode = 0;
+			// 1 is SEM_FAILCRITICALERRORS: a missing drive must not raise a system dialog.
+			SetThreadErrorMode(1, out uint oldMode);
+			try
+			{
+				if (!GetFileAttributesExPrivate(EnsureExtendedPrefixIfNeeded(path), 0, ref data))
+				{
+					errorCode = Marshal.GetLastWin32Error();
+					if (!returnErrorOnNotFound && (errorCode == 2 || errorCode == 3 || errorCode == 21))
+					{
+						errorCode = 0;
+						data.dwFileAttributes = -1;
+					}
+				}
+			}
+			finally
+			{
+				SetThreadErrorMode(oldMode, out _);
+			}
+			return errorCode;
+		}
+
+		/// <summary>
+		/// Adds the extended prefix "\\?\" ("\\?\UNC\" for a UNC path). Relative paths and
+		/// paths that already start with a device prefix are returned as is.
+		/// </summary>
+		private static string EnsureExtendedPrefix(string path)
+		{
+			fixed (char* buffer = path)
+			{
+				int length = path.Length;
+				bool fullyQualified = length >= 2 && (IsDirectorySeparator(buffer[0])
+					? IsDirectorySeparator(buffer[1]) || buffer[1] == '?'
+					: length >= 3 && buffer[1] == ':' && IsDirectorySeparator(buffer[2]));
+				if (!fullyQualified || IsDevice(buffer, length)) return path;
+			}
+			return path.StartsWith(@"\\", StringComparison.Ordinal) ? @"\\?\UNC\" + path.Substring(2) : @"\\?\" + path;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static bool EndsWithPeriodOrSpace(string path) =>
+			path.Length != 0 && (path[^1] == '.' || path[^1] == ' ');
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static bool IsEffectivelyEmpty(string path, uint charCount)
+		{
+			fixed (char* buffer = path) return IsEffectivelyEmpty(buffer, charCount);
+		}
+
+		/// <summary>
+		/// The system's text for a Win32 error code.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static string GetMessage(int errorCode) => Marshal.GetPInvokeErrorMessage(errorCode);
+
+		#endregion
+
+		#region Buffer helpers
+
+		/// <summary>
+		/// Grows the char buffer to at least minCapacity, keeping its contents. The new buffer is an
+		/// array allocated pinned, so the raw pointer stays valid; it is left in arr for the caller
+		/// to hand back to the pool.
+		/// </summary>
+		private static void EnsureCapacity(ref byte* span, ref int cap, ref char[] arr, int minCapacity)
+		{
+			if (cap >= minCapacity) return;
+			int newCapacity = Math.Max(minCapacity, cap << 1);
+			char[] newArr = GC.AllocateArray<char>(newCapacity, pinned: true);
+			byte* newSpan = (byte*)Marshal.UnsafeAddrOfPinnedArrayElement(newArr, 0);
+			if (span != null && cap != 0) Buffer.MemoryCopy(span, newSpan, (long)newCapacity << 1, (long)cap << 1);
+			span = newSpan;
+			cap = newCapacity;
+			arr = newArr;
+		}
+
+		private static void AppendSlow(ref byte* span, ref int pos, ref int cap, ref char[] arr, string s)
+		{
+			fixed (char* chars = s) Append(ref span, ref pos, ref cap, ref arr, (byte*)chars, s.Length);
+		}
+
+		/// <summary>
+		/// Whether the first length chars of buffer are exactly s.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static bool Equals(char* buffer, int length, string s) => new ReadOnlySpan<char>(buffer, length).SequenceEqual(s);
+
+		#endregion
+
+		#region Interop structs
+
+		[StructLayout(LayoutKind.Sequential)]
+		private struct SECURITY_ATTRIBUTES
+		{
+			public uint nLength;
+			public void* lpSecurityDescriptor;
+			public int bInheritHandle;
+		}
+
+		[StructLayout(LayoutKind.Sequential)]
+		private struct WIN32_FILE_ATTRIBUTE_DATA
+		{
+			public int dwFileAttributes;
+			public System.Runtime.InteropServices.ComTypes.FILETIME ftCreationTime;
+			public System.Runtime.InteropServices.ComTypes.FILETIME ftLastAccessTime;
+			public System.Runtime.InteropServices.ComTypes.FILETIME ftLastWriteTime;
+			public uint nFileSizeHigh;
+			public uint nFileSizeLow;
+		}
+
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		private struct WIN32_FIND_DATA
+		{
+			public uint dwFileAttributes;
+			public System.Runtime.InteropServices.ComTypes.FILETIME ftCreationTime;
+			public System.Runtime.InteropServices.ComTypes.FILETIME ftLastAccessTime;
+			public System.Runtime.InteropServices.ComTypes.FILETIME ftLastWriteTime;
+			public uint nFileSizeHigh;
+			public uint nFileSizeLow;
+			public uint dwReserved0;
+			public uint dwReserved1;
+			public fixed char cFileName[260];
+			public fixed char cAlternateFileName[14];
 		}
 
 		#endregion

@@ -101,7 +101,7 @@ public static class PathX
 	[return: NotNull]
 	public static string GetComparableFullPath(
 		[DisallowNull]
-		this FileInfo file,
+		this FileSystemInfo file,
 		bool ignoreCase = true)
 	{
 		if (file is null) Throw.ArgumentNullException(ThrowArg.file);

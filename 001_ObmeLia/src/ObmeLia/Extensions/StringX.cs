@@ -21,7 +21,6 @@ global using System.Threading.Tasks;
 using System.Runtime.Intrinsics;
 using ObmeLia.Globalization;
 using ObmeLia.Runtime.InteropServices;
-using ObmeLia.Text;
 using Unsafe = ObmeLia.Memory.Unsafe;
 namespace ObmeLia.Extensions;
 
@@ -32,7 +31,7 @@ public static partial class StringX
 
     private static byte _needsTurkishCasing;
 
-    private static readonly char maxInvariantChar = (GetSwitchValue("System.Globalization.Invariant", "DOTNET_SYSTEM_GLOBALIZATION_INVARIANT") ? '\uFFFF' : '\u007f');
+    private static readonly char maxInvariantChar = (GlobalizationModeSettings.Invariant ? '\uFFFF' : '\u007f');
 
     /// <summary>
     /// Ordinal three-way compare of two raw buffers. The result is the difference of the first
@@ -549,7 +548,7 @@ public static partial class StringX
         {
             return CharEquals(a, b, charCount);
         }
-        return CharEqualsIgnoreCase(a, b, charCount);
+        return CharEqualsIgnoreCaseUnchecked(a, b, charCount, CultureInfo.CurrentCulture.TextInfo);
     }
 
     [CLSCompliant(false)]
@@ -589,7 +588,7 @@ public static partial class StringX
         {
             return CharEquals(a, b, charCount);
         }
-        return CharEqualsIgnoreCase(a, b, charCount);
+        return CharEqualsIgnoreCaseUnchecked(a, b, charCount, CultureInfo.CurrentCulture.TextInfo);
     }
 
     [CLSCompliant(false)]
@@ -620,6 +619,35 @@ public static partial class StringX
             return CharEquals(a, b, charCount);
         }
         return CharEqualsIgnoreCaseUnchecked(a, b, charCount, textInfo ?? CultureInfo.CurrentCulture.TextInfo);
+    }
+
+    /// <summary>
+    /// The culture a provider stands for, or the TextInfo it supplies; otherwise, as for a null
+    /// provider, the current culture's.
+    /// </summary>
+    private static TextInfo GetTextInfo(this IFormatProvider? provider)
+    {
+        return (provider as CultureInfo)?.TextInfo ?? provider?.GetFormat(typeof(TextInfo)) as TextInfo ?? CultureInfo.CurrentCulture.TextInfo;
+    }
+
+    /// <summary>Ordinal hash; null hashes to 0.</summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static int GetHashCode2(this string? value)
+    {
+        return value is null ? 0 : value.GetHashCode();
+    }
+
+    /// <summary>Ordinal hash that ignores case, so it agrees with EqualsIgnoreCase; null hashes to 0.</summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static int GetHashCodeIgnoreCase(this string? value)
+    {
+        return value is null ? 0 : value.GetHashCode(StringComparison.OrdinalIgnoreCase);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static int CompareOrdinal(this string? a, string? b)
+    {
+        return string.CompareOrdinal(a, b);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -677,7 +705,7 @@ public static partial class StringX
         }
         // The full lengths are passed, so a string that matches the other's prefix but is longer
         // still compares as unequal.
-        return Ordinal.CompareStringIgnoreCase(ref ((PinnedString)value).FirstChar, (uint)value.Length, ref ((PinnedString)comparand).FirstChar, (uint)comparand.Length);
+        return Ordinal.CompareStringIgnoreCase(ref PinnedString.Pin(value).FirstChar, (uint)value.Length, ref PinnedString.Pin(comparand).FirstChar, (uint)comparand.Length);
     }
 
     /// <summary>
@@ -707,7 +735,7 @@ public static partial class StringX
             return 0;
         }
 
-        return Ordinal.CompareStringIgnoreCase(ref ((PinnedString)value).FirstChar, (uint)count, ref ((PinnedString)comparand).FirstChar, (uint)count);
+        return Ordinal.CompareStringIgnoreCase(ref PinnedString.Pin(value).FirstChar, (uint)count, ref PinnedString.Pin(comparand).FirstChar, (uint)count);
     }
 
     /// <summary>
@@ -985,7 +1013,7 @@ string? comparand)
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static bool FirstCharEquals(this string? value, char comparand)
     {
-        if (value != null && (value.Length == 1) & ((PinnedString)value).FirstChar == comparand)
+        if (value != null && (value.Length == 1) & PinnedString.Pin(value).FirstChar == comparand)
         {
             return true;
         }
@@ -1010,7 +1038,7 @@ string? comparand)
             throw new ArgumentException("Must not be empty.", (value.Length == 0) ? "value" : "comparand");
         }
 
-        if (!((object)value == (object)comparand || ((PinnedString)value).FirstChar == ((PinnedString)comparand).FirstChar))
+        if (!((object)value == (object)comparand || PinnedString.Pin(value).FirstChar == PinnedString.Pin(comparand).FirstChar))
         {
             return false;
         }
@@ -1024,25 +1052,25 @@ string? comparand)
     /// </summary>
     private static void ToUpperOrdinal(ref char src, int srcLength, ref char dst, int dstLength)
     {
-        if (Overlaps(ref src, srcLength, ref dst, dstLength))
+        if (MemoryMarshal.CreateReadOnlySpan(ref src, srcLength).Overlaps(MemoryMarshal.CreateReadOnlySpan(ref dst, dstLength)))
         {
             throw new InvalidOperationException("This operation is invalid on overlapping buffers.");
         }
         if ((uint)dstLength >= (uint)srcLength)
         {
             // Invariant mode takes priority over NLS, and otherwise ordinal casing tables are
-            // used.
+            // used. The public invariant mapping follows the same mode inside the runtime.
             if (GlobalizationModeSettings.Invariant)
             {
-                InvariantModeCasing_ToUpper(ref src, srcLength, ref dst);
+                MemoryMarshal.CreateReadOnlySpan(ref src, srcLength).ToUpperInvariant(MemoryMarshal.CreateSpan(ref dst, srcLength));
             }
             else if (GlobalizationModeSettings.UseNls)
             {
-                ChangeCaseCommon(ref src, ref dst, srcLength, toUpper: true);
+                MemoryMarshal.CreateReadOnlySpan(ref src, srcLength).ToUpperInvariant(MemoryMarshal.CreateSpan(ref dst, srcLength));
             }
             else
             {
-                OrdinalCasing_ToUpperOrdinal(ref src, srcLength, ref dst);
+                MemoryMarshal.CreateReadOnlySpan(ref src, srcLength).ToUpperInvariant(MemoryMarshal.CreateSpan(ref dst, srcLength));
             }
         }
     }
@@ -1054,7 +1082,10 @@ string? comparand)
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private static void SurrogateCasing_ToUpper(char h, char l, out char hr, out char lr)
     {
-        UnicodeUtility.GetUtf16SurrogatesFromSupplementaryPlaneScalar(Ordinal.CharUnicodeInfo_ToUpper(UnicodeUtility.GetScalarFromUtf16SurrogatePair(h, l)), out hr, out lr);
+        Span<char> pair = stackalloc char[2];
+        Rune.ToUpperInvariant(new Rune(h, l)).EncodeToUtf16(pair);
+        hr = pair[0];
+        lr = pair[1];
     }
 
     /// <summary>
@@ -1088,7 +1119,7 @@ string? comparand)
     {
         if (localeName.Length == 0)
         {
-            Interop.Globalization.ChangeCaseInvariant(src, srcLen, dstBuffer, dstBufferCapacity, bToUpper);
+            ChangeCase(src, srcLen, dstBuffer, dstBufferCapacity, bToUpper, CultureInfo.InvariantCulture);
             return;
         }
 
@@ -1101,12 +1132,22 @@ string? comparand)
 
         if (_needsTurkishCasing == 2)
         {
-            Interop.Globalization.ChangeCaseTurkish(src, srcLen, dstBuffer, dstBufferCapacity, bToUpper);
+            ChangeCase(src, srcLen, dstBuffer, dstBufferCapacity, bToUpper, CultureInfo.GetCultureInfo("tr-TR"));
         }
         else
         {
-            Interop.Globalization.ChangeCase(src, srcLen, dstBuffer, dstBufferCapacity, bToUpper);
+            ChangeCase(src, srcLen, dstBuffer, dstBufferCapacity, bToUpper, CultureInfo.InvariantCulture);
         }
+    }
+
+    /// <summary>
+    /// Maps srcLen chars into the destination buffer with the casing rules of culture.
+    /// </summary>
+    private static unsafe void ChangeCase(char* src, int srcLen, char* dstBuffer, int dstBufferCapacity, bool bToUpper, CultureInfo culture)
+    {
+        var source = new ReadOnlySpan<char>(src, srcLen);
+        var destination = new Span<char>(dstBuffer, dstBufferCapacity);
+        _ = bToUpper ? source.ToUpper(destination, culture) : source.ToLower(destination, culture);
     }
 
     /// <summary>
@@ -1232,6 +1273,15 @@ string? comparand)
         }
 
         return true;
+    }
+
+    /// <summary>
+    /// Ordinal equality of count chars of value from valueIndex and of comparand from
+    /// comparandIndex; a range past the end of either string throws.
+    /// </summary>
+    public static bool Equals(string value, int valueIndex, string comparand, int comparandIndex, int count)
+    {
+        return value.AsSpan(valueIndex, count).SequenceEqual(comparand.AsSpan(comparandIndex, count));
     }
 
     /// <summary>
@@ -1430,9 +1480,9 @@ string? comparand)
         }
 
         string text = Unsafe.FastAllocateString(num);
-        fixed (char* ptr = &((PinnedString)text).FirstChar)
+        fixed (char* ptr = &PinnedString.Pin(text).FirstChar)
         {
-            fixed (char* ptr2 = &((PinnedString)value).FirstChar)
+            fixed (char* ptr2 = &PinnedString.Pin(value).FirstChar)
             {
                 char* ptr3 = ptr;
                 char* ptr4 = ptr2;
@@ -1483,9 +1533,9 @@ string? comparand)
         }
 
         string text = Unsafe.FastAllocateString(num);
-        fixed (char* ptr = &((PinnedString)text).FirstChar)
+        fixed (char* ptr = &PinnedString.Pin(text).FirstChar)
         {
-            fixed (char* ptr2 = &((PinnedString)value).FirstChar)
+            fixed (char* ptr2 = &PinnedString.Pin(value).FirstChar)
             {
                 char* ptr3 = ptr;
                 char* ptr4 = ptr2;
@@ -1747,6 +1797,40 @@ string? comparand)
     public static int TrimSpanFast(this string value, out int count)
     {
         return TrimSpanHelper(value, out count);
+    }
+
+    /// <summary>
+    /// Trims white space as string.Trim does; a string with nothing to trim comes back as the same
+    /// instance.
+    /// </summary>
+    private static string TrimHelper(string value, int trimType)
+    {
+        return trimType == 2 ? value.Trim() : trimType == 1 ? value.TrimEnd() : value.TrimStart();
+    }
+
+    /// <summary>
+    /// Returns where the text without leading and trailing white space starts, and its length in
+    /// count.
+    /// </summary>
+    private static int TrimSpanHelper(string value, out int count)
+    {
+        int start = value.Length - value.AsSpan().TrimStart().Length;
+        count = value.AsSpan(start).TrimEnd().Length;
+        return start;
+    }
+
+    /// <summary>Returns value from startIndex to its end.</summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static string SubstringFast(this string value, int startIndex)
+    {
+        return value.Substring(startIndex);
+    }
+
+    /// <summary>Returns value without the chars from startIndex to its end.</summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static string RemoveFast(this string value, int startIndex)
+    {
+        return RemoveFast(value, startIndex, value.Length - startIndex);
     }
 
     /// <summary>

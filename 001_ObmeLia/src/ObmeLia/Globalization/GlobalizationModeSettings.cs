@@ -1,5 +1,5 @@
 using System;
-using ObmeLia.Memory;
+using Unsafe = ObmeLia.Memory.Unsafe;
 
 namespace ObmeLia.Globalization
 {

@@ -298,7 +298,50 @@ namespace ObmeLia.Globalization
 
             return OrdinalCasing_CompareStringIgnoreCase(ref strA, charCountA, ref strB, charCountB);
         }
+
+        /// <summary>Compares two character ranges ordinally, ignoring case.</summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static int CompareStringIgnoreCase(ref char strA, uint charCountA, ref char strB, uint charCountB)
+        {
+            return CompareStringIgnoreCaseNonAscii(ref strA, charCountA, ref strB, charCountB);
+        }
         #endregion Compare
+
+        #region Casing
+        // The runtime's casing tables are internal; its public OrdinalIgnoreCase comparison applies
+        // the casing of the active globalization mode itself.
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static int OrdinalCasing_CompareStringIgnoreCase(ref char strA, uint charCountA, ref char strB, uint charCountB)
+        {
+            return MemoryMarshal.CreateReadOnlySpan(ref strA, (int)charCountA).CompareTo(MemoryMarshal.CreateReadOnlySpan(ref strB, (int)charCountB), StringComparison.OrdinalIgnoreCase);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static int InvariantModeCasing_CompareStringIgnoreCase(ref char strA, uint charCountA, ref char strB, uint charCountB)
+        {
+            return OrdinalCasing_CompareStringIgnoreCase(ref strA, charCountA, ref strB, charCountB);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static int CompareInfo_NlsCompareStringOrdinalIgnoreCase(ref char strA, uint charCountA, ref char strB, uint charCountB)
+        {
+            return OrdinalCasing_CompareStringIgnoreCase(ref strA, charCountA, ref strB, charCountB);
+        }
+
+        /// <summary>Determines whether two ranges of <paramref name="count"/> characters are ordinally equal.</summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal static bool Equals(ref char a, ref char b, uint count)
+        {
+            return MemoryMarshal.CreateReadOnlySpan(ref a, (int)count).SequenceEqual(MemoryMarshal.CreateReadOnlySpan(ref b, (int)count));
+        }
+
+        /// <summary>Determines whether two ranges of <paramref name="count"/> characters are ordinally equal, ignoring case.</summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal static bool EqualsIgnoreCase(ref char a, ref char b, uint count)
+        {
+            return MemoryMarshal.CreateReadOnlySpan(ref a, (int)count).Equals(MemoryMarshal.CreateReadOnlySpan(ref b, (int)count), StringComparison.OrdinalIgnoreCase);
+        }
+        #endregion Casing
 
         #region Helpers
         [Conditional("DEBUG")]

@@ -1,4 +1,5 @@
 using ObmeLia.Memory;
+using Unsafe = ObmeLia.Memory.Unsafe;
 
 namespace ObmeLia.ILSupport
 {

@@ -45,6 +45,39 @@ namespace ObmeLia.ILSupport
         private ModuleDef module;
         private void* reader;
 
+        /// <summary>
+        /// Starts an empty body for a method of module: no instructions, labels, handlers or
+        /// locals, and a stated max stack of 8 (unchecked) until MaxStack sets another.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public CilBuilder(ModuleDef module, DebugType debugType)
+        {
+            this = default;
+            this.module = module;
+            DebugType = debugType;
+            userMaxStack = 8;
+            labels = new(Comparison.Equality.Generic.LabelEqualityComparer.Default);
+            Locals = new();
+        }
+
+        /// <summary>
+        /// The depth stated by .maxstack.
+        /// </summary>
+        public ushort MaxStack
+        {
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            readonly get => userMaxStack;
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            set => userMaxStack = value;
+        }
+
+        /// <summary>
+        /// The instruction index of the defined label of label's name, or -1.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal readonly int GetTargetIndex(Label label)
+            => labels.TryGetValue(label, out var alias) ? alias.TargetIndex : label.TargetIndex;
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void Dispose()
         {
@@ -271,7 +304,7 @@ namespace ObmeLia.ILSupport
                 // one-based lines and columns cannot overflow int.
                 const ulong int32Max = int.MaxValue - 1ul;
 
-                sequencePoint = new SequencePoint(fileName.CreatePdbDocument());
+                sequencePoint = new SequencePoint { Document = X.CreatePdbDocument(fileName) };
 
                 ulong value;
                 // A column is set only if its line fitted; an out-of-range value leaves that field
@@ -314,22 +347,12 @@ namespace ObmeLia.ILSupport
                 // would throw here.
                 if (sequencePoint is not null) instrList[default].SequencePoint = sequencePoint;
 
-                // The body is only attached to the method if checks pass, under the method's write
-                // lock.
+                // The body is only attached to the method if checks pass. Under Full the forms
+                // DoBody left as written are not shortened here either.
                 var error = DoBody(body, pdbMethod);
                 if (error is null)
                 {
-                    var @lock = method.GetLock();
-
-                    @lock.EnterWriteLock();
-                    try
-                    {
-                        method.SetMethodBody2(body, true);
-                    }
-                    finally
-                    {
-                        @lock.ExitWriteLock();
-                    }
+                    method.SetMethodBody2(body, DebugType != DebugType.Full);
                 }
 
                 return error;

@@ -81,7 +81,7 @@ namespace ObmeLia.ILSupport
         }
 
         /// <summary>
-        /// A null prefix set is passed here; how _TryParse handles it is not shown.
+        /// A null prefix set is passed here, so _TryParse uses the default prefixes.
         /// </summary>
         public static bool TryParse(string value, out CommandArg result) =>
             _TryParse(value, out result, default);
@@ -99,6 +99,57 @@ namespace ObmeLia.ILSupport
 
             return result;
         }
+
+        /// <summary>
+        /// Reads "/Name=value", where any name prefix char may start the name and ':' may stand for
+        /// '='; with no delimiter the arg is null, as for a switch. Text with no prefix, or whose
+        /// name is no identifier (such as the path "/home/u/a.il"), is one nameless arg. A value
+        /// wrapped in single quotes loses them. Null or empty prefix chars mean the default ones.
+        /// Fails for null or empty text and for a quote that is not closed.
+        /// </summary>
+        [SkipLocalsInit]
+        private static bool _TryParse(string? value, out CommandArg result, char[]? namePrefixChars)
+        {
+            result = default;
+            if (value.IsNullOrEmpty())
+                return false;
+            if (namePrefixChars is null || namePrefixChars.Length == 0)
+                namePrefixChars = defaultNamePrefixChars;
+
+            string? name = null, arg = value;
+            if (Array.IndexOf(namePrefixChars, value![0]) >= 0)
+            {
+                int end = value.IndexOfAny(ArgDelimitters, 1);
+                var s = end < 0 ? value.Substring(1) : value.Substring(1, end - 1);
+                if (IsName(s))
+                    (name, arg) = (s, end < 0 ? null : value.Substring(end + 1));
+            }
+
+            if (arg is { Length: > 0 } && arg[0] == SpanDelimitter)
+            {
+                if (arg.Length < 2 || arg[arg.Length - 1] != SpanDelimitter)
+                    return false;
+                arg = arg.Substring(1, arg.Length - 2);
+            }
+
+            result = new CommandArg(name, arg);
+            return true;
+        }
+
+        /// <summary>
+        /// A letter or '_' first, then letters, digits or '_'.
+        /// </summary>
+        private static bool IsName(string s)
+        {
+            if (s.Length == 0 || char.IsDigit(s[0]))
+                return false;
+            foreach (char c in s)
+                if (!char.IsLetterOrDigit(c) && c != '_')
+                    return false;
+            return true;
+        }
+
+        private static readonly char[] ArgDelimitters = Internal2.InitArray(ArgDelimitter, AltArgDelimitter);
 
         /// <summary>
         /// Prefixes '/', '\\' and '-'.

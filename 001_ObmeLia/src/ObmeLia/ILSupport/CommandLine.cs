@@ -1,14 +1,19 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using dnlib.DotNet;
 using dnlib.DotNet.MD;
 using dnlib.DotNet.Pdb;
 using dnlib.DotNet.Writer;
+using dnlib.PE;
 using dnlib.Threading;
 using dnlib.Utils;
 using ObmeLia.Extensions;
 using ObmeLia.Memory;
+using ObmeLia.Runtime.InteropServices;
 using ObmeLia.Threading;
 using ObmeLia.Collections.Generic;
 using ObmeLia.Comparison.Equality.Generic;
@@ -65,13 +70,13 @@ public partial struct CommandLine
     public readonly MetadataFlags? MetadataFlags;
     public readonly FrameworkName? TargetFrameworkName;
     public readonly CLRRuntimeReaderKind Runtime;
-    public readonly ConcurrentSet<CommandArg>? Extra;
+    public readonly ObmeLia.Collections.Generic.ConcurrentSet<CommandArg>? Extra;
 
     /// <summary>
     /// Tracks nesting depth across the ApplyTo overloads, which call each other for modules,
     /// assemblies and contexts.
     /// </summary>
-    private RecursionCounter applyToCounter;
+    private RecursionCounter applyToCounter = new();
     /// <summary>
     /// Created on first use, so a struct that never applies anything allocates no set.
     /// </summary>
@@ -125,10 +130,103 @@ public partial struct CommandLine
     public CommandLine(ModuleCreationOptions? options = null, string?[]? args = null) : this(options: options, args: args, logger: null) { }
 
     /// <summary>
+    /// Reads each argument into the field it names and logs each one that cannot be read; those
+    /// naming no settable field are also kept in Extra. Null options or logger are replaced by new
+    /// ones. The sets are never null, since ApplyTo and the callers enumerate them.
+    /// </summary>
+    [SkipLocalsInit]
+    public CommandLine(ModuleCreationOptions? options, string?[]? args, Logger? logger)
+    {
+        ModuleCreationOptions = options ?? ModuleLoader2.GetModuleCreationOptions();
+        Logger = logger ?? Logger.Default;
+        (Files, AsmRefFiles, PreSearchPaths, PostSearchPaths) = (new(), new(), new(), new());
+        if (args is null)
+            return;
+        // The readonly fields are set by name on a boxed copy, which then becomes this value.
+        object boxed = this;
+        ObmeLia.Collections.Generic.ConcurrentSet<CommandArg>? extra = null;
+        foreach (var s in args)
+        {
+            if (s is null)
+                continue;
+            var e = CommandArg.TryParse(s, out var arg) ? Set(boxed, arg) : new InvalidCommandException(s);
+            if (e is null)
+                continue;
+            if (e is CommandNotSupportedException)
+                _ = (extra ??= new(new HashSet<CommandArg>())).Add(arg);
+            _ = LoggerX.Error(Logger, e);
+        }
+        this = (CommandLine)boxed;
+        Extra = extra;
+    }
+
+    /// <summary>
+    /// Sets the public field the argument names, ignoring case, on the boxed value; a nameless
+    /// argument is an IL source file for Files. A bool field is a switch, a set gathers every
+    /// value, and other values are read into the field's type. Returns the error to log: a name
+    /// with no field text can set is not supported, a missing or unreadable value is a format
+    /// error.
+    /// </summary>
+    [SkipLocalsInit]
+    private static CommandLineException? Set(object boxed, CommandArg a)
+    {
+        var field = typeof(CommandLine).GetField(a.Name ?? nameof(Files), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+        var type = field is null ? typeof(void) : Nullable.GetUnderlyingType(field.FieldType) ?? field.FieldType;
+        var s = a.Arg;
+        object? value;
+        if (type == typeof(bool))
+            value = s.IsNullOrEmpty() ? true : bool.TryParse(s, out var b) ? b : null;
+        else if (!(type == typeof(string) || type == typeof(HashSet<string>) || type == typeof(uint) || type.IsEnum || type == typeof(AssemblyRefUser) || type == typeof(FrameworkName)))
+            return new CommandNotSupportedException(a.Name);
+        else if (s.IsNullOrEmpty())
+            value = null;
+        else if (type == typeof(HashSet<string>))
+        {
+            _ = ((HashSet<string>)field!.GetValue(boxed)!).Add(s!);
+            return null;
+        }
+        else if (type == typeof(uint))
+            value = ToUInt32(s!);
+        else if (type.IsEnum)
+            value = Enum.TryParse(type, s, true, out var e) ? e : null;
+        else if (type == typeof(AssemblyRefUser))
+            value = new AssemblyRefUser(new AssemblyNameInfo(s));
+        else if (type == typeof(FrameworkName))
+            value = ToFrameworkName(s!);
+        else
+            value = s;
+        if (value is null)
+            return new InvalidCommandFormatException(a.Name);
+        field!.SetValue(boxed, value);
+        return null;
+    }
+
+    /// <summary>
+    /// Decimal, or hexadecimal after "0x".
+    /// </summary>
+    private static object? ToUInt32(string s) =>
+        (s.StartsWith("0x", StringComparison.OrdinalIgnoreCase)
+            ? uint.TryParse(s.AsSpan(2), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out var u)
+            : uint.TryParse(s, NumberStyles.None, CultureInfo.InvariantCulture, out u)) ? u : null;
+
+    /// <summary>
+    /// A full name such as ".NETFramework,Version=v4.8", or a moniker such as "net48", "net8.0",
+    /// "netcoreapp3.1" or "netstandard2.0".
+    /// </summary>
+    private static object? ToFrameworkName(string s)
+    {
+        if (FrameworkName.TryParse(s, out var name))
+            return name;
+        if (!FrameworkName.TryParseTargetFrameworkMoniker(s, out var framework, out var version))
+            return null;
+        return new FrameworkName(framework switch { TargetFramework.Framework => ".NETFramework", TargetFramework.Standard => ".NETStandard", _ => ".NETCoreApp" }, version);
+    }
+
+    /// <summary>
     /// The options must be set up before references are loaded, because loading reads the resolver
     /// and runtime settings written by the first step.
     /// </summary>
-    public void Init(out ListBuilder<ModuleDef>? loaded)
+    internal void Init(out ListBuilder<ModuleDef>? loaded)
     {
         InitModuleCreationOptions();
         LoadAllAssemblyReferences(out loaded);
@@ -150,6 +248,24 @@ public partial struct CommandLine
         options.PdbFileOrData = PdbFileName;
         options.PdbOptions = PdbReaderOptions.None;
         options.TryToLoadPdbFromDisk = true;
+    }
+
+    /// <summary>
+    /// Loads every module AsmRefFiles names and puts its assembly in the resolver's cache, so
+    /// references to it resolve to the loaded module. The list is empty, not null, when AsmRefFiles
+    /// names none, since the caller enumerates and disposes it.
+    /// </summary>
+    [SkipLocalsInit]
+    internal readonly void LoadAllAssemblyReferences(out ListBuilder<ModuleDef>? loaded)
+    {
+        ListBuilder<ModuleDef> modules = default;
+        foreach (var fileName in AsmRefFiles!)
+        {
+            var module = ModuleLoader2.Load(fileName, ModuleCreationOptions);
+            modules.Add(module);
+            _ = (ModuleCreationOptions.Context?.AssemblyResolver as AssemblyResolver)?.AddToCache(module);
+        }
+        loaded = modules;
     }
 
     /// <summary>
@@ -236,9 +352,9 @@ public partial struct CommandLine
                     {
                         if (!(EnableJITcompileTracking || DisableJITcompileOptimizer))
                             return;
-                        // The new assembly takes the module's name, and the module is linked both
-                        // ways: through module.Assembly and through asmDef2.Modules.
-                        module.Assembly = asmDef = new(module.Name);
+                        // The new assembly takes the module's name; asmDef2.Modules.Add links the
+                        // module both ways, setting module.Assembly.
+                        asmDef = new(module.Name);
                         asmDef2 = asmDef;
                         cl = this;
                         cl.ApplyTo(asmDef2);
@@ -286,23 +402,12 @@ public partial struct CommandLine
         {
             try
             {
-                // The cast assumes dnlib's lazy module list, which also implements IHasLock. Any
-                // other list type throws InvalidCastException.
                 IList<ModuleDef> modules = asmDef.Modules;
-                var alist = (ILazyList<ModuleDef>)modules;
-                // The read lock is held while the _NoLock accessors are used, so the count and the
-                // elements stay consistent during the loop.
-                var plock = ((IHasLock)modules).GetLock();
-                plock.EnterReadLock();
-                try
-                {
-                    int Count_NoLock = alist.Count_NoLock;
-                    // Walks from the last index down to 0. For example, a count of 3 visits
-                    // indices 2, 1 and 0.
-                    while (Count_NoLock-- > 0)
-                        ApplyTo2(alist.GetValue_NoLock(Count_NoLock));
-                }
-                finally { plock.ExitReadLock(); }
+                int count = modules.Count;
+                // Walks from the last index down to 0. For example, a count of 3 visits
+                // indices 2, 1 and 0.
+                while (count-- > 0)
+                    ApplyTo2(modules[count]);
                 // The flags are only ever turned on. A false setting leaves any value the assembly
                 // already has.
                 if (EnableJITcompileTracking)
@@ -317,6 +422,54 @@ public partial struct CommandLine
                 Exit();
             }
         }
+    }
+
+    /// <summary>
+    /// Hands the writer settings on to the writer options and returns them. A setting not given
+    /// leaves the value the options took from the module.
+    /// </summary>
+    [SkipLocalsInit]
+    public readonly ModuleWriterOptionsBase ApplyTo(ModuleWriterOptionsBase options)
+    {
+        if (FileAlignment is {} fileAlignment)
+            options.PEHeadersOptions.FileAlignment = fileAlignment;
+        if (BaseAddress is {} baseAddress)
+            options.PEHeadersOptions.ImageBase = baseAddress;
+        if (ComImageFlags is {} comImageFlags)
+            options.Cor20HeaderOptions.Flags = comImageFlags;
+        if (MetadataFlags is {} metadataFlags)
+            options.MetadataOptions.Flags = metadataFlags;
+        // The writer takes a GUI or console image from the subsystem, so it follows the kind.
+        if (Kind is {} kind)
+            options.PEHeadersOptions.Subsystem = (options.ModuleKind = kind) == ModuleKind.Windows ? Subsystem.WindowsGui : Subsystem.WindowsCui;
+        if (DelaySign)
+            options.DelaySign = true;
+        // Full debug information is written to a PDB beside the output.
+        if (DebugType == DebugType.Full)
+            options.WritePdb = true;
+        // The writer's errors are logged and counted like the tool's own.
+        options.Logger = options.MetadataLogger = Logger;
+        return options;
+    }
+
+    /// <summary>
+    /// Nesting depth shared by every copy of this struct (the readonly members and ApplyTo work on
+    /// copies), so a cycle stops at MaxDepth levels. dnlib's own RecursionCounter is internal.
+    /// </summary>
+    private sealed class RecursionCounter
+    {
+        private const int MaxDepth = 100;
+        private int depth;
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public bool Increment()
+        {
+            if (depth >= MaxDepth)
+                return false;
+            depth++;
+            return true;
+        }
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public void Decrement() => depth--;
     }
 
     /// <summary>

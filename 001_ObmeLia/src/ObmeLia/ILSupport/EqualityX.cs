@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using dnlib.DotNet;
 using dnlib.DotNet.Emit;
+using static ObmeLia.Comparison.Equality.Generic.EqualityX;
 
 namespace ObmeLia.ILSupport
 {

@@ -118,6 +118,12 @@ namespace ObmeLia.IlSupport
         public readonly int CompareTo(FilePath other) => CompareTo(in other);
 
         /// <summary>
+        /// Null sorts first; an object that is not a FilePath cannot be compared.
+        /// </summary>
+        public readonly int CompareTo(object? obj)
+            => obj is FilePath other ? CompareTo(in other) : obj is null ? 1 : throw global::Error.ArgumentException_InvalidArgumentForComparison();
+
+        /// <summary>
         /// Hashes the full path ignoring case, in line with Equals, so equal values always hash
         /// alike.
         /// </summary>

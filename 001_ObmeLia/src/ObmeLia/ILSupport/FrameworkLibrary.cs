@@ -19,7 +19,7 @@ namespace ObmeLia.ILSupport
     {
         public readonly FrameworkLibraryOptions Options;
 
-        public readonly ConcurrentSet<ITypeDefFinder> TypeDefFinders;
+        public readonly ObmeLia.Collections.Generic.ConcurrentSet<ITypeDefFinder> TypeDefFinders;
 
         public FrameworkLibrary() : this(null) { }
         public FrameworkLibrary([MaybeNull, AllowNull] FrameworkLibraryOptions options = null)
@@ -28,7 +28,7 @@ namespace ObmeLia.ILSupport
             // is not added twice.
             Options = options ?? new FrameworkLibraryOptions();
 
-            (TypeDefFinders = new ConcurrentSet<ITypeDefFinder>(new HashSet<ITypeDefFinder>(new ITypeDefFinderEqualityComparer(new AssemblyComparer(Options.AssemblyNameComparerFlags ?? (AssemblyNameComparerFlags.Name | AssemblyNameComparerFlags.PublicKeyToken | AssemblyNameComparerFlags.Version | AssemblyNameComparerFlags.Culture)))))).TrimExcess();
+            (TypeDefFinders = new(new HashSet<ITypeDefFinder>(new ITypeDefFinderEqualityComparer(new AssemblyComparer(Options.AssemblyNameComparerFlags ?? (AssemblyNameComparerFlags.Name | AssemblyNameComparerFlags.PublicKeyToken | AssemblyNameComparerFlags.Version | AssemblyNameComparerFlags.Culture)))))).TrimExcess();
 
             // Files are loaded before directory scans; the first finder holding a type wins in
             // ResolveTypeRefs.

@@ -8,7 +8,6 @@ using dnlib.DotNet;
 using ObmeLia.Collections.Generic;
 using ObmeLia.Comparison.Equality.Generic;
 using ObmeLia.Extensions;
-using ObmeLia.Reflection;
 
 namespace ObmeLia.ILSupport
 {
@@ -18,7 +17,7 @@ namespace ObmeLia.ILSupport
         /// File paths are compared with PathComparer, so the same file written two ways counts
         /// once, depending on that comparer.
         /// </summary>
-        public readonly ConcurrentSet<string> Files = new ConcurrentSet<string>(new HashSet<string>(PathComparer.Default));
+        public readonly ObmeLia.Collections.Generic.ConcurrentSet<string> Files = new(new HashSet<string>(PathComparer.Default));
 
         [MaybeNull, AllowNull]
         public ModuleCreationOptions ModuleCreationOptions;
@@ -77,7 +76,7 @@ namespace ObmeLia.ILSupport
         public AssemblyResolver AssemblyResolver
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => ModuleCreationOptions.Context.AssemblyResolver;
+            get => (AssemblyResolver)ModuleCreationOptions.Context.AssemblyResolver;
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             set => ModuleCreationOptions.Context.AssemblyResolver = value;
         }
@@ -85,7 +84,7 @@ namespace ObmeLia.ILSupport
         public Resolver Resolver
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => ModuleCreationOptions.Context.Resolver;
+            get => (Resolver)ModuleCreationOptions.Context.Resolver;
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             set => ModuleCreationOptions.Context.Resolver = value;
         }
@@ -110,13 +109,13 @@ namespace ObmeLia.ILSupport
         /// Pre and post search paths are stored in the resolver itself and are also scanned when a
         /// FrameworkLibrary is built.
         /// </summary>
-        public ISet<string> PreSearchPaths
+        public IList<string> PreSearchPaths
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             get => AssemblyResolver.PreSearchPaths;
         }
 
-        public ISet<string> PostSearchPaths
+        public IList<string> PostSearchPaths
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             get => AssemblyResolver.PostSearchPaths;
@@ -145,13 +144,37 @@ namespace ObmeLia.ILSupport
         {
             if(path is null) Throw.ArgumentNullException(ThrowArg.path);
             // Paths are made absolute first so the same directory is not stored twice.
-            return PreSearchPaths.Add(FileX.GetFullPath(path!));
+            return AddOnce(PreSearchPaths, FileX.GetFullPath(path!));
         }
 
         public bool AddPostSearchPath([DisallowNull] string path)
         {
             if (path is null) Throw.ArgumentNullException(ThrowArg.path);
-            return PostSearchPaths.Add(FileX.GetFullPath(path!));
+            return AddOnce(PostSearchPaths, FileX.GetFullPath(path!));
+        }
+
+        /// <summary>
+        /// The resolver keeps its search paths in lists; a path already there is not added again.
+        /// </summary>
+        private static bool AddOnce(IList<string> paths, string path)
+        {
+            if (paths.Contains(path))
+                return false;
+            paths.Add(path);
+            return true;
+        }
+
+        /// <summary>
+        /// Writes FrameworkName into the TargetFrameworkAttribute of the collection. False when no
+        /// framework was chosen.
+        /// </summary>
+        [SkipLocalsInit]
+        public bool TrySetFrameworkName(CustomAttributeCollection collection, ModuleDef source)
+        {
+            if (FrameworkName is not {} frameworkName)
+                return false;
+            frameworkName.SetTargetFrameworkAttribute(collection, source);
+            return true;
         }
 
         /// <summary>

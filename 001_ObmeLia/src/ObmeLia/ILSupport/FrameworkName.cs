@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Threading;
 using dnlib.DotNet;
 using ObmeLia.Comparison.Equality.Generic;
 using ObmeLia.Extensions;
@@ -112,8 +113,8 @@ namespace ObmeLia.ILSupport
 
 		public FrameworkName(string identifier,
 		                     Version version,
-		                     string? profile,
-		                     string? displayName)
+		                     string? profile = null,
+		                     string? definition = null)
 		{
 			fullName = default;
 
@@ -126,7 +127,26 @@ namespace ObmeLia.ILSupport
 			this.identifier = identifier;
 			this.version = version;
 			this.profile = profile ?? string.Empty;
-			this.displayName = displayName;
+			this.displayName = definition;
+		}
+
+		/// <summary>
+		/// "Identifier,Version=vX.Y" with ",Profile=P" when there is a profile, the text TryParse reads
+		/// back. Built on first read and cached; a racing thread's copy is dropped.
+		/// </summary>
+		public string FullName
+		{
+			[SkipLocalsInit]
+			get
+			{
+				ref string fullName = ref this.fullName;
+				if (Internal2.InterlockedRead(in fullName) is null)
+					_ = Interlocked.CompareExchange(ref fullName,
+					                                Identifier + ComponentSeparatorString + VersionKey + KeyValueSeparatorString + VersionValuePrefixString + Version
+					                              + (Profile.Length == 0 ? string.Empty : ComponentSeparatorString + ProfileKey + KeyValueSeparatorString + Profile),
+					                                null);
+				return fullName;
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -448,11 +468,11 @@ namespace ObmeLia.ILSupport
 			{
 				// Digit split for dot-less monikers: truncate is 10 to the power (digit count -
 				// 1). For "net472", netVersion 472 gives truncate 100, major 4, minor 7, build 2.
-				// Revision is read only while truncate is still above 1, so a fourth digit is
-				// needed for it.
+				// Minor is 0 for a single digit ("net5"), and revision is read only while
+				// truncate is still above 1, so a fourth digit is needed for it.
 				uint truncate = (uint) Math.Pow(10d, (uint) Math.Log10(netVersion));
 				int major = (int) (netVersion / truncate),
-				    minor = (int) ((netVersion %= truncate) / (truncate /= 10)),
+				    minor = truncate > 1 ? (int) ((netVersion %= truncate) / (truncate /= 10)) : 0,
 				    build = truncate > 1
 					            ? (int) ((netVersion %= truncate) / (truncate /= 10))
 					            : -1,
@@ -485,6 +505,55 @@ namespace ObmeLia.ILSupport
 			return false;
 		}
 
+
+		/// <summary>
+		/// Reads "Identifier,Version=vX.Y[,Profile=P]": two or three components split by ',', each
+		/// part trimmed; keys match ignoring case and the 'v' before the version is optional.
+		/// </summary>
+		[SkipLocalsInit]
+		private static ParsingResultCode _TryParse(string? value, out FrameworkName result)
+		{
+			result = default;
+			if (value is null)
+				return ParsingResultCode.ArgNull;
+
+			string[] components = value.Split(ComponentSeparator);
+			if (components.Length < 2 || components.Length > 3)
+				return ParsingResultCode.TooShort;
+
+			string identifier = components[0].Trim();
+			if (identifier.Length == 0)
+				return ParsingResultCode.InvalidName;
+
+			Version? version = null;
+			string? profile = null;
+			for (int i = 1; i < components.Length; i++)
+			{
+				string component = components[i];
+				int separator = component.IndexOf(KeyValueSeparator);
+				if (separator == -1 || separator != component.LastIndexOf(KeyValueSeparator))
+					return ParsingResultCode.InvalidName;
+
+				string key = component.Substring(0, separator).Trim(), text = component.Substring(separator + 1).Trim();
+				if (key.Equals(VersionKey, StringComparison.OrdinalIgnoreCase))
+				{
+					if (text.Length != 0 && (text[0] == VersionValuePrefix || text[0] == 'V'))
+						text = text.Substring(1);
+					if (!Version.TryParse(text, out version))
+						return ParsingResultCode.InvalidVersion;
+				}
+				else if (key.Equals(ProfileKey, StringComparison.OrdinalIgnoreCase))
+					profile = text;
+				else
+					return ParsingResultCode.InvalidName;
+			}
+
+			if (version is null)
+				return ParsingResultCode.MissingVersion;
+
+			result = new FrameworkName(identifier, version, profile);
+			return ParsingResultCode.Success;
+		}
 
 		/// <summary>
 		/// Parse maps each code to its own exception, and anything it does not list gets the

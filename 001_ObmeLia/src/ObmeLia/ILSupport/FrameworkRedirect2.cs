@@ -24,7 +24,7 @@ namespace ObmeLia.ILSupport
             {
                 // The input's own folder is added last, so its neighbouring files resolve after
                 // the chosen libraries.
-                options.PostSearchPaths.Add(FileX.GetDirectoryName(input));
+                _ = options.AddPostSearchPath(FileX.GetDirectoryName(input));
 
                 var module = ModuleLoader2.Load(input, options.ModuleCreationOptions);
                 try

@@ -35,7 +35,7 @@ namespace ObmeLia.ILSupport
             if (a == null || a.IsErrorOrContainsError())
                 return 0;
 
-            return dnlib.DotNet.Utils.GetHashCode(a.Data);
+            return Comparison.Equality.Generic.EnumerableComparer<byte>.SequenceHashCode(a.Data, EqualityComparer<byte>.Default);
         }
 
         public static readonly RvaDataEqualityComparer Default = new RvaDataEqualityComparer();

@@ -1,4 +1,6 @@
+using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
+using ObmeLia.Collections.Hashing;
 
 namespace ObmeLia.ILSupport
 {
@@ -20,6 +22,12 @@ namespace ObmeLia.ILSupport
 
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             set => fileName = value;
+        }
+
+        public ref Position Position
+        {
+            [MethodImpl(MethodImplOptions.AggressiveInlining), UnscopedRef]
+            get => ref position;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

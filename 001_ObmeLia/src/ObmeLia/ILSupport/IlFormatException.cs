@@ -62,4 +62,21 @@ public partial class IlFormatException : IlSupportException
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal static string InitMessage(string? message, Position position, string fileName) => InitMessage(message, in position, fileName);
+
+    /// <summary>
+    /// Takes the file and the current position from the token reader.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public IlFormatException(string message, in IlTokenReader tokenReader) : this(message, tokenReader.Position, tokenReader.FileName) { }
+
+    /// <summary>
+    /// A null or empty message falls back to the default text. The file name and the one-based
+    /// line and column lead, e.g. "a.il(3,5): Unexpected token."; a null file name leaves "(3,5): ...".
+    /// </summary>
+    internal static string InitMessage(string? message, in Position position, string? fileName)
+    {
+        if (string.IsNullOrEmpty(message))
+            message = "Unexpected IL format.";
+        return fileName + position.ToString() + ": " + message;
+    }
 }

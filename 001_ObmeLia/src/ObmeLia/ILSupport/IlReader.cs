@@ -13,6 +13,11 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
+using FieldAttributes = dnlib.DotNet.FieldAttributes;
+using MethodAttributes = dnlib.DotNet.MethodAttributes;
+using PropertyAttributes = dnlib.DotNet.PropertyAttributes;
+using SignatureEqualityComparer = ObmeLia.Comparison.Equality.Generic.SignatureEqualityComparer;
 
 namespace ObmeLia.ILSupport
 {
@@ -44,6 +49,7 @@ namespace ObmeLia.ILSupport
             String = 14,
             Object = 28,
             Type = 15,
+            Enum = 16,
             ArrayAddend = 27,
             BoolArray = 29,
             CharArray = 30,
@@ -162,7 +168,7 @@ namespace ObmeLia.ILSupport
                     // A quoted file name counts as given even when it is empty, while an empty
                     // unquoted word means no file name was written.
                     if (message is not null && (message.Length | (isSpan ? 1 : 0)) != 0)
-                        return new SequencePoint(X.CreatePdbDocument(message)) { StartLine = startLine, StartColumn = startColumn, EndLine = endLine, EndColumn = endColumn };
+                        return new SequencePoint { Document = X.CreatePdbDocument(message), StartLine = startLine, StartColumn = startColumn, EndLine = endLine, EndColumn = endColumn };
                     message = "File name expected in line directive.";
                 }
             }
@@ -599,20 +605,20 @@ namespace ObmeLia.ILSupport
         }
 
         [SkipLocalsInit]
-        private static ExportedType? _FindExportedType(ILazyList<ModuleDef>? modules, TypeRef? type)
+        private static ExportedType? _FindExportedType(LazyList<ModuleDef>? modules, TypeRef? type)
         {
             if (modules is null || type is null)
                 return null;
 
-            Lock lok = modules.GetLock();
-            lok.EnterReadLock();
+            object lok = modules;
+            Monitor.Enter(lok);
 
             try
             {
                 SigComparer comparer = new((SigComparerOptions)0x880101);
-                for (int i = 0, length = modules.Count_NoLock; i != length; i++)
+                for (int i = 0, length = modules.Count; i != length; i++)
                 {
-                    var exportedTypes = modules.GetValue_NoLock(i).ExportedTypes;
+                    var exportedTypes = modules[i].ExportedTypes;
                     for (int j = 0, lenJ = exportedTypes.Count; j != lenJ; j++)
                     {
                         var exportedType = exportedTypes[j];
@@ -621,7 +627,7 @@ namespace ObmeLia.ILSupport
                     }
                 }
             }
-            finally { lok.ExitReadLock(); }
+            finally { Monitor.Exit(lok); }
 
             return null;
         }
@@ -632,7 +638,7 @@ namespace ObmeLia.ILSupport
             if (modules is null || type is null)
                 return null;
 
-            if (modules is ILazyList<ModuleDef> ms)
+            if (modules is LazyList<ModuleDef> ms)
                 return _FindExportedType(ms, type);
 
             SigComparer comparer = new((SigComparerOptions)0x880101);
@@ -679,20 +685,20 @@ namespace ObmeLia.ILSupport
         }
 
         [SkipLocalsInit]
-        private static ExportedType? _FindExportedType(ILazyList<ModuleDef>? modules, ExportedType et)
+        private static ExportedType? _FindExportedType(LazyList<ModuleDef>? modules, ExportedType et)
         {
             if (modules is null || et is null)
                 return null;
 
-            Lock lok = modules.GetLock();
-            lok.EnterReadLock();
+            object lok = modules;
+            Monitor.Enter(lok);
 
             try
             {
                 SigComparer comparer = new((SigComparerOptions)0x101);
-                for (int i = 0, length = modules.Count_NoLock; i != length; i++)
+                for (int i = 0, length = modules.Count; i != length; i++)
                 {
-                    var exportedTypes = modules.GetValue_NoLock(i).ExportedTypes;
+                    var exportedTypes = modules[i].ExportedTypes;
                     for (int j = 0, lenJ = exportedTypes.Count; j != lenJ; j++)
                     {
                         var other = exportedTypes[j];
@@ -701,7 +707,7 @@ namespace ObmeLia.ILSupport
                     }
                 }
             }
-            finally { lok.ExitReadLock(); }
+            finally { Monitor.Exit(lok); }
 
             return null;
         }
@@ -712,7 +718,7 @@ namespace ObmeLia.ILSupport
             if (modules is null || et is null)
                 return null;
 
-            if (modules is ILazyList<ModuleDef> ms)
+            if (modules is LazyList<ModuleDef> ms)
                 return _FindExportedType(ms, et);
 
             SigComparer comparer = new((SigComparerOptions)0x101);
@@ -932,15 +938,15 @@ namespace ObmeLia.ILSupport
         /// merged into it.
         /// </summary>
         [SkipLocalsInit]
-        private string? MergeGenParams(ref ListBuilder<GenericParam> src, ILazyList<GenericParam> dst, ITypeOrMethodDef? gpp, bool createdNew)
+        private string? MergeGenParams(ref ListBuilder<GenericParam> src, IList<GenericParam> dst, ITypeOrMethodDef? gpp, bool createdNew)
         {
             if (src.count == 0)
                 return null;
 
             if (dst.Count == 0 && createdNew)
             {
-                Lock l = dst.GetLock();
-                l.EnterWriteLock();
+                object l = dst;
+                Monitor.Enter(l);
                 try
                 {
                     foreach (var gp in src)
@@ -948,13 +954,13 @@ namespace ObmeLia.ILSupport
                         if (gp is null)
                             continue;
 
-                        dst.Add_NoLock(UpdateRowId(gp)!);
+                        dst.Add(UpdateRowId(gp)!);
                         foreach (var item in gp.GenericParamConstraints)
                             UpdateRowId(item);
                     }
                     return null;
                 }
-                finally { l.ExitWriteLock(); }
+                finally { Monitor.Exit(l); }
             }
 
             ListBuilder<GenericParam> builder = new(src.count);
@@ -962,8 +968,8 @@ namespace ObmeLia.ILSupport
             {
                 GenericParamContext gpContext = gpp is not null ? gpp.IsType ? new((TypeDef)gpp) : new(((MethodDef)gpp).DeclaringType, (MethodDef)gpp) : GenericParamContextX.Default;
 
-                Lock lok = dst.GetLock();
-                lok.EnterWriteLock();
+                object lok = dst;
+                Monitor.Enter(lok);
 
                 try
                 {
@@ -976,7 +982,7 @@ namespace ObmeLia.ILSupport
                         string gpName = gp.Name.ToComparableValue();
 
                         bool anyNotEqual = false;
-                        using (var items = dst.GetEnumerator_NoLock())
+                        using (var items = dst.GetEnumerator())
                         {
                             while (items.MoveNext())
                             {
@@ -1018,9 +1024,9 @@ namespace ObmeLia.ILSupport
                                 if (gpGenericParamConstraints.Count != 0)
                                 {
                                     var comparer = GetSigComparer();
-                                    ILazyList<GenericParamConstraint> lez = (ILazyList<GenericParamConstraint>)item.GenericParamConstraints;
-                                    Lock l = lez.GetLock();
-                                    l.EnterWriteLock();
+                                    IList<GenericParamConstraint> lez = item.GenericParamConstraints;
+                                    object l = lez;
+                                    Monitor.Enter(l);
                                     try
                                     {
                                         foreach (var gpc in gpGenericParamConstraints)
@@ -1031,18 +1037,18 @@ namespace ObmeLia.ILSupport
                                             // Constraints are added only if no equal constraint is
                                             // already on the entry, so merging the same
                                             // declaration twice leaves no duplicates.
-                                            if (lez.Count_NoLock != 0)
+                                            if (lez.Count != 0)
                                             {
-                                                using var currents = lez.GetEnumerator_NoLock();
+                                                using var currents = lez.GetEnumerator();
                                                 while (currents.MoveNext())
-                                                    if (comparer.Equals(currents.Current, gpc))
+                                                    if (comparer.Equals(currents.Current.Constraint, gpc.Constraint))
                                                         goto EndLinqConstraint;
                                             }
-                                            lez.Add_NoLock(UpdateRowId(new GenericParamConstraintUser(gpc.Constraint))!);
+                                            lez.Add(UpdateRowId(new GenericParamConstraintUser(gpc.Constraint))!);
                                         EndLinqConstraint: { }
                                         }
                                     }
-                                    finally { l.ExitWriteLock(); }
+                                    finally { Monitor.Exit(l); }
                                 }
                             }
                         }
@@ -1061,13 +1067,13 @@ namespace ObmeLia.ILSupport
                         var array = builder.arr!;
                         do
                         {
-                            dst.Add_NoLock(UpdateRowId(ObmeLia.Memory.Unsafe.GetRef(array, i))!);
+                            dst.Add(UpdateRowId(ObmeLia.Memory.Unsafe.GetRef(array, i))!);
                         } while (++i != length);
                     }
                     else if (length != 0)
-                        dst.Add_NoLock(UpdateRowId(builder.elem)!);
+                        dst.Add(UpdateRowId(builder.elem)!);
                 }
-                finally { lok.ExitWriteLock(); }
+                finally { Monitor.Exit(lok); }
             }
             finally { builder.Dispose(); }
 
@@ -1205,6 +1211,10 @@ namespace ObmeLia.ILSupport
                     if (pend_list_type.GetAndRemove(pend_entry, out var item))
                         typeDef = item.Value!;
 
+                    // The lists below set the declaring type again and refuse a type that already
+                    // has one.
+                    typeDef.DeclaringType2 = null;
+
                     if (declaringType is not null)
                     {
                         // If the enclosing type is itself still pending, the nested type is linked
@@ -1223,6 +1233,7 @@ namespace ObmeLia.ILSupport
                     // is read.
                     if (pend_list_type.GetOrAdd(pend_entry, out var item))
                         typeDef = item.Value!;
+                    pendingTypeResult = item ?? pend_entry;
 
                     if (declaringType is not null)
                     {
@@ -1393,8 +1404,8 @@ namespace ObmeLia.ILSupport
                 if (constant.Value is null)
                 {
                     TypeSig? typeSig = constantType;
-                    while (typeSig is ModifierOrPinnedSig mosp)
-                        typeSig = mosp.Next;
+                    while (typeSig is ModifierSig or PinnedSig)
+                        typeSig = typeSig.Next;
                     constant.Type = typeSig is not null ? typeSig.ElementType : default;
                 }
             }
@@ -1410,8 +1421,8 @@ namespace ObmeLia.ILSupport
                 if (constant.Value is null)
                 {
                     TypeSig? typeSig = constantType;
-                    while (typeSig is ModifierOrPinnedSig mosp)
-                        typeSig = mosp.Next;
+                    while (typeSig is ModifierSig or PinnedSig)
+                        typeSig = typeSig.Next;
                     constant.Type = typeSig is not null ? typeSig.ElementType : default;
                 }
             }
@@ -1427,8 +1438,8 @@ namespace ObmeLia.ILSupport
                 if (constant.Value is null)
                 {
                     TypeSig? typeSig = constantType;
-                    while (typeSig is ModifierOrPinnedSig mosp)
-                        typeSig = mosp.Next;
+                    while (typeSig is ModifierSig or PinnedSig)
+                        typeSig = typeSig.Next;
                     constant.Type = typeSig is not null ? typeSig.ElementType : default;
                 }
             }
@@ -1623,7 +1634,7 @@ namespace ObmeLia.ILSupport
             while (scope is TypeRef typeRef)
                 scope = typeRef.ResolutionScope;
 
-            return !IsCurrentScope(scope) ? type : GetOrCreateType(type, typePos, out _, out _);
+            return !IsCurrentScope((IScope)scope) ? type : GetOrCreateType(type, typePos, out _, out _);
         }
 
         /// <summary>
@@ -1883,7 +1894,7 @@ namespace ObmeLia.ILSupport
             get => merger.asmRefCache;
         }
 
-        internal readonly ConcurrentListBuilder<RvaData> rvaDatas
+        internal readonly ObmeLia.ConcurrentListBuilder<RvaData> rvaDatas
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             get => merger.rvaDatas;
@@ -1935,7 +1946,7 @@ namespace ObmeLia.ILSupport
 
         /// <inheritdoc cref="ObmeLia.ILSupport.IlReader(ObmeLia.ILSupport.IlMerger)"/>
         /// <param name="source">The source module.</param>
-        public IlReader(ModuleDef source) : this(default, new(source ?? throw global::Error.ArgumentNullException(ThrowArg.source))) { }
+        public IlReader(ModuleDef source) : this(default(IlTokenReader), new IlMerger(source ?? throw global::Error.ArgumentNullException(ThrowArg.source))) { }
 
         /// <inheritdoc cref="ObmeLia.ILSupport.IlReader(ObmeLia.ILSupport.IlMerger)"/>
         /// <inheritdoc cref="IlTokenReader(string?)" path="/param[@name='fileName']"/>
@@ -1946,7 +1957,7 @@ namespace ObmeLia.ILSupport
         /// <param name="source">The source module.</param>
         /// <inheritdoc cref="IlTokenReader(string?)" path="/param[@name='fileName']"/>
         public IlReader(ModuleDef source, string? fileName)
-            : this(new(fileName), new(source)) { }
+            : this(new IlTokenReader(fileName), new IlMerger(source)) { }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private T? UpdateRowId<T>(T? tableRow) where T : IMDTokenProvider
@@ -2115,16 +2126,16 @@ namespace ObmeLia.ILSupport
                     var constraints = gpUser.GenericParamConstraints;
                     if (constraints is not null)
                     {
-                        if (constraints is ILazyList<GenericParamConstraint> lz)
+                        if (constraints is LazyList<GenericParamConstraint> lz)
                         {
-                            Lock lok = lz.GetLock();
-                            lok.EnterWriteLock();
+                            object lok = lz;
+                            Monitor.Enter(lok);
                             try
                             {
                                 foreach (var gpc in newConstraints)
-                                    lz.Add_NoLock(gpc);
+                                    lz.Add(gpc);
                             }
-                            finally { lok.ExitWriteLock(); }
+                            finally { Monitor.Exit(lok); }
                         }
                         else
                         {

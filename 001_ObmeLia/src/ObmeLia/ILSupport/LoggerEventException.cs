@@ -53,6 +53,15 @@ public readonly struct LoggerEventArgs(RiCode riCode, LoggerEvent? evt, string? 
     public LoggerEventArgs(RiCode riCode, LoggerEvent? evt, string? message, FilePos filePos) : this(riCode, evt, message) => FilePos = filePos;
 }
 
+/// <summary>
+/// Which part reported a logged event: the tool itself, or dnlib's module writer through ILogger.
+/// </summary>
+public enum RiCode : byte
+{
+    ILSupport,
+    DnLib,
+}
+
 public partial class LoggerEventException : IlSupportException
 {
     /// <summary>
@@ -153,4 +162,15 @@ public partial class LoggerEventException : IlSupportException
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private void ResetMessage() => Interlocked.Exchange(ref message, null!);
+
+    /// <summary>
+    /// "file(line,col): error: text". The file part is left out without a file name; the text is
+    /// the ApplicationException's message when there is one, else the message given.
+    /// </summary>
+    [SkipLocalsInit]
+    private string GetMessage()
+    {
+        var text = (evt ?? LoggerEvent.Error).ToString().ToLowerInvariant() + ": " + (appEx is null ? base.Message : appEx.Message);
+        return Unsafe.IsNullOrEmpty(fileName) ? text : new FilePos(fileName, filePosition) + ": " + text;
+    }
 }

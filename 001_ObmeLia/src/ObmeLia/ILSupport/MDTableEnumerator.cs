@@ -181,6 +181,12 @@ namespace ObmeLia.ILSupport
         object IEnumerator.Current => Current;
     }
 
+    /// <summary>Resolves a metadata token to its row, or null when it does not resolve.</summary>
+    delegate IMDTokenProvider Resolution(uint token);
+
+    /// <summary>Resolves a metadata token to its row within a generic context, or null when it does not resolve.</summary>
+    delegate IMDTokenProvider GenericResolution(uint token, GenericParamContext gpContext);
+
     /// <summary>
     /// Rows are resolved through a delegate. The generic delegate is used when one is set, and the
     /// plain resolution delegate otherwise.

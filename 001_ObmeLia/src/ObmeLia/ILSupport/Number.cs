@@ -621,6 +621,153 @@ namespace ObmeLia.ILSupport
             return IsZero(value, n) ? ParsingErrorCode.None : ParsingErrorCode.IntBase;
         }
 
+        /// <summary>Parses <see cref="double"/> from the text <see cref="IlTokenReader.ReadFloat(out FormatFlags)"/> read; NaN and Infinity come from <paramref name="format"/>.</summary>
+        public static ParsingErrorCode TryParse(string value, FormatFlags format, out double result)
+        {
+            if ((format & (FormatFlags.NaN | FormatFlags.Infinity)) == 0)
+                return TryParse(value, out result, false);
+            result = (format & FormatFlags.NaN) != 0 ? double.NaN : (format & FormatFlags.Negative) != 0 ? double.NegativeInfinity : double.PositiveInfinity;
+            return ParsingErrorCode.None;
+        }
+
+        /// <summary>Parses <see cref="float"/> from the text <see cref="IlTokenReader.ReadFloat(out FormatFlags)"/> read; NaN and Infinity come from <paramref name="format"/>.</summary>
+        public static ParsingErrorCode TryParse(string value, FormatFlags format, out float result)
+        {
+            double d;
+            var code = (format & (FormatFlags.NaN | FormatFlags.Infinity)) == 0 ? TryParse(value, out d, true) : TryParse(value, format, out d);
+            result = (float)d;
+            return code;
+        }
+
+        /// <summary>
+        /// Parses a decimal real number in invariant format; with <paramref name="isSingle"/> it is
+        /// rounded to <see cref="float"/>. A finite number too large for the type is Overflow.
+        /// </summary>
+        [SkipLocalsInit]
+        private static ParsingErrorCode TryParse(string value, out double result, bool isSingle)
+        {
+            if (value == null || value.Length == 0)
+            {
+                result = 0;
+                return ParsingErrorCode.NullOrEmpty;
+            }
+
+            const System.Globalization.NumberStyles styles = System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowExponent;
+            var culture = System.Globalization.CultureInfo.InvariantCulture;
+            bool parsed;
+            if (isSingle)
+            {
+                parsed = float.TryParse(value, styles, culture, out float f);
+                result = f;
+            }
+            else parsed = double.TryParse(value, styles, culture, out result);
+
+            if (!parsed)
+            {
+                result = 0;
+                return ParsingErrorCode.Format;
+            }
+
+            return double.IsInfinity(result) ? ParsingErrorCode.Overflow : ParsingErrorCode.None;
+        }
+
+        /// <summary>Tells whether the first <paramref name="length"/> chars of <paramref name="value"/> are all '0'.</summary>
+        private static bool IsZero(string value, uint length)
+        {
+            for (int i = 0; i < (int)length; i++)
+            {
+                if (value[i] != '0')
+                    return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Parses an optional '-' and the digits of <paramref name="radix"/> into the two's
+        /// complement of <paramref name="bits"/> width. A signed decimal must lie in the signed
+        /// range; other non-negative values may use every bit (0xFFFFFFFF is -1 as an
+        /// <see cref="int"/>). A negative value needs <paramref name="signed"/> or
+        /// <paramref name="allowNeg"/> and must fit the signed range.
+        /// </summary>
+        [SkipLocalsInit]
+        private static ParsingErrorCode TryParseInteger(string value, uint radix, int bits, bool signed, bool allowNeg, out ulong result)
+        {
+            result = 0;
+            int i = 0, n = value.Length;
+            bool negative = n != 0 && value[0] == '-';
+            if (negative)
+            {
+                if (!signed && !allowNeg)
+                    return ParsingErrorCode.IntNeg;
+                i = 1;
+            }
+
+            if (i == n)
+                return n == 0 ? ParsingErrorCode.NullOrEmpty : ParsingErrorCode.Format;
+
+            ulong magnitude = 0;
+            for (; i < n; i++)
+            {
+                uint digit = CharFuncs.DigitValue(value[i]);
+                if (digit >= radix)
+                    return ParsingErrorCode.Format;
+                if (magnitude > (ulong.MaxValue - digit) / radix)
+                    return ParsingErrorCode.Overflow;
+                magnitude = magnitude * radix + digit;
+            }
+
+            ulong max = ulong.MaxValue >> (64 - bits), signedMax = max >> 1;
+            if (negative)
+            {
+                if (magnitude > signedMax + 1)
+                    return ParsingErrorCode.Overflow;
+                result = unchecked(0UL - magnitude) & max;
+            }
+            else
+            {
+                if (magnitude > (signed && radix == 10 ? signedMax : max))
+                    return ParsingErrorCode.Overflow;
+                result = magnitude;
+            }
+
+            return ParsingErrorCode.None;
+        }
+
+        private static ParsingErrorCode TryParseDec(string value, out uint result, bool allowNeg) => TryParse32(value, 10, out result, false, allowNeg);
+        private static ParsingErrorCode TryParseHex(string value, out uint result, bool allowNeg) => TryParse32(value, 16, out result, false, allowNeg);
+        private static ParsingErrorCode TryParseBin(string value, out uint result, bool allowNeg) => TryParse32(value, 2, out result, false, allowNeg);
+        private static ParsingErrorCode TryParseDec(string value, out int result) => TryParse32(value, 10, out result);
+        private static ParsingErrorCode TryParseHex(string value, out int result) => TryParse32(value, 16, out result);
+        private static ParsingErrorCode TryParseBin(string value, out int result) => TryParse32(value, 2, out result);
+        private static ParsingErrorCode TryParseDec(string value, out ulong result, bool allowNeg) => TryParseInteger(value, 10, 64, false, allowNeg, out result);
+        private static ParsingErrorCode TryParseHex(string value, out ulong result, bool allowNeg) => TryParseInteger(value, 16, 64, false, allowNeg, out result);
+        private static ParsingErrorCode TryParseBin(string value, out ulong result, bool allowNeg) => TryParseInteger(value, 2, 64, false, allowNeg, out result);
+        private static ParsingErrorCode TryParseDec(string value, out long result) => TryParse64(value, 10, out result);
+        private static ParsingErrorCode TryParseHex(string value, out long result) => TryParse64(value, 16, out result);
+        private static ParsingErrorCode TryParseBin(string value, out long result) => TryParse64(value, 2, out result);
+
+        private static ParsingErrorCode TryParse32(string value, uint radix, out uint result, bool signed, bool allowNeg)
+        {
+            var code = TryParseInteger(value, radix, 32, signed, allowNeg, out ulong r);
+            result = (uint)r;
+            return code;
+        }
+
+        private static ParsingErrorCode TryParse32(string value, uint radix, out int result)
+        {
+            var code = TryParse32(value, radix, out uint r, true, true);
+            result = (int)r;
+            return code;
+        }
+
+        private static ParsingErrorCode TryParse64(string value, uint radix, out long result)
+        {
+            var code = TryParseInteger(value, radix, 64, true, true, out ulong r);
+            result = (long)r;
+            return code;
+        }
+
         #region One-Time Objects
         /// <summary>
         /// These are boxed once so that callers can share the same object instead of boxing again

@@ -11,6 +11,8 @@ using dnlib.DotNet;
 using dnlib.DotNet.Emit;
 using dnlib.DotNet.Pdb;
 using Unsafe = ObmeLia.Memory.Unsafe;
+using SignatureEqualityComparer = ObmeLia.Comparison.Equality.Generic.SignatureEqualityComparer;
+using static ObmeLia.Comparison.Equality.Generic.EqualityX;
 
 namespace ObmeLia.ILSupport {
 	/// <summary>
@@ -1569,9 +1571,13 @@ namespace ObmeLia.ILSupport {
 			if(b is null)
 				return false;
 
-			// ICodedToken is tested first because most metadata tokens implement it. The
-			// table-only rows follow it.
+			// Resource is an ICodedToken too, so it is tested first. ICodedToken follows because
+			// most metadata tokens implement it. The table-only rows follow it.
 			switch(a) {
+				case Resource a5:
+					if(b is Resource b5)
+						return Equals(a5, b5);
+					goto default;
 				case ICodedToken a1:
 					if(b is ICodedToken b1)
 						return Equals(a1, b1);
@@ -1588,10 +1594,6 @@ namespace ObmeLia.ILSupport {
 					if(b is ImplMap b4)
 						return Equals(a4, b4);
 					goto default;
-				case Resource a5:
-					if(b is Resource b5)
-						return Equals(a5, b5);
-					goto default;
 				default:
 					return ObjectEquals(a, b);
 			}
@@ -1606,6 +1608,8 @@ namespace ObmeLia.ILSupport {
 			switch(a) {
 				case null:
 					return 0;
+				case Resource a5:
+					return GetHashCode(a5);
 				case ICodedToken a1:
 					return GetHashCode(a1);
 				case ClassLayout a2:
@@ -1614,8 +1618,6 @@ namespace ObmeLia.ILSupport {
 					return GetHashCode(a3);
 				case ImplMap a4:
 					return GetHashCode(a4);
-				case Resource a5:
-					return GetHashCode(a5);
 				default:
 					return ObjectGetHashCode(a);
 			}
@@ -2533,7 +2535,7 @@ namespace ObmeLia.ILSupport {
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static bool Equals(float a, float b) {
 			// Compared through BitsEqual, with hashing through BitsGetHashCode to match.
-			return BitsEqual(in a, in b);
+			return BitsEqual(a, b);
 		}
 
 		/// <summary>
@@ -2544,7 +2546,7 @@ namespace ObmeLia.ILSupport {
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static int GetHashCode(float a) {
 			// Must hash the same bits that Equals compares.
-			return BitsGetHashCode(in a);
+			return BitsGetHashCode(a);
 		}
 
 		/// <summary>
@@ -2555,7 +2557,7 @@ namespace ObmeLia.ILSupport {
 		/// <returns></returns>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static bool Equals(double a, double b) {
-			return BitsEqual(in a, in b);
+			return BitsEqual(a, b);
 		}
 
 		/// <summary>
@@ -2565,7 +2567,7 @@ namespace ObmeLia.ILSupport {
 		/// <returns></returns>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static int GetHashCode(double a) {
-			return BitsGetHashCode(in a);
+			return BitsGetHashCode(a);
 		}
 
 		/// <summary>
@@ -2576,7 +2578,7 @@ namespace ObmeLia.ILSupport {
 		/// <returns></returns>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static bool Equals(decimal a, decimal b) {
-			return BitsEqual(in a, in b);
+			return BitsEqual(a, b);
 		}
 
 		/// <summary>
@@ -2586,7 +2588,7 @@ namespace ObmeLia.ILSupport {
 		/// <returns></returns>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static int GetHashCode(decimal a) {
-			return BitsGetHashCode(in a);
+			return BitsGetHashCode(a);
 		}
 
 		/// <summary>

@@ -4,13 +4,37 @@ using SC = System.Converter<ObmeLia.ILSupport.PendingTypeDefKey, dnlib.DotNet.Ty
 
 namespace ObmeLia.ILSupport
 {
-    internal sealed class PendingTypeDef : PendingTypeDefKey
+    internal sealed class PendingTypeDef : PendingTypeDefKey, IPending, IPendingLog
     {
         /// <summary>
         /// Cached delegate built once in the static constructor, so callers reuse one instance
         /// instead of allocating a converter per call.
         /// </summary>
         public static readonly SC Converter;
+
+        /// <summary>
+        /// The placeholder definition; null for an entry built from a reference only to look one up.
+        /// </summary>
+        public readonly TypeDef? Value;
+        public readonly byte Kind;
+        Position position;
+
+        public string FileName { get; }
+
+        public ref Position Position
+        {
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            get => ref position;
+        }
+
+        public ITypeDefOrRef ValueOrKey
+        {
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            get => Value ?? Key;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public PendingTypeDef(ITypeDefOrRef key) : base(key) { }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public PendingTypeDef(TypeDef value) : base(value)

@@ -21,6 +21,20 @@ namespace ObmeLia.ILSupport
         private ulong l;
         private ulong c;
 
+        /// <summary>The zero-based line.</summary>
+        public readonly ulong LineOffset
+        {
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            get => l;
+        }
+
+        /// <summary>The zero-based column.</summary>
+        public readonly ulong ColumnOffset
+        {
+            [MethodImpl(MethodImplOptions.AggressiveInlining)]
+            get => c;
+        }
+
         public static Position Default
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -165,6 +179,30 @@ namespace ObmeLia.ILSupport
         }
 
         #endregion static Compare, Equals
+
+        /// <summary>
+        /// Moves to column 0 of the next line; wrapping the line past ulong.MaxValue throws.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal void IncrementLine()
+        {
+            if (unchecked(++l) == ulong.MinValue)
+                ThrowOverflowException(true);
+            c = 0;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public readonly bool LineEquals(in Position other) => l == other.l;
+
+        public readonly int CompareTo(Position other) => Compare(in this, in other);
+
+        public readonly int CompareTo(object? obj) => obj is Position other ? Compare(in this, in other) : obj is null ? 1 : throw new ArgumentException("Object must be of type Position.", nameof(obj));
+
+        public readonly bool Equals(Position other) => l == other.l && c == other.c;
+
+        public readonly override bool Equals(object? obj) => obj is Position other && Equals(other);
+
+        public readonly override int GetHashCode() => HashCode.Combine(l, c);
 
         /// <summary>
         /// Shows one-based line and column, so the stored (0,4) prints as (1,5).

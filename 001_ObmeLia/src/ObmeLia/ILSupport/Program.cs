@@ -49,7 +49,7 @@ namespace ObmeLia.ILSupport
                         if (cmdLine.TargetFrameworkName.TryGetValueOrDefault(out var v))
                             if (FrameworkName.TryGetFrameworkName(m.Assembly?.CustomAttributes, out var w) && !v.Equals(w))
                             {
-                                var f = new FrameworkLibrary(new FrameworkLibraryOptions(cmdLine.ModuleCreationOptions));
+                                var f = new FrameworkLibrary(new FrameworkLibraryOptions(cmdLine.ModuleCreationOptions) { FrameworkName = v });
                                 foreach (var u in mergeRefs)
                                 {
                                     // Each merged module and its assembly are added as lookup
@@ -75,7 +75,7 @@ namespace ObmeLia.ILSupport
                     }
                     finally
                     {
-                        mergeRefs.Dispose();
+                        mergeRefs?.Dispose();
                     }
                 }
             }
@@ -224,7 +224,7 @@ namespace ObmeLia.ILSupport
             // the input folder last.
             _ = options.AddPostSearchPath(inputDir);
             var outputDir = Path.Combine(inputDir, targetFrameworkMoniker);
-            _ = FileX.CreateDirectory(outputDir);
+            FileX.CreateDirectory(outputDir);
             // Only files at the top level are processed; the output subfolder is not itself
             // scanned.
             foreach (var entry in Directory.GetFiles(inputDir))
@@ -244,8 +244,8 @@ namespace ObmeLia.ILSupport
                 Version? candidateVersion = null;
                 foreach (var arg in paths)
                 {
-                    if (Version.TryParse(FileX.GetDirectoryName(arg), out var entryVersion))
-                        if (candidateVersion is null || (entryVersion.CompareTo(maxExclusive) < 0 && entryVersion.CompareTo(candidateVersion) >= 0))
+                    if (Version.TryParse(FileX.GetFileName(arg), out var entryVersion))
+                        if (entryVersion.CompareTo(maxExclusive) < 0 && (candidateVersion is null || entryVersion.CompareTo(candidateVersion) >= 0))
                         {
                             path = FileX.GetFullPath(arg);
                             candidateVersion = entryVersion;

@@ -11,6 +11,20 @@ IRsIlConcurrentSet<T>,
 IRsIlConcurrentSetBase
 {
     /// <summary>
+    /// Assigned once by the constructors and never replaced, so every user waits on the same lock.
+    /// </summary>
+    private readonly ReaderWriterLockSlim l;
+
+    public abstract int Count { get; }
+
+    /// <summary>
+    /// Returns the inner set unguarded; callers must hold the lock from GetLock while they use it.
+    /// </summary>
+    public abstract HashSet<T> GetSet();
+
+    protected abstract IEnumerator<T> GetEnumeratorImpl();
+
+    /// <summary>
     /// Every set instance owns one lock, created here with the default recursion policy.
     /// </summary>
     public

@@ -11,6 +11,11 @@ namespace ObmeLia.ILSupport;
 
 public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICollection, ISet<T>
 {
+    /// <summary>
+    /// Assigned only by the constructors; every access goes through the lock from GetLock.
+    /// </summary>
+    private readonly HashSet<T> set;
+
     #region Constructors
 
     public RsIlConcurrentSet() => set = new HashSet<T>();
@@ -148,6 +153,10 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
 
     public partial struct Enumerator : IEnumerator<T>
     {
+        private readonly CriticalFinalizerReaderLock r;
+        private HashSet<T>.Enumerator e;
+        private bool disposed;
+
         #region Constructors
 
         /// <summary>
@@ -177,6 +186,7 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
                 // All failures from the cleanup steps are gathered. A single failure is rethrown
                 // as-is; several are wrapped in an AggregateException.
                 ListBuilder<Exception> errors = new(e);
+                CriticalFinalizerReaderLock? readerLock = null;
                 try
                 {
                     try
@@ -204,7 +214,7 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
                         {
                             try
                             {
-                                @lock = r;
+                                readerLock = r;
                             }
                             catch (Exception e3)
                             {
@@ -224,7 +234,7 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
                                 {
                                     try
                                     {
-                                        if (@lock is not null) GC.SuppressFinalize(@lock);
+                                        if (readerLock is not null) GC.SuppressFinalize(readerLock);
                                     }
                                     catch (Exception e5)
                                     {
@@ -266,6 +276,15 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
         {
             Verify();
             return e.MoveNext();
+        }
+
+        /// <summary>
+        /// Restarts the inner enumerator in place; the read lock stays held.
+        /// </summary>
+        public void Reset()
+        {
+            Verify();
+            Internal2.Reset<HashSet<T>.Enumerator, T>(ref e);
         }
 
         #endregion

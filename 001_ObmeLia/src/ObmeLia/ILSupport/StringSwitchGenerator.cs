@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using ObmeLia.Collections.Hashing;
 using ObmeLia.Comparison;
 
 #pragma warning disable 436
@@ -876,6 +877,40 @@ namespace ObmeLia.ILSupport
 			private Slot[] slots;
 			private int count;
 			private int freeList;
+		}
+
+		private partial struct DuplHashCodeCounter
+		{
+			/// <summary>
+			/// Counts one more value with hashCode and returns how many values now share it.
+			/// Slots are chained per bucket by 1-based indexes; 0 ends a chain.
+			/// </summary>
+			[SkipLocalsInit]
+			internal uint AddOrIncrement(uint hashCode)
+			{
+				int[] buckets = this.buckets;
+				Slot[] slots = this.slots;
+				ref int bucket = ref buckets[(int)(hashCode % (uint)buckets.Length)];
+
+				for (int i = bucket; i != 0; i = slots[i - 1].next)
+				{
+					if (slots[i - 1].hashCode == hashCode)
+						return ++slots[i - 1].count;
+				}
+
+				// Each value adds at most one slot per pass, so the slots sized to the value count
+				// never run out.
+				slots[this.count] = new Slot { hashCode = hashCode, count = 1, next = bucket };
+				bucket = ++this.count;
+				return 1;
+			}
+
+			private struct Slot
+			{
+				internal uint hashCode;
+				internal uint count;
+				internal int next;
+			}
 		}
 	}
 }

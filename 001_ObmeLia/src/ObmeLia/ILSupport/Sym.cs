@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.CompilerServices;
 using DK.Diagnostics;
 
@@ -23,6 +24,28 @@ internal static partial class Sym
 	/// </summary>
 	public const uint ToAsciiLower32 = (uint)ToAsciiLower << 16 | ToAsciiLower;
 	public const ulong ToAsciiLower64 = (ulong)ToAsciiLower32 << 32 | ToAsciiLower32;
+
+	/// <summary>
+	/// One bit per ASCII code: the starting (s) and continuing (c) characters of words (W), which
+	/// are ilasm identifiers, and of op-code or label mnemonics (O), which also continue with '.',
+	/// as in "ldc.i4.0".
+	/// </summary>
+	private static readonly UInt128 sW = Bits("ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz_$@?`"),
+		cW = sW | Bits("0123456789"),
+		sO = sW,
+		cO = cW | Bits(".");
+
+	private static UInt128 Bits(string chars)
+	{
+		UInt128 bits = UInt128.Zero;
+		foreach (char c in chars)
+			bits |= UInt128.One << c;
+		return bits;
+	}
+
+	/// <summary>Reads the bit of table at index, which must be below 128.</summary>
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	private static bool ReadBool(in UInt128 table, int index) => ((table >> index) & UInt128.One) != UInt128.Zero;
 
 																														#region P0001 (Word Characters)
 

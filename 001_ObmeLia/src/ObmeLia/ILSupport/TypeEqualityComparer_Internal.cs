@@ -1,6 +1,8 @@
 using System;
 using System.Runtime.CompilerServices;
 using dnlib.DotNet;
+using ObmeLia.Comparison.Equality.Generic;
+using ObmeLia.ILSupport.Extensions;
 
 namespace ObmeLia.ILSupport {
     /// <summary>
@@ -21,7 +23,7 @@ namespace ObmeLia.ILSupport {
             if (aData?.Length == 0) aData = null;
             var a2 = b is null ? null : b.Data;
             if (a2?.Length == 0) a2 = null;
-            return Extensions.Equals(aData, a2);
+            return Extensions.X.BlobEquals(aData, a2);
         }
 
         /// <summary>
@@ -40,7 +42,7 @@ namespace ObmeLia.ILSupport {
             if (a2?.Length == 0) a2 = null;
             // A null or empty name sorts before any non-empty name. Two null or empty names
             // compare as 0.
-            return aData is null ? a2 is null ? 0 : -1 : a2 is null ? 1 : Extensions.Compare(aData, a2);
+            return aData is null ? a2 is null ? 0 : -1 : a2 is null ? 1 : Extensions.X.BlobCompare(aData, a2);
         }
 
         /// <summary>
@@ -93,6 +95,14 @@ namespace ObmeLia.ILSupport {
     /// Compares <see cref="ModuleDef"/> <see cref="ModuleRef"/> and <see cref="IModule"/>s
     /// </summary>
     internal static class ModuleEqualityComparer {
+        /// <summary>
+        /// Compares every field: the module name and each part of the assembly identity (name,
+        /// version, public key token, culture and content type), with no core library shortcut.
+        /// </summary>
+        public static readonly IEqualityComparer<ModuleDef> CompareAll = new FunctorEqualityComparer<ModuleDef>(
+            (a, b) => ModuleEqualityComparerX.Equals(a, b, AssemblyNameComparerFlags.All, true),
+            a => ModuleEqualityComparerX.GetHashCode(a, AssemblyNameComparerFlags.All));
+
         /// <summary>
         /// Compares two <see cref="ModuleDef"/>s
         /// </summary>

@@ -12,30 +12,30 @@ internal static partial class UTF8StringPool
 	/// <summary>
 	/// Interned strings keyed by their .NET text; V builds the value on a miss, and E encodes it.
 	/// </summary>
-	private static readonly ConcurrentDictionary<string, UTF8String> P;
-	private static readonly Func<string, UTF8String> V;
-	private static readonly UTF8Encoding E;
+	private static readonly ConcurrentDictionary<string, UTF8String> P = new();
+	private static readonly Func<string, UTF8String> V = GetBytes;
+	private static readonly UTF8Encoding E = new(false, false);
 
 	/// <summary>
 	/// Shared instances for names compared or emitted often, so callers need not build them each
 	/// time.
 	/// </summary>
-	internal static readonly UTF8String _ctor				= UTF8String.Create(Xilz.ctor);
-	internal static readonly UTF8String _cctor				= UTF8String.Create(Xilz.cctor);
-	internal static readonly UTF8String Type				= UTF8String.Create(nameof(Type));
-	internal static readonly UTF8String TypedReference		= UTF8String.Create(nameof(TypedReference));
-	internal static readonly UTF8String Exception			= UTF8String.Create(nameof(Exception));
-	internal static readonly UTF8String Attribute			= UTF8String.Create(nameof(Attribute));
-	internal static readonly UTF8String Delegate			= UTF8String.Create(nameof(Delegate));
-	internal static readonly UTF8String CompilerGeneratedAttribute = UTF8String.Create(Xilz.CompilerGeneratedAttribute);
-	internal static readonly UTF8String System_Runtime_InteropServices = UTF8String.Create(Xilz._System_Runtime_InteropServices);
-	internal static readonly UTF8String UnmanagedType		= UTF8String.Create(nameof(UnmanagedType));
-	internal static readonly UTF8String System_Runtime_CompilerServices = UTF8String.Create(Xilz._System_Runtime_CompilerServices);
-	internal static readonly UTF8String IsUnmanagedAttribute = UTF8String.Create(Xilz.IsUnmanagedAttribute);
-	internal static readonly UTF8String System_Reflection	= UTF8String.Create(Xilz._System_Reflection);
-	internal static readonly UTF8String AssemblyCompanyAttribute = UTF8String.Create(Xilz.AssemblyCompanyAttribute);
-	internal static readonly UTF8String System_Private_CoreLib = UTF8String.Create(Xilz._System_Private_CoreLib);
-	internal static readonly UTF8String netstandard			= UTF8String.Create(Xilz.netstandard);
+	internal static readonly UTF8String _ctor				= new UTF8String(Xilz.ctor);
+	internal static readonly UTF8String _cctor				= new UTF8String(Xilz.cctor);
+	internal static readonly UTF8String Type				= new UTF8String(nameof(Type));
+	internal static readonly UTF8String TypedReference		= new UTF8String(nameof(TypedReference));
+	internal static readonly UTF8String Exception			= new UTF8String(nameof(Exception));
+	internal static readonly UTF8String Attribute			= new UTF8String(nameof(Attribute));
+	internal static readonly UTF8String Delegate			= new UTF8String(nameof(Delegate));
+	internal static readonly UTF8String CompilerGeneratedAttribute = new UTF8String(Xilz.CompilerGeneratedAttribute);
+	internal static readonly UTF8String System_Runtime_InteropServices = new UTF8String(Xilz._System_Runtime_InteropServices);
+	internal static readonly UTF8String UnmanagedType		= new UTF8String(nameof(UnmanagedType));
+	internal static readonly UTF8String System_Runtime_CompilerServices = new UTF8String(Xilz._System_Runtime_CompilerServices);
+	internal static readonly UTF8String IsUnmanagedAttribute = new UTF8String(Xilz.IsUnmanagedAttribute);
+	internal static readonly UTF8String System_Reflection	= new UTF8String(Xilz._System_Reflection);
+	internal static readonly UTF8String AssemblyCompanyAttribute = new UTF8String(Xilz.AssemblyCompanyAttribute);
+	internal static readonly UTF8String System_Private_CoreLib = new UTF8String(Xilz._System_Private_CoreLib);
+	internal static readonly UTF8String netstandard			= new UTF8String(Xilz.netstandard);
 
 	/// <summary>
 	/// Keys an entry by the UTF-8 string's own text, so lookups by that text return this instance.
@@ -45,6 +45,8 @@ internal static partial class UTF8StringPool
 	/// <summary>
 	/// Encodes s once, gives the new value to the caller and keys the entry by s.
 	/// </summary>
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	private static UTF8String GetBytes(string s) => new UTF8String(E.GetBytes(s));
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	private static KeyValuePair<string, UTF8String> CreateEntry(string s, out UTF8String result) => new KeyValuePair<string, UTF8String>(s, result = GetBytes(s));
 

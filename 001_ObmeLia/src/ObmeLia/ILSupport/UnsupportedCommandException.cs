@@ -8,5 +8,10 @@ namespace ObmeLia.ILSupport {
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public UnsupportedCommandException(string commandName) : base(GetMessage(commandName), commandName) {
 		}
+
+		/// <summary>
+		/// For example "Command not supported. (Command name: 'x')".
+		/// </summary>
+		static string GetMessage(string commandName) => string.Format("Command not supported. (Command name: '{0}')", commandName);
 	}
 }

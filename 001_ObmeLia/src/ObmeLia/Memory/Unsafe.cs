@@ -39,6 +39,12 @@ namespace ObmeLia.Memory {
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static bool TryGetValueOrDefault<T>(in T? value, out T valueOrDefault) where T : struct {
+			valueOrDefault = value.GetValueOrDefault();
+			return value.HasValue;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		[CLSCompliant(false)]
 		public unsafe static void* AddByteOffset(void* source, uint byteOffset) {
 			return (byte*)source + (int)byteOffset;
@@ -204,6 +210,39 @@ namespace ObmeLia.Memory {
 			}
 		}
 
+		/// <summary>
+		/// Copies with memmove semantics, so overlapping ranges are handled; only for memory that
+		/// holds no GC references.
+		/// </summary>
+		internal static unsafe void Memmove(ref byte destination, ref byte source, nuint byteCount) {
+			fixed (byte* dst = &destination, src = &source) {
+				Buffer.MemoryCopy(src, dst, byteCount, byteCount);
+			}
+		}
+
+		/// <summary>
+		/// Moves whole references one slot at a time, so every store goes through the GC write
+		/// barrier. The range must hold only references, as an array of a reference type does. The
+		/// direction follows the overlap, as in memmove.
+		/// </summary>
+		private static void __BulkMoveWithWriteBarrier(ref byte destination, ref byte source, nuint byteCount) {
+			nuint count = byteCount / (nuint)IntPtr.Size;
+			ref object? dst = ref SysUnsafe.As<byte, object?>(ref destination);
+			ref object? src = ref SysUnsafe.As<byte, object?>(ref source);
+			if (SysUnsafe.IsAddressLessThan(ref destination, ref source)) {
+				for (nuint i = 0; i != count; i++)
+					SysUnsafe.Add(ref dst, i) = SysUnsafe.Add(ref src, i);
+			}
+			else {
+				while (count-- != 0)
+					SysUnsafe.Add(ref dst, count) = SysUnsafe.Add(ref src, count);
+			}
+		}
+
+		private static void _BulkMoveWithWriteBarrier(ref byte destination, ref byte source, nuint byteCount) {
+			__BulkMoveWithWriteBarrier(ref destination, ref source, byteCount);
+		}
+
 		private const uint BulkMoveWithWriteBarrierChunk = 0x4000;
 		internal static void BulkMoveWithWriteBarrier(ref byte destination, ref byte source, nuint byteCount) {
 			// Counts up to 0x4000 bytes (16384) take the direct path. Larger counts go through the
@@ -249,6 +288,29 @@ namespace ObmeLia.Memory {
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		private unsafe static void _MemoryCopy(void* src, void* dst, long byteCount) {
 			Buffer.MemoryCopy(src, dst, byteCount, byteCount);
+		}
+
+		/// <summary>
+		/// The unsigned overload takes uint, nuint and ulong counts; the signed one takes int, nint
+		/// and long, where a negative count makes Buffer.MemoryCopy throw.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private unsafe static void _MemoryCopy(ref byte src, ref byte dst, ulong byteCount) {
+			fixed (byte* s = &src, d = &dst) {
+				Buffer.MemoryCopy(s, d, byteCount, byteCount);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private unsafe static void _MemoryCopy(ref byte src, ref byte dst, long byteCount) {
+			fixed (byte* s = &src, d = &dst) {
+				Buffer.MemoryCopy(s, d, byteCount, byteCount);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static void _MemoryCopyLessThan16Bytes(ref byte src, ref byte dst, byte byteCount) {
+			SysUnsafe.CopyBlockUnaligned(ref dst, ref src, byteCount);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -363,7 +425,7 @@ namespace ObmeLia.Memory {
 			// Boxing default(T) gives null for reference types and for Nullable<T>. Both cases
 			// therefore report true without reading a method table.
 			object obj = default(T);
-			return obj is null || MethodTable.GetMethodTable(obj)->IsReferenceOrContainsReferences;
+			return obj is null || RuntimeHelpers.IsReferenceOrContainsReferences<T>();
 		}
 
 		/// <summary>
@@ -389,7 +451,7 @@ namespace ObmeLia.Memory {
 				// Creates an instance without running a constructor just to reach its method
 				// table.
 				object obj = RuntimeHelpers.GetUninitializedObject(type);
-				retVal = obj is null || MethodTable.GetMethodTable(obj)->IsReferenceOrContainsReferences;
+				retVal = obj is null || (bool)typeof(RuntimeHelpers).GetMethod(nameof(RuntimeHelpers.IsReferenceOrContainsReferences))!.MakeGenericMethod(type).Invoke(null, null)!;
 			}
 			catch {
 				retVal = false;
@@ -1933,6 +1995,11 @@ namespace ObmeLia.Memory {
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public unsafe static void CharCopy(char* dst, char* src, uint charCount) {
+			Buffer.MemoryCopy(src, dst, (ulong)charCount << 1, (ulong)charCount << 1);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public unsafe static void CharCopy(void* dst, string src, ulong charCount) {
 			fixed (char* pSrc = &src.GetFirstCharReference()) {
 				Buffer.MemoryCopy(pSrc, dst, charCount << 1, charCount << 1);
@@ -1943,12 +2010,12 @@ namespace ObmeLia.Memory {
 		public static ref byte GetArrayDataReference(this Array array) {
 			// Reinterprets the array as PinnedArray to reach its first data byte. No bounds or
 			// null check is made.
-			return ref ((PinnedArray)array).Data;
+			return ref SysUnsafe.As<PinnedArray>(array).Data;
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static string FastAllocateString(int length) {
-			return string.FastAllocateString(length);
+			return new string('\0', length);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -1987,7 +2054,49 @@ namespace ObmeLia.Memory {
 		public static ref char GetFirstCharReference([NotNull] this string value) {
 			// Reinterprets the string as PinnedString to reach its first char. An empty string
 			// still yields a reference, which must not be read as content.
-			return ref ((PinnedString)value).FirstChar;
+			return ref SysUnsafe.As<PinnedString>(value).FirstChar;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static ref char GetLastCharReference([NotNull] this string value) {
+			// No check is made; an empty string yields the reference just before its first char.
+			return ref SysUnsafe.Add(ref value.GetFirstCharReference(), value.Length - 1);
+		}
+
+		/// <summary>Reads the char at index without a bounds check.</summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static char Get([NotNull] this string value, int index) {
+			return SysUnsafe.Add(ref value.GetFirstCharReference(), index);
+		}
+
+		/// <summary>Reads the first two chars as one value, the first char in the low bits on little-endian hosts.</summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static uint Get2Chars([NotNull] this string value) {
+			return SysUnsafe.ReadUnaligned<uint>(ref SysUnsafe.As<char, byte>(ref value.GetFirstCharReference()));
+		}
+
+		/// <summary>Reads the first four chars as one value, the first char in the low bits on little-endian hosts.</summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static ulong Get4Chars([NotNull] this string value) {
+			return SysUnsafe.ReadUnaligned<ulong>(ref SysUnsafe.As<char, byte>(ref value.GetFirstCharReference()));
+		}
+
+		/// <summary>Returns a reference to the element at index without a bounds check.</summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static ref T GetRef<T>([NotNull] this T[] array, int index) {
+			return ref SysUnsafe.Add(ref MemoryMarshal.GetArrayDataReference(array), index);
+		}
+
+		/// <summary>Reads the element at index without a bounds check.</summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static T Get<T>([NotNull] this T[] array, int index) {
+			return GetRef(array, index);
+		}
+
+		/// <summary>Reinterprets the bytes at source as a <typeparamref name="TTo"/>, with no alignment needed.</summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static TTo ReadUnaligned<TFrom, TTo>(in TFrom source) {
+			return SysUnsafe.ReadUnaligned<TTo>(ref SysUnsafe.As<TFrom, byte>(ref SysUnsafe.AsRef(in source)));
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -2048,13 +2157,13 @@ namespace ObmeLia.Memory {
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static unsafe uint GetSize(this object o) {
-			// Reads the base instance size from the method table.
-			return MethodTable.GetMethodTable(o)->BaseSize;
+			// Reads the base instance size from the method table, the second 32-bit word.
+			return (uint)Marshal.ReadInt32(o.GetType().TypeHandle.Value, 4);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public unsafe static void* GetArrayElementTypePointer(this Array array) {
-			return MethodTable.GetMethodTable(array)->ElementType;
+			return (void*)array.GetType().GetElementType()!.TypeHandle.Value;
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -2084,7 +2193,7 @@ namespace ObmeLia.Memory {
 			}
 			// Any object[] is accepted, whatever T is. Otherwise the element type must be
 			// assignable to T.
-			return array is T[] || array is object[] || TypeOf<T>.Value.IsAssignableFrom(GetArrayElementType(array));
+			return array is T[] || array is object[] || TypeOf<T>.Value.IsAssignableFrom(array.GetType().GetElementType());
 		}
 
 
@@ -2151,7 +2260,7 @@ namespace ObmeLia.Memory {
 			}
 			// No range check is made. The caller must keep startIndex and length inside the
 			// string.
-			return value.InternalSubString(startIndex, length);
+			return value.Substring(startIndex, length);
 		}
 
 		public static string RemoveUnchecked(this string value, int startIndex) {
@@ -2163,7 +2272,7 @@ namespace ObmeLia.Memory {
 			if (value.GetLength() == startIndex) {
 				return value;
 			}
-			return InternalRemove(value, startIndex);
+			return value.Remove(startIndex);
 		}
 	}
 

@@ -79,6 +79,14 @@ namespace ObmeLia.Numerics {
         }
 
         /// <summary>
+        /// Log2 of a value whose bits below its highest set bit are all set, by a de Bruijn
+        /// multiply that leaves a distinct index in the top five bits for each of the 32 cases.
+        /// </summary>
+        private static uint Log2SoftwareFallback_DeBruijn(uint lookup) => Log2DeBruijn[(int)((lookup * 0x07C4ACDDu) >> 27)];
+
+        private static ReadOnlySpan<byte> Log2DeBruijn => [0, 9, 1, 10, 13, 21, 2, 29, 11, 14, 16, 18, 22, 25, 3, 30, 8, 12, 20, 28, 15, 17, 24, 7, 19, 27, 23, 6, 26, 5, 4, 31];
+
+        /// <summary>
         /// The shifts reach only 16 bits, so the input must be below 65536.
         /// </summary>
         private static uint Log2SoftwareFallbackU2(uint value) {
@@ -105,6 +113,13 @@ namespace ObmeLia.Numerics {
             // zeros.
             return upper == 0 ? LeadingZeroCount((uint)value) + 32u : LeadingZeroCount(upper);
         }
+
+        /// <summary>
+        /// value &amp; -value keeps only the lowest set bit, whose Log2 is the count; 0 gives 32.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        [CLSCompliantAttribute(false)]
+        public static uint TrailingZeroCount(uint value) => value == 0 ? 32u : Log2SoftwareFallback(value & (uint)-(int)value);
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [CLSCompliantAttribute(false)]

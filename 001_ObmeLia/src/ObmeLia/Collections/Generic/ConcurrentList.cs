@@ -1752,6 +1752,7 @@ public class ConcurrentList<T> : IList<T>, System.Collections.IList, IConcurrent
                 // Every exception raised while unwinding is collected here, so a failure in one
                 // cleanup step does not hide the first exception or skip the steps after it.
                 ListBuilder<Exception> exceptions = new(ex);
+                CriticalFinalizerReaderLock? readerLock = null;
                 try
                 {
                     if (b)
@@ -1780,7 +1781,7 @@ public class ConcurrentList<T> : IList<T>, System.Collections.IList, IConcurrent
                             // This takes the wrapper created before the failure, if any, so its
                             // finalizer can be suppressed below; the lock was already released
                             // above, so the finalizer has nothing left to release.
-                            ls = r;
+                            readerLock = r;
                         }
                         catch (Exception exx)
                         {
@@ -1802,8 +1803,8 @@ public class ConcurrentList<T> : IList<T>, System.Collections.IList, IConcurrent
                             {
                                 try
                                 {
-                                    if (ls is not null)
-                                        GC.SuppressFinalize(ls);
+                                    if (readerLock is not null)
+                                        GC.SuppressFinalize(readerLock);
                                 }
                                 catch (Exception exx)
                                 {
@@ -1832,6 +1833,15 @@ public class ConcurrentList<T> : IList<T>, System.Collections.IList, IConcurrent
             // only while writers are excluded.
             Verify();
             return e.MoveNext();
+        }
+
+        /// <summary>
+        /// Restarts the list's enumerator in place; the read lock stays held.
+        /// </summary>
+        public void Reset()
+        {
+            Verify();
+            Internal2.Reset<List<T>.Enumerator, T>(ref e);
         }
 
         [SkipLocalsInit]

@@ -32,6 +32,7 @@ public class ConcurrentSet<T> : IEnumerable<T>, ISet<T>, IConcurrentSet<T>
 	/// </summary>
 	public ConcurrentSet(HashSet<T> set) => (this.set, l) = ((set ?? new HashSet<T>()), new());
 	public ConcurrentSet(HashSet<T> set, LockRecursionPolicy recursionPolicy) => (this.set, l) = ((set ?? new HashSet<T>()), new(recursionPolicy));
+	public ConcurrentSet(IEqualityComparer<T>? comparer) => (this.set, l) = (new(comparer), new());
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	[return: NotNull]
@@ -185,6 +186,7 @@ public class ConcurrentSet<T> : IEnumerable<T>, ISet<T>, IConcurrentSet<T>
 			catch (Exception ex)
 			{
 				var errors = new ListBuilder<Exception>(ex);
+				CriticalFinalizerReaderLock? readerLock = null;
 				try
 				{
 					try
@@ -209,7 +211,7 @@ public class ConcurrentSet<T> : IEnumerable<T>, ISet<T>, IConcurrentSet<T>
 						{
 							try
 							{
-								l = r;
+								readerLock = r;
 							}
 							catch (Exception exx)
 							{
@@ -229,7 +231,7 @@ public class ConcurrentSet<T> : IEnumerable<T>, ISet<T>, IConcurrentSet<T>
 								{
 									try
 									{
-										if (l != null) GC.SuppressFinalize(l);
+										if (readerLock != null) GC.SuppressFinalize(readerLock);
 									}
 									catch (Exception exx)
 									{
@@ -253,6 +255,15 @@ public class ConcurrentSet<T> : IEnumerable<T>, ISet<T>, IConcurrentSet<T>
 		{
 			Verify();
 			return e.MoveNext();
+		}
+
+		/// <summary>
+		/// Restarts the set's enumerator in place; the read lock stays held.
+		/// </summary>
+		public void Reset()
+		{
+			Verify();
+			Internal2.Reset<HashSet<T>.Enumerator, T>(ref e);
 		}
 
 		[SkipLocalsInit]
@@ -595,6 +606,30 @@ public class ConcurrentSet<T> : IEnumerable<T>, ISet<T>, IConcurrentSet<T>
 		try
 		{
 			ret = GetSet().Remove(item);
+		}
+		finally
+		{
+			l.ExitWriteLock();
+		}
+		return ret;
+	}
+	/// <summary>
+	/// Reports the stored element that was removed, which can differ from item when the comparer is
+	/// not reference equality; lookup and removal share one write lock.
+	/// </summary>
+	[SkipLocalsInit]
+	public bool GetAndRemove(T item, [MaybeNullWhen(false)] out T actualValue)
+	{
+		bool ret;
+		ReaderWriterLockSlim l = GetLock();
+		HashSet<T> set;
+
+		l.EnterWriteLock();
+		try
+		{
+			set = GetSet();
+			if (ret = set.TryGetValue(item, out actualValue))
+				set.Remove(item);
 		}
 		finally
 		{

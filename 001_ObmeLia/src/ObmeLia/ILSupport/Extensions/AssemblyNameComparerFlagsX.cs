@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using dnlib.DotNet;
-using ObmeLia.Collections.Extensions;
 using ObmeLia.Collections.Generic;
 
 namespace ObmeLia.ILSupport.Extensions
@@ -21,7 +20,7 @@ namespace ObmeLia.ILSupport.Extensions
             // Throws only when throwOnError is set: Name must be present and ContentType absent,
             // as ContentType has no option equivalent. Otherwise it is dropped.
             if ((value & (AssemblyNameComparerFlags.Name | AssemblyNameComparerFlags.ContentType)) != AssemblyNameComparerFlags.Name && throwOnError)
-                Throw.ArgumentException((value & AssemblyNameComparerFlags.Name) == 0 ? $"Must contain enum flag, '{AssemblyNameComparerFlags.Name}', for type: '{typeof(AssemblyNameComparerFlags)}'." : $"The enum flag, '{AssemblyNameComparerFlags.ContentType}', for type, '{typeof(AssemblyNameComparerFlags)}', does not have an equivalent representation in type '{typeof(SigComparerOptions)}'.", default);
+                Throw.ArgumentException((value & AssemblyNameComparerFlags.Name) == 0 ? $"Must contain enum flag, '{AssemblyNameComparerFlags.Name}', for type: '{typeof(AssemblyNameComparerFlags)}'." : $"The enum flag, '{AssemblyNameComparerFlags.ContentType}', for type, '{typeof(AssemblyNameComparerFlags)}', does not have an equivalent representation in type '{typeof(SigComparerOptions)}'.", default(string));
             var flags = (value & AssemblyNameComparerFlags.Version) != 0
                 ? SigComparerOptions.CompareAssemblyVersion
                 : 0;

@@ -2,8 +2,6 @@ using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using dnlib.DotNet;
 using ObmeLia.Collections.Generic;
-using ObmeLia.Collections.Generic.Bridge;
-using ObmeLia.Collections.Extensions;
 
 namespace ObmeLia.ILSupport.Extensions
 {

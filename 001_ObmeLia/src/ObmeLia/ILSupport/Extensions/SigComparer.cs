@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using dnlib.DotNet;
-using ObmeLia.Collections.Extensions;
 using ObmeLia.Collections.Generic;
 
 namespace ObmeLia.ILSupport.Extensions

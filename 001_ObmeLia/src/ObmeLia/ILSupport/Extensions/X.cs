@@ -5,18 +5,18 @@ using dnlib.DotNet.Pdb;
 using dnlib.PE;
 using dnlib.Threading;
 using dnlib.Utils;
-using Parser;
 using ObmeLia;
 using ObmeLia.Comparison.Equality.Generic;
 using ObmeLia.Extensions;
 using ObmeLia.Threading;
-using ObmeLia.ILSupport.Comparison.Equality.Generic;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
+using CallingConvention = dnlib.DotNet.CallingConvention;
+using MethodBody = dnlib.DotNet.Emit.MethodBody;
 
 #pragma warning disable CS1591 // Missing XML comment for publicly visible type or member
 namespace ObmeLia.ILSupport.Extensions
@@ -88,6 +88,7 @@ namespace ObmeLia.ILSupport.Extensions
             return provider.MDToken.Table;
         }
 
+#if DNLIB_INTERNALS // needs dnlib members that 4.5.0 keeps internal (IHasLock); nothing calls these
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void EnterReadLock([DisallowNull] this IHasLock value)
         {
@@ -123,6 +124,7 @@ namespace ObmeLia.ILSupport.Extensions
         {
             value.GetLock().ExitUpgradeableReadLock();
         }
+#endif
 
 
 
@@ -132,8 +134,8 @@ namespace ObmeLia.ILSupport.Extensions
             // By default types are compared by reference, so the same definition reached twice is
             // added once and a nesting cycle cannot recurse forever.
             var result = new HashSet<TypeDef>(comparer ?? ReferenceEqualityComparer<TypeDef>.Default);
-            // A lazy list is walked under its own read lock, with no-lock access to its items.
-            if (types is ILazyList<TypeDef> lazyList)
+            // A lazy list is walked through its own locked Count and enumerator.
+            if (types is LazyList<TypeDef> lazyList)
             {
                 GetAllTypeDefsAndNestedTypeDefs(lazyList, result);
             }
@@ -180,42 +182,33 @@ namespace ObmeLia.ILSupport.Extensions
                 // walking the same subtree twice.
                 if (type is not null && result.Add(type))
                 {
-                    // This cast requires NestedTypes to be an ILazyList. Any other list type makes
+                    // This cast requires NestedTypes to be a LazyList. Any other list type makes
                     // it null, and its nested types are silently skipped.
-                    GetAllTypeDefsAndNestedTypeDefs((ILazyList<TypeDef>)type.NestedTypes, result);
+                    GetAllTypeDefsAndNestedTypeDefs((LazyList<TypeDef>)type.NestedTypes, result);
                 }
             }
         }
 
         [SkipLocalsInitAttribute]
-        private static void GetAllTypeDefsAndNestedTypeDefs(ILazyList<TypeDef> types, HashSet<TypeDef> result)
+        private static void GetAllTypeDefsAndNestedTypeDefs(LazyList<TypeDef> types, HashSet<TypeDef> result)
         {
             if (types != null)
             {
-                // The read lock is held across the whole walk of this list, including the
-                // recursion into nested lists, which each take their own lock.
-                var @lock = types.GetLock();
-                @lock.EnterReadLock();
-                try
                 {
-                    if (types.Count_NoLock != 0)
+                    if (types.Count != 0)
                     {
-                        using (var enumerator = types.GetEnumerator_NoLock())
+                        using (var enumerator = types.GetEnumerator())
                         {
                             while (enumerator.MoveNext())
                             {
                                 var type = enumerator.Current;
                                 if (type is not null && result.Add(type))
                                 {
-                                    GetAllTypeDefsAndNestedTypeDefs((ILazyList<TypeDef>)type.NestedTypes, result);
+                                    GetAllTypeDefsAndNestedTypeDefs((LazyList<TypeDef>)type.NestedTypes, result);
                                 }
                             }
                         }
                     }
-                }
-                finally
-                {
-                    @lock.ExitReadLock();
                 }
             }
 
@@ -305,14 +298,17 @@ namespace ObmeLia.ILSupport.Extensions
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal static ModuleDef GetModule2(this TypeDef type)
         {
-            return type.Module2;
+            // The type's own module: null for a nested type.
+            return type.DeclaringType is null ? type.Module : null;
         }
 
+#if DNLIB_INTERNALS // the Local.Index setter is internal in dnlib 4.5.0; nothing calls this
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal static void SetLocalIndex(this Local local, int index)
         {
             local.Index = index;
         }
+#endif
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [return: NotNullIfNotNull(nameof(source))]
@@ -434,7 +430,7 @@ namespace ObmeLia.ILSupport.Extensions
         {
             // The counter starts at zero for every top-level call and limits how deep the helper
             // may recurse.
-            RecursionCounter recursion = default;
+            int recursion = 0;
             return IsPrimitiveHelper(type, ref recursion);
         }
 
@@ -443,7 +439,7 @@ namespace ObmeLia.ILSupport.Extensions
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static PdbDocument CreatePdbDocument(string fileName)
         {
-            return new PdbDocument(fileName, PdbDocumentConstants.CorSym_LanguageType_ILAssembly, PdbDocumentConstants.CorSym_LanguageVendor_Microsoft, PdbDocumentConstants.CorSym_DocumentType_Text, PdbDocumentConstants.CorSym_SourceHash_SHA1, null);
+            return new PdbDocument(fileName, CorSym_LanguageType_ILAssembly, PdbDocumentConstants.LanguageVendorMicrosoft, PdbDocumentConstants.DocumentTypeText, PdbDocumentConstants.HashSHA1, null);
         }
 
 
@@ -460,8 +456,8 @@ namespace ObmeLia.ILSupport.Extensions
                 return -1;
             if (b is null)
                 return 1;
-            return _BlobCompare(in ((PinnedArray)a).Data, Internal2.GetLengthNu(a),
-                                in ((PinnedArray)b).Data, Internal2.GetLengthNu(b));
+            return _BlobCompare(in PinnedArray.Pin(a).Data, Internal2.GetLengthNu(a),
+                                in PinnedArray.Pin(b).Data, Internal2.GetLengthNu(b));
         }
 
         [SkipLocalsInit]
@@ -478,7 +474,7 @@ namespace ObmeLia.ILSupport.Extensions
                 }
                 // Two distinct empty arrays are equal without reading any data.
                 if (len != 0)
-                    return BlobEquals(in ((PinnedArray)a).Data, in ((PinnedArray)b).Data, len);
+                    return BlobEquals(in PinnedArray.Pin(a).Data, in PinnedArray.Pin(b).Data, len);
             }
             return true;
         }
@@ -619,7 +615,7 @@ namespace ObmeLia.ILSupport.Extensions
             if (type is not null)
             {
                 TypeSig st = type.TypeSig;
-                while (st is ModifierOrPinnedSig) st = st.Next;
+                while (st is ModifierSig or PinnedSig) st = st.Next;
                 return st.GetBaseType(ref reader, throwOnResolveFailure);
             }
             return null;
@@ -664,7 +660,7 @@ namespace ObmeLia.ILSupport.Extensions
             // Anything here that is not a TypeDef, a TypeRef or null is assumed to be a TypeSpec.
             // Another implementation throws at this cast.
             TypeSig sig = ((TypeSpec)tdr).TypeSig;
-            while (sig is ModifierOrPinnedSig) 
+            while (sig is ModifierSig or PinnedSig)
                 sig = sig.Next;
             if (sig is not null)
             {
@@ -1103,7 +1099,7 @@ namespace ObmeLia.ILSupport.Extensions
         {
             ElementType et;
             TypeSig t = type;
-            while (t is ModifierOrPinnedSig) t = t.Next;
+            while (t is ModifierSig or PinnedSig) t = t.Next;
 
             // A generic instance is judged by its open generic type. A missing signature gives
             // false.
@@ -1120,14 +1116,14 @@ namespace ObmeLia.ILSupport.Extensions
         public static TypeSig RemovePinnedAndModifiers2(this TypeSig type)
         {
             TypeSig foo = type;
-            while (foo is ModifierOrPinnedSig) foo = foo.Next;
+            while (foo is ModifierSig or PinnedSig) foo = foo.Next;
             return foo;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void RemovePinnedAndModifiers2(ref TypeSig source)
         {
-            while (source is ModifierOrPinnedSig) source = source.Next;
+            while (source is ModifierSig or PinnedSig) source = source.Next;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -1163,19 +1159,15 @@ namespace ObmeLia.ILSupport.Extensions
 
 
         [SkipLocalsInit]
-        public static GenericParam FindGenericParam(this ILazyList<GenericParam> genParams, ushort number)
+        public static GenericParam FindGenericParam(this LazyList<GenericParam> genParams, ushort number)
         {
             int i = 0, c;
             GenericParam gp;
-            var withLKVT = genParams.GetLock();
-            withLKVT.EnterReadLock();
-            try
             {
-                // The scan is linear, under the read lock, and returns the first parameter with
-                // this number.
-                for (c = genParams.Count_NoLock; i != c; ++i)
+                // The scan is linear and returns the first parameter with this number.
+                for (c = genParams.Count; i != c; ++i)
                 {
-                    gp = genParams.GetValue_NoLock(i);
+                    gp = genParams[i];
                     if (gp is not null)
                     {
                         if (gp.Number == number)
@@ -1185,10 +1177,6 @@ namespace ObmeLia.ILSupport.Extensions
                     }
                 }
             }
-            finally
-            {
-                withLKVT.ExitReadLock();
-            }
             return null;
         }
 
@@ -1197,9 +1185,9 @@ namespace ObmeLia.ILSupport.Extensions
         public static GenericParam FindGenericParam(this IList<GenericParam> genParams, ushort number)
         {
             // Lazy lists are searched under their lock. Other lists are read without any locking.
-            if (genParams is ILazyList<GenericParam>)
+            if (genParams is LazyList<GenericParam>)
             {
-                return (genParams as ILazyList<GenericParam>).FindGenericParam(number);
+                return (genParams as LazyList<GenericParam>).FindGenericParam(number);
             }
 
             int i = 0, c = genParams.Count;
@@ -1228,27 +1216,20 @@ namespace ObmeLia.ILSupport.Extensions
             // skipped.
             var buff = false;
 
-            var withLKVT = collection.GetLock();
-            withLKVT.EnterReadLock();
-            try
             {
-                var t = collection.Count_NoLock;
+                var t = collection.Count;
                 int i = 0;
                 CustomAttribute s;
 
                 while (i != t)
                 {
-                    s = collection.GetValue_NoLock(i++);
+                    s = collection[i++];
                     if (s is not null && s.TypeNameEquals(fullName))
                     {
                         buff = true;
                         break;
                     }
                 }
-            }
-            finally
-            {
-                withLKVT.ExitReadLock();
             }
             return buff;
         }
@@ -1258,27 +1239,20 @@ namespace ObmeLia.ILSupport.Extensions
         {
             var buff = false;
 
-            var withLKVT = collection.GetLock();
-            withLKVT.EnterReadLock();
-            try
             {
-                var t = collection.Count_NoLock;
+                var t = collection.Count;
                 int i = 0;
                 CustomAttribute s;
 
                 while (i != t)
                 {
-                    s = collection.GetValue_NoLock(i++);
+                    s = collection[i++];
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
                         buff = true;
                         break;
                     }
                 }
-            }
-            finally
-            {
-                withLKVT.ExitReadLock();
             }
             return buff;
         }
@@ -1288,27 +1262,20 @@ namespace ObmeLia.ILSupport.Extensions
         {
             var buff = false;
 
-            var withLKVT = collection.GetLock();
-            withLKVT.EnterReadLock();
-            try
             {
-                var t = collection.Count_NoLock;
+                var t = collection.Count;
                 int i = 0;
                 CustomAttribute s;
 
                 while (i != t)
                 {
-                    s = collection.GetValue_NoLock(i++);
+                    s = collection[i++];
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
                         buff = true;
                         break;
                     }
                 }
-            }
-            finally
-            {
-                withLKVT.ExitReadLock();
             }
             return buff;
         }
@@ -1321,28 +1288,20 @@ namespace ObmeLia.ILSupport.Extensions
         {
             CustomAttribute s;
             var buff = false;
-            var withLKVT = collection.GetLock();
-            // Items are removed while only the read lock is held. Removing from the end keeps the
-            // remaining indexes valid.
-            withLKVT.EnterReadLock();
-            try
+            // Removing from the end keeps the remaining indexes valid.
             {
-                var t = collection.Count_NoLock;
+                var t = collection.Count;
                 // Every match is removed, not just the first. The result is true if anything was
                 // removed.
                 while (t != 0)
                 {
-                    s = collection.GetValue_NoLock(--t);
+                    s = collection[--t];
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
-                        collection.RemoveAt_NoLock(t);
+                        collection.RemoveAt(t);
                         buff = true;
                     }
                 }
-            }
-            finally
-            {
-                withLKVT.ExitReadLock();
             }
             return buff;
         }
@@ -1352,29 +1311,21 @@ namespace ObmeLia.ILSupport.Extensions
         {
             var buff = false;
 
-            var withLKVT = collection.GetLock();
-            // Items are removed while only the read lock is held.
-            withLKVT.EnterReadLock();
-            try
             {
-                var t = collection.Count_NoLock;
+                var t = collection.Count;
                 CustomAttribute s;
                 while (t != 0)
                 {
-                    s = collection.GetValue_NoLock(--t);
+                    s = collection[--t];
                     if (s is not null)
                     {
                         if (s.TypeNameEquals(namespace0, name0) || s.TypeNameEquals(namespace1, name1))
                         {
-                            collection.RemoveAt_NoLock(t);
+                            collection.RemoveAt(t);
                             buff = true;
                         }
                     }
                 }
-            }
-            finally
-            {
-                withLKVT.ExitReadLock();
             }
             return buff;
         }
@@ -1384,27 +1335,20 @@ namespace ObmeLia.ILSupport.Extensions
         {
             CustomAttribute buff = null;
 
-            var withLKVT = collection.GetLock();
-            withLKVT.EnterReadLock();
-            try
             {
                 int i = 0;
-                var t = collection.Count_NoLock;
+                var t = collection.Count;
                 CustomAttribute s;
 
                 while (i != t)
                 {
-                    s = collection.GetValue_NoLock(i++);
+                    s = collection[i++];
                     if (s is not null && s.TypeNameEquals(fullName))
                     {
                         buff = s;
                         break;
                     }
                 }
-            }
-            finally
-            {
-                withLKVT.ExitReadLock();
             }
             return buff;
         }
@@ -1414,17 +1358,14 @@ namespace ObmeLia.ILSupport.Extensions
             int buff = -1;
             CustomAttribute value = null;
 
-            var withLKVT = collection.GetLock();
-            withLKVT.EnterReadLock();
-            try
             {
                 int i = 0;
-                var t = collection.Count_NoLock;
+                var t = collection.Count;
                 CustomAttribute s;
 
                 while (i != t)
                 {
-                    s = collection.GetValue_NoLock(i++);
+                    s = collection[i++];
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
                         value = s;
@@ -1435,10 +1376,6 @@ namespace ObmeLia.ILSupport.Extensions
                     }
                 }
             }
-            finally
-            {
-                withLKVT.ExitReadLock();
-            }
             result = value;
             return buff;
         }
@@ -1448,27 +1385,20 @@ namespace ObmeLia.ILSupport.Extensions
         {
             CustomAttribute buff = null;
 
-            var withLKVT = collection.GetLock();
-            withLKVT.EnterReadLock();
-            try
             {
                 int i = 0;
-                var t = collection.Count_NoLock;
+                var t = collection.Count;
                 CustomAttribute s;
 
                 while (i != t)
                 {
-                    s = collection.GetValue_NoLock(i++);
+                    s = collection[i++];
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
                         buff = s;
                         break;
                     }
                 }
-            }
-            finally
-            {
-                withLKVT.ExitReadLock();
             }
             return buff;
         }
@@ -1479,27 +1409,20 @@ namespace ObmeLia.ILSupport.Extensions
         {
             CustomAttribute buff = null;
 
-            var withLKVT = collection.GetLock();
-            withLKVT.EnterReadLock();
-            try
             {
                 int i = 0;
-                var t = collection.Count_NoLock;
+                var t = collection.Count;
                 CustomAttribute s;
 
                 while (i != t)
                 {
-                    s = collection.GetValue_NoLock(i++);
+                    s = collection[i++];
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
                         buff = s;
                         break;
                     }
                 }
-            }
-            finally
-            {
-                withLKVT.ExitReadLock();
             }
             return buff;
         }
@@ -1546,11 +1469,11 @@ namespace ObmeLia.ILSupport.Extensions
                 // This form expects a name 17 characters longer than the module name, with a fixed
                 // 8-character prefix before the module name. Anything else is rejected before any
                 // characters are compared.
-                if (typeFullNameLen != moduleName.Length + 17 || !Equals_OpenBracemoduleStringSemicolon(typeFullName) || !Equals_CloseBraceLTModuleStringGT(typeFullName, typeFullNameLen + 8))
+                if (typeFullNameLen != moduleName.Length + 17 || !Equals_OpenBracemoduleStringSemicolon(typeFullName) || !Equals_CloseBraceLTModuleStringGT(typeFullName, typeFullNameLen - 9))
                 {
                     return false;
                 }
-                return StringX.Equals(typeFullNameLen, typeFullName, 8, moduleName);
+                return StringX.Equals(moduleName.Length, typeFullName, 8, moduleName);
             case MethodDef mdef:
                 TypeDef declaringType = mdef.DeclaringType;
                 if (declaringType is null)
@@ -1717,7 +1640,7 @@ namespace ObmeLia.ILSupport.Extensions
         public static int Compare(this UTF8String a, UTF8String b)
         {
             // Compares the raw bytes. A null string or null data sorts first.
-            return BlobCompare(a?.data, b?.data);
+            return BlobCompare(a?.Data, b?.Data);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -1912,7 +1835,7 @@ namespace ObmeLia.ILSupport.Extensions
                     cc = ((MethodBaseSig)o).CallingConvention;
                     retSig = ((MethodBaseSig)o).RetType;
 
-                    while (retSig is ModifierOrPinnedSig) retSig = retSig.Next;
+                    while (retSig is ModifierSig or PinnedSig) retSig = retSig.Next;
 
                     // A null return type is counted as a push. A constructor call through newobj
                     // pushes the new object even though its signature returns void.

@@ -131,11 +131,14 @@ namespace ObmeLia.Comparison.Equality.Generic
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static int TokenCompare(PublicKeyBase? a, PublicKeyBase? b) => PublicKeyBase.TokenCompareTo(a, b);
 
+		/// <summary>
+		/// Hashes the culture as CultureEquals sees it, so null, empty and "neutral" hash alike.
+		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public static int CultureGetHashCode(string? a) => NameComparerX.GetHashCodeIgnoreCase(a);
+		public static int CultureGetHashCode(string? a) => NameComparerX.GetHashCodeIgnoreCase(GetCulture(a));
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public static int CultureGetHashCode(UTF8String a) => NameComparerX.GetHashCodeIgnoreCase(a);
+		public static int CultureGetHashCode(UTF8String a) => NameComparerX.GetHashCodeIgnoreCase(GetCulture(a));
 
 		[SkipLocalsInit]
 		public static int VersionGetHashCode(Version? a)

@@ -32,7 +32,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 			bool nullOrNeutral0;
 			byte[]? data;
 			int length;
-			if ( a is null || (data = a.data) is null || data.Length == 0 )
+			if ( a is null || (data = a.Data) is null || data.Length == 0 )
 				nullOrNeutral0 = true;
 			else
 				{
@@ -49,7 +49,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 
 			// b == null || b.data == null || b.data.Length == 0 || StringComparer.OrdinalIgnoreCase.Equals(b.String, "neutral");
 			bool nullOrNeutral1;
-			if ( b is null || (data = b.data) is null || data.Length == 0 )
+			if ( b is null || (data = b.Data) is null || data.Length == 0 )
 				nullOrNeutral1 = true;
 			else
 				{
@@ -64,7 +64,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 
 			// When exactly one side is neutral the result is false. When both have a culture, the
 			// strings are compared ignoring case.
-			return (nullOrNeutral0 && nullOrNeutral1) || (!nullOrNeutral0 && a!.String.EqualsIgnoreCase(b!.String));
+			return (nullOrNeutral0 && nullOrNeutral1) || (!nullOrNeutral0 && !nullOrNeutral1 && a!.String.EqualsIgnoreCase(b!.String));
 			}
 
 		/// <summary>
@@ -79,7 +79,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 
 			bool hasCultureA = false;
 			byte[]? data;
-			if ( a is not null && (data = a.data) is not null && data.Length != 0 )
+			if ( a is not null && (data = a.Data) is not null && data.Length != 0 )
 				{
 				string? string0 = a.String;
 				hasCultureA = (string0 is not null) 
@@ -90,7 +90,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 				}
 
 			bool hasCultureB = false;
-			if ( b is not null && (data = b.data) is not null && data.Length != 0 )
+			if ( b is not null && (data = b.Data) is not null && data.Length != 0 )
 				{
 				string? string1 = b.String;
 				hasCultureB = (string1 is not null) 
@@ -118,7 +118,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 		public static unsafe string GetCulture(UTF8String? a)
 			{
 			byte[]? data;
-			if ( a is not null && (data = a.data) is not null && data.Length != 0 )
+			if ( a is not null && (data = a.Data) is not null && data.Length != 0 )
 				{
 				string? culture = a.String;
 				int length;
@@ -158,6 +158,12 @@ namespace ObmeLia.Comparison.Equality.Generic
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static int CultureCompare(string? a, UTF8String? b) => GetCulture(a).CompareOrdinalIgnoreCase(GetCulture(b));
+
+		/// <summary>
+		/// True when a 7-character culture is "neutral" in any letter case.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		internal static bool EqualsNeutralCompareChars(string a) => string.Equals(a, "neutral", StringComparison.OrdinalIgnoreCase);
 
 		#endregion
 

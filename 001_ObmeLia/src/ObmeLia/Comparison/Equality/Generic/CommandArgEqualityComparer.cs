@@ -38,7 +38,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 
 		public override bool Equals(CommandArg a, CommandArg b) => argComparer.Equals(a.Arg, b.Arg) && nameComparer.Equals(a.Name, b.Name);
 
-		public override int GetHashCode(CommandArg a) => CombineHash(argComparer.GetHashCode(a.Arg), nameComparer.GetHashCode(a.Name));
+		public override int GetHashCode(CommandArg a) => Memory.Unsafe.CombineHash(argComparer.GetHashCode(a.Arg), nameComparer.GetHashCode(a.Name));
 
 		/// <summary>
 		/// Two of these comparers count as equal only when both inner comparers are equal, so
@@ -46,6 +46,6 @@ namespace ObmeLia.Comparison.Equality.Generic
 		/// </summary>
 		public override bool Equals(object o) => o is CommandArgEqualityComparer && base.Equals(o) && argComparer.Equals(((CommandArgEqualityComparer)o).argComparer) && nameComparer.Equals(((CommandArgEqualityComparer)o).nameComparer);
 
-		public override int GetHashCode() => CombineHash(base.GetHashCode(), CombineHash(argComparer.GetHashCode(), nameComparer.GetHashCode()));
+		public override int GetHashCode() => Memory.Unsafe.CombineHash(base.GetHashCode(), Memory.Unsafe.CombineHash(argComparer.GetHashCode(), nameComparer.GetHashCode()));
 	}
 }

@@ -32,6 +32,16 @@ namespace ObmeLia.Comparison.Equality.Generic
         public static HashCodeFunc<T> GetHashCodeFuncOrDefault(HashCodeFunc<T>? gethashCode = null)
             => gethashCode ?? EqualityComparer<T>.Default.GetHashCode;
 
+        [MethodImpl(_AggressiveInlining)]
+        [return: NotNull]
+        public static EqualityFunc<T> GetEqualityFuncOrDefault(IEqualityComparer<T>? comparer = null)
+            => (comparer ?? EqualityComparer<T>.Default).Equals;
+
+        [MethodImpl(_AggressiveInlining)]
+        [return: NotNull]
+        public static HashCodeFunc<T> GetHashCodeFuncOrDefault(IEqualityComparer<T>? comparer = null)
+            => (comparer ?? EqualityComparer<T>.Default).GetHashCode;
+
         #endregion
 
         #region SequenceEqual

@@ -257,6 +257,55 @@ internal static partial class EqualityX
 		return false;
 	}
 
+	/// <summary>
+	/// Compares two attribute arguments: the type as in CANamedArgumentEquals (in src's context,
+	/// then in dst's), then the value; arrays and boxed arguments element by element, types as
+	/// signatures, strings by text.
+	/// </summary>
+	[SkipLocalsInit]
+	public static unsafe bool CAArgumentEquals(void* reader, CAArgument a, CAArgument b, ModuleDef? src, ModuleDef? dst)
+	{
+		const SigComparerOptions options = SigComparerOptions.CompareAssemblyPublicKeyToken
+			| SigComparerOptions.TypeRefCanReferenceGlobalType
+			| SigComparerOptions.IgnoreModifiers;
+
+		if (!TypeEquals(a.Type, b.Type))
+		{
+			return false;
+		}
+
+		object? va = a.Value, vb = b.Value;
+		switch (va)
+		{
+			case null:
+				return vb is null;
+			case TypeSig ta:
+				return vb is TypeSig tb && TypeEquals(ta, tb);
+			case CAArgument ca:
+				return vb is CAArgument cb && CAArgumentEquals(reader, ca, cb, src, dst);
+			case IList<CAArgument> la:
+				if (vb is not IList<CAArgument> lb || la.Count != lb.Count)
+				{
+					return false;
+				}
+				for (int i = 0; i < la.Count; i++)
+				{
+					if (!CAArgumentEquals(reader, la[i], lb[i], src, dst))
+					{
+						return false;
+					}
+				}
+				return true;
+			case UTF8String or string:
+				return vb is UTF8String or string && string.Equals(va.ToString(), vb.ToString());
+			default:
+				return va.Equals(vb);
+		}
+
+		bool TypeEquals(TypeSig x, TypeSig y)
+			=> new SigComparer(options, src).Equals(x, y) || (dst is not null && new SigComparer(options, dst).Equals(x, y));
+	}
+
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	[SkipLocalsInit]
 	public static int CANamedArgumentGetHashCode(CANamedArgument? a, ModuleDef? source = null)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using dnlib.DotNet;
+using ObmeLia.Collections.Hashing;
 
 namespace ObmeLia.Comparison.Equality.Generic;
 
@@ -50,7 +51,7 @@ public sealed class ExportedTypeEqualityComparer : EqualityComparerBase<Exported
 				case ImplementationTag.File:
                     return SignatureEqualityComparer.IlReaderComparer.Equals((FileDef)a.Implementation, (FileDef)b.Implementation);
                 case ImplementationTag.AssemblyRef:
-					return AssemblyComparerX.EqualsAll(a.Implementation, b.Implementation, strict: false);
+					return AssemblyComparerX.EqualsAll((AssemblyRef)a.Implementation, (AssemblyRef)b.Implementation, false);
                 case ImplementationTag.ExportedType:
 					{
                         // Reference equality is used so that the tracker counts visited nodes

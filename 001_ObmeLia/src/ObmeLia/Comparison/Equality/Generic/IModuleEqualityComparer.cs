@@ -3,8 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using dnlib.DotNet;
 using ObmeLia.Comparison.Equality.Generic;
-using ObmeLia.Diagnostics;
-using ObmeLia.IO;
 using ObmeLia.Memory;
 namespace ObmeLia.Comparison.Equality.Generic
 {

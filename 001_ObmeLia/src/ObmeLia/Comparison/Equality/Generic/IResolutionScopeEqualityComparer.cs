@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using dnlib.DotNet;
 using ObmeLia.Comparison.Equality.Generic;
-using ObmeLia.Diagnostics;
 namespace ObmeLia.Comparison.Equality.Generic
 {
 	/// <summary>
@@ -21,7 +20,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public IScopeEqualityComparer(AssemblyNameComparerFlags flags = AssemblyNameComparerFlags.Default) => this.flags = flags;
+		public IScopeEqualityComparer(AssemblyNameComparerFlags flags = AssemblyComparerX.DefaultComparerFlags) => this.flags = flags;
 
 		[SkipLocalsInit]
 		public override bool Equals(IScope a, IScope b)
@@ -85,7 +84,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public IResolutionScopeEqualityComparer(AssemblyNameComparerFlags flags = AssemblyNameComparerFlags.Default) =>
+		public IResolutionScopeEqualityComparer(AssemblyNameComparerFlags flags = AssemblyComparerX.DefaultComparerFlags) =>
 			typeRefComparer = new TypeRefEqualityComparer(this.flags = flags);
 
 		[SkipLocalsInit]

@@ -42,7 +42,7 @@ public sealed class ITypeDefOrRefEqualityComparer : EqualityComparerBase<ITypeDe
 				// Only the three defined tags are valid. Any other value throws instead of
 				// returning false.
 				default:
-					throw Error.ArgumentOutOfRangeException_Range(nameof(a.TypeDefOrRefTag), min: (int)TypeDefOrRefTag.TypeDef, max: (int)TypeDefOrRefTag.TypeSpec, value: (int)a.TypeDefOrRefTag);
+					throw Error.ArgumentOutOfRangeException_Range(nameof(a.TypeDefOrRefTag), minInclusive: (int)TypeDefOrRefTag.TypeDef, maxInclusive: (int)TypeDefOrRefTag.TypeSpec, actualValue: (int)a.TypeDefOrRefTag);
 			}
 		}
 
@@ -67,7 +67,7 @@ public sealed class ITypeDefOrRefEqualityComparer : EqualityComparerBase<ITypeDe
 				return SignatureEqualityComparer.Default.GetHashCode((TypeSpec)a);
 			// The same tag range as Equals is enforced, keeping the hash consistent with equality.
 			default:
-				throw Error.ArgumentOutOfRangeException_Range(nameof(a.TypeDefOrRefTag), min: (int)TypeDefOrRefTag.TypeDef, max: (int)TypeDefOrRefTag.TypeSpec, value: (int)a.TypeDefOrRefTag);
+				throw Error.ArgumentOutOfRangeException_Range(nameof(a.TypeDefOrRefTag), minInclusive: (int)TypeDefOrRefTag.TypeDef, maxInclusive: (int)TypeDefOrRefTag.TypeSpec, actualValue: (int)a.TypeDefOrRefTag);
 		}
 	}
 }

@@ -6,6 +6,18 @@ using dnlib.DotNet.Emit;
 namespace ObmeLia.Comparison.Equality.Generic;
 
 /// <summary>
+/// The parts of a <see cref="Local"/> that <see cref="LocalEqualityComparer"/> compares.
+/// </summary>
+[Flags]
+public enum LocalComparerFlags
+{
+	Index = 1,
+	Name = 2,
+	Type = 4,
+	All = Index | Name | Type,
+}
+
+/// <summary>
 /// A comparer that provides implementations for <see cref="EqualityComparer{T}.Equals(T,T)"/> and <see cref="EqualityComparer{T}.GetHashCode(T)"/>.
 /// </summary>
 public sealed class LocalEqualityComparer : EqualityComparerBase<Local, LocalEqualityComparer>	

@@ -181,18 +181,27 @@ namespace ObmeLia.Comparison.Equality.Generic {
 		[SkipLocalsInit]
 		public static int GetHashCode(IModule a, SigComparerOptions options = SigComparerOptions.CompareDeclaringTypes | SigComparerOptions.CompareAssemblyPublicKeyToken | SigComparerOptions.CompareAssemblyVersion | SigComparerOptions.CompareAssemblyLocale | SigComparerOptions.TypeRefCanReferenceGlobalType | SigComparerOptions.DontCompareReturnType | SigComparerOptions.IgnoreModifiers | SigComparerOptions.MscorlibIsNotSpecial | SigComparerOptions.DontCheckTypeEquivalence) {
 			if (a is null) return 0;
-			// A non-ModuleDef passes a null assembly into the hash. Because the core library
-			// shortcut lets modules with different names match, equal modules are not guaranteed
-			// equal hashes.
-			return Memory.Unsafe.CombineHash(NameGetHashCode(a.Name), AssemblyComparerX.GetHashCode((a as ModuleDef)?.Assembly, options));
+			// Only the name is hashed, as a ModuleRef equals a ModuleDef of its name whatever the
+			// ModuleDef's assembly; core library main modules, which the shortcut lets match under
+			// other names, all hash as "mscorlib".
+			return IsCorLibMainModule(a) ? NameGetHashCode("mscorlib") : NameGetHashCode(a.Name);
 		}
 
 		[SkipLocalsInit]
 		public static int GetHashCode(IModule a, AssemblyNameComparerFlags flags = AssemblyNameComparerFlags.Name | AssemblyNameComparerFlags.Version | AssemblyNameComparerFlags.PublicKeyToken | AssemblyNameComparerFlags.Culture) {
 			if (a is null) return 0;
-			// This always passes false for mscorlibIsNotSpecial, whatever the matching Equals call
-			// was given.
-			return Memory.Unsafe.CombineHash(NameGetHashCode(a.Name), AssemblyComparerX.GetHashCode((a as ModuleDef)?.Assembly, flags, false));
+			// Same rule as the options overload; flags only narrow Equals, so they need not enter.
+			return IsCorLibMainModule(a) ? NameGetHashCode("mscorlib") : NameGetHashCode(a.Name);
+		}
+
+		/// <summary>
+		/// True for the first module of a core library assembly, the modules the core library
+		/// shortcut in Equals matches.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static bool IsCorLibMainModule(IModule a) {
+			var asm = (a as ModuleDef)?.Assembly;
+			return asm is not null && asm.Modules.Count != 0 && ReferenceEquals(a, asm.Modules[0]) && ILSupport.Extensions.X.IsCorLib2(asm, (ModuleDef)a);
 		}
 	}
 }

@@ -247,13 +247,13 @@ namespace ObmeLia.Comparison.Equality.Generic
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [return: NotNull]
-        public static string ToComparableValue(string? a)
+        public static string ToComparableValue(this string? a)
         {
             return NameComparer.ToComparableValue(a);
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [return: NotNull]
-        public static string ToComparableValue(UTF8String? a)
+        public static string ToComparableValue(this UTF8String? a)
         {
             return NameComparer.ToComparableValue(a);
         }

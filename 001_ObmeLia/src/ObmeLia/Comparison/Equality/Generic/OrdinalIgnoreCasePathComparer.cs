@@ -3,6 +3,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
+using ObmeLia.Collections.Hashing;
 
 namespace ObmeLia.Comparison.Equality.Generic
 {

@@ -114,8 +114,8 @@ namespace ObmeLia.Comparison.Equality.Generic {
 
 		/// <summary>
 		/// Returns true when the object matches any type this class compares. Every arm gives the
-		/// same answer, so their order has no effect. Null matches no type pattern, so it falls
-		/// through to false.
+		/// same answer, so their order has no effect; types derived from an earlier arm's type
+		/// match that arm. Null matches no type pattern, so it falls through to false.
 		/// </summary>
 		public static bool IsComparableObject(object a) => a switch {
 			InterfaceImpl i       => true,
@@ -126,28 +126,16 @@ namespace ObmeLia.Comparison.Equality.Generic {
 			LocalSig i => true,
 			GenericInstMethodSig i => true,
 			IMethod i         => true,
-			MethodDef i    => true,
-			MemberRef i   => true,
-			MethodSpec i => true,
 			IField i          => true,
-			FieldDef i     => true,
 			PropertyDef i => true,
 			EventDef i    => true,
 			IMemberRef i     => true,
-			ITypeDefOrRef i   => true,
 			IType i           => true,
-			TypeRef i      => true,
-			ExportedType i => true,
-			TypeDef i      => true,
-			TypeSpec i     => true,
 			FileDef i      => true,
 			IModule i         => true,
-			ModuleDef i    => true,
 			IAssembly i       => true,
-			TypeSig i         => true,
 			IList<TypeSig> i => true,
 			CallingConventionSig i    => true,
-			MethodBaseSig i   => true,
 			_                 => false
 		};
 
@@ -158,19 +146,19 @@ namespace ObmeLia.Comparison.Equality.Generic {
 		/// as.
 		/// </summary>
 		[SkipLocalsInit]
-		public bool Equals(InterfaceImpl     a, InterfaceImpl     b) => this.Comparer.Equals( a, b );
+		public bool Equals(InterfaceImpl     a, InterfaceImpl     b) => ReferenceEquals( a, b ) || (a is not null && b is not null && this.Comparer.Equals( a.Interface, b.Interface ));
 		[SkipLocalsInit]
-		public int GetHashCode(InterfaceImpl a)                        => this.Comparer.GetHashCode( a );
+		public int GetHashCode(InterfaceImpl a)                        => a is null ? 0 : this.Comparer.GetHashCode( a.Interface );
 
 		[SkipLocalsInit]
-		public bool Equals(ParamDef     a, ParamDef     b) => this.Comparer.Equals( a, b );
+		public bool Equals(ParamDef     a, ParamDef     b) => ReferenceEquals( a, b ) || (a is not null && b is not null && NameComparerX.Equals( a.Name, b.Name ));
 		[SkipLocalsInit]
-		public int GetHashCode(ParamDef a)                        => this.Comparer.GetHashCode( a );
+		public int GetHashCode(ParamDef a)                        => a is null ? 0 : NameComparerX.GetHashCode( a.Name );
 
 		[SkipLocalsInit]
-		public bool Equals(GenericParamConstraint     a, GenericParamConstraint     b) => this.Comparer.Equals( a, b );
+		public bool Equals(GenericParamConstraint     a, GenericParamConstraint     b) => ReferenceEquals( a, b ) || (a is not null && b is not null && this.Comparer.Equals( a.Constraint, b.Constraint ));
 		[SkipLocalsInit]
-		public int GetHashCode(GenericParamConstraint a)                        => this.Comparer.GetHashCode( a );
+		public int GetHashCode(GenericParamConstraint a)                        => a is null ? 0 : this.Comparer.GetHashCode( a.Constraint );
 
 		[SkipLocalsInit]
 		public bool Equals(GenericParam     a, GenericParam     b) => this.Comparer.Equals( a, b );
@@ -268,24 +256,24 @@ namespace ObmeLia.Comparison.Equality.Generic {
 		public int GetHashCode(TypeSpec a)                        => this.Comparer.GetHashCode( a );
 
 		[SkipLocalsInit]
-		public bool Equals(FileDef     a, FileDef     b) => this.Comparer.Equals( a, b );
+		public bool Equals(FileDef     a, FileDef     b) => ReferenceEquals( a, b ) || (a is not null && b is not null && NameComparerX.EqualsIgnoreCase( a.Name, b.Name ));
 		[SkipLocalsInit]
-		public int GetHashCode(FileDef a)                        => this.Comparer.GetHashCode( a );
+		public int GetHashCode(FileDef a)                        => a is null ? 0 : NameComparerX.GetHashCodeIgnoreCase( a.Name );
 
 		[SkipLocalsInit]
-		public bool Equals(IModule     a, IModule     b) => this.Comparer.Equals( a, b );
+		public bool Equals(IModule     a, IModule     b) => ModuleEqualityComparerX.Equals( a, b, options );
 		[SkipLocalsInit]
-		public int GetHashCode(IModule a)                        => this.Comparer.GetHashCode( a );
+		public int GetHashCode(IModule a)                        => ModuleEqualityComparerX.GetHashCode( a, options );
 
 		[SkipLocalsInit]
-		public bool Equals(ModuleDef     a, ModuleDef     b) => this.Comparer.Equals( a, b );
+		public bool Equals(ModuleDef     a, ModuleDef     b) => ModuleEqualityComparerX.Equals( a, b, options );
 		[SkipLocalsInit]
-		public int GetHashCode(ModuleDef a)                        => this.Comparer.GetHashCode( a );
+		public int GetHashCode(ModuleDef a)                        => ModuleEqualityComparerX.GetHashCode( a, options );
 
 		[SkipLocalsInit]
-		public bool Equals(IAssembly     a, IAssembly     b) => this.Comparer.Equals( a, b );
+		public bool Equals(IAssembly     a, IAssembly     b) => AssemblyComparerX.Equals( a, b, options );
 		[SkipLocalsInit]
-		public int GetHashCode(IAssembly a)                        => this.Comparer.GetHashCode( a );
+		public int GetHashCode(IAssembly a)                        => AssemblyComparerX.GetHashCode( a, options );
 
 		/// <summary>
 		/// TypeSig and its list form feed into method and field signatures. Changing how they

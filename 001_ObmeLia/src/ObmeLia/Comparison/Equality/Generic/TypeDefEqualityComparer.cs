@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Security;
 using dnlib.DotNet;
 using ObmeLia.Comparison.Equality.Generic;
-using ObmeLia.Diagnostics;
+using ObmeLia.Collections.Hashing;
 namespace ObmeLia.Comparison.Equality.Generic
 {
 	public sealed class TypeDefEqualityComparer : EqualityComparerBase<TypeDef, TypeDefEqualityComparer>
@@ -19,7 +19,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public TypeDefEqualityComparer(AssemblyNameComparerFlags flags = AssemblyNameComparerFlags.Default) => this.flags = flags;
+		public TypeDefEqualityComparer(AssemblyNameComparerFlags flags = AssemblyComparerX.DefaultComparerFlags) => this.flags = flags;
 
 
 		[SkipLocalsInit]

@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using dnlib.DotNet;
 using ObmeLia.Comparison.Equality.Generic;
+using ObmeLia.Collections.Hashing;
 namespace ObmeLia.Comparison.Equality.Generic
 {
 	public sealed class TypeRefEqualityComparer : EqualityComparerBase<TypeRef, TypeRefEqualityComparer>
@@ -17,7 +18,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public TypeRefEqualityComparer(AssemblyNameComparerFlags flags = AssemblyNameComparerFlags.Default) => this.flags = flags;
+		public TypeRefEqualityComparer(AssemblyNameComparerFlags flags = AssemblyComparerX.DefaultComparerFlags) => this.flags = flags;
 
 		[SkipLocalsInit]
 		public override bool Equals(TypeRef a, TypeRef b)

@@ -1,0 +1,2 @@
+// Sym.cs, KeywordX.cs and TypeDefKindX.cs import this namespace; nothing in it is used.
+namespace DK.Diagnostics { }

@@ -1,0 +1,39 @@
+using System;
+using dnlib.DotNet;
+using ObmeLia.Comparison.Equality.Generic;
+using Xunit;
+
+namespace ObmeLia.ILSupport.Tests;
+
+public class ComparisonTests
+{
+    // Null, empty and "neutral" are one culture: such assemblies are equal and hash alike. A
+    // culture against none is unequal rather than an error.
+    [Theory]
+    [InlineData("neutral", "", true)]
+    [InlineData("en-US", null, false)]
+    public void AssemblyCulturesCompareAndHashAlike(string cultureA, string? cultureB, bool equal)
+    {
+        var a = new AssemblyRefUser("Lib", new Version(1, 0, 0, 0)) { Culture = cultureA };
+        var b = new AssemblyRefUser("Lib", new Version(1, 0, 0, 0)) { Culture = cultureB };
+        Assert.Equal(equal, AssemblyComparer.Default.Equals(a, b));
+        if (equal)
+            Assert.Equal(AssemblyComparer.Default.GetHashCode(a), AssemblyComparer.Default.GetHashCode(b));
+    }
+
+    // The main modules of two core libraries are one scope whatever their names, so they hash alike.
+    [Fact]
+    public void CorLibMainModulesAreOneScope()
+    {
+        ModuleDef a = CorLibModule("mscorlib"), b = CorLibModule("System.Private.CoreLib");
+        Assert.True(IResolutionScopeEqualityComparer.Default.Equals(a, b));
+        Assert.Equal(IResolutionScopeEqualityComparer.Default.GetHashCode(a), IResolutionScopeEqualityComparer.Default.GetHashCode(b));
+    }
+
+    static ModuleDef CorLibModule(string name)
+    {
+        var module = new ModuleDefUser(name + ".dll");
+        new AssemblyDefUser(name, new Version(4, 0, 0, 0)).Modules.Add(module);
+        return module;
+    }
+}
