@@ -158,14 +158,17 @@ public partial struct CommandLine
         }
         this = (CommandLine)boxed;
         Extra = extra;
+        // The run loads Input first; with none given, and no other error to stop it, that is the error.
+        if (Input is null && !Logger.HasError)
+            _ = LoggerX.Error(Logger, new InvalidCommandFormatException(nameof(Input), "No input file."));
     }
 
     /// <summary>
     /// Sets the public field the argument names, ignoring case, on the boxed value; a nameless
     /// argument is an IL source file for Files. A bool field is a switch, a set gathers every
     /// value, and other values are read into the field's type. Returns the error to log: a name
-    /// with no field text can set is not supported, a missing or unreadable value is a format
-    /// error.
+    /// with no field text can set is not supported, a missing or unreadable value, or a file to
+    /// read that does not exist, is a format error.
     /// </summary>
     [SkipLocalsInit]
     private static CommandLineException? Set(object boxed, CommandArg a)
@@ -180,6 +183,9 @@ public partial struct CommandLine
             return new CommandNotSupportedException(a.Name);
         else if (s.IsNullOrEmpty())
             value = null;
+        // Every string field but Output, and the sets of files, name files the run reads.
+        else if ((type == typeof(string) ? field!.Name != nameof(Output) : field!.Name.EndsWith(nameof(Files))) && !FileX.Exists(s!))
+            return new InvalidCommandFormatException(a.Name, $"File not found. Name: '{s}'");
         else if (type == typeof(HashSet<string>))
         {
             _ = ((HashSet<string>)field!.GetValue(boxed)!).Add(s!);
@@ -504,10 +510,10 @@ public partial struct CommandLine
                             if ((kFN = IdentityKeyFileName) is not null)
                                 options.InitializeEnhancedStrongNameSigning(module, kN, nPK, new(FileX.ReadAllBytes(kFN!)), new(FileX.ReadAllBytes(IdentityPublicKeyFileName!)));
                             else options.InitializeEnhancedStrongNameSigning(module, kN, nPK);
-                            options.StrongNamePublicKey = nPK;
                         }
                         else options.InitializeStrongNameSigning(module, kN);
-                        options.StrongNameKey = kN;
+                        // dnlib's calls above set StrongNameKey (with the public key's hash
+                        // algorithm) and StrongNamePublicKey (the identity key) themselves.
                     }
                 }
             }

@@ -111,7 +111,12 @@ namespace ObmeLia.ILSupport
         private void ResolveTypeRefs(AssemblyDef asm, bool throwOnError = true)
         {
             if(asm is not null)
+            {
                 foreach (var module in asm.Modules) ResolveTypeRefs(module, throwOnError);
+                // A framework attribute built anew holds a reference no TypeRef token reaches.
+                if (FrameworkName.GetTargetFrameworkAttribute(asm.CustomAttributes)?.AttributeType is TypeRef t)
+                    ResolveTypeRefs(asm.ManifestModule, t, throwOnError, new(NameComparer.Default));
+            }
         }
 
         [SkipLocalsInit]

@@ -257,7 +257,7 @@ namespace ObmeLia.ILSupport
 			}
 
 			// An existing attribute is reused only when its first constructor argument is typed as
-			// string. Otherwise a new attribute is built and added next to the old one.
+			// string. Otherwise a new attribute is built and takes the old one's place.
 			CustomAttribute? attribute = GetTargetFrameworkAttribute(collection);
 			if (attribute is not null
 			    && attribute.ConstructorArguments is {Count: >= 1} constructorArgs)
@@ -273,8 +273,8 @@ namespace ObmeLia.ILSupport
 						return;
 
 					// Only the first named argument is checked. If it is not a string
-					// FrameworkDisplayName, control falls through and a second attribute is
-					// created.
+					// FrameworkDisplayName, control falls through and a new attribute replaces
+					// this one.
 					if (attribute.NamedArguments is {Count: >= 1} namedArgs
 
 					 && namedArgs[0] is var p
@@ -290,6 +290,10 @@ namespace ObmeLia.ILSupport
 					}
 				}
 			}
+
+			// The attribute may appear once only.
+			if (attribute is not null)
+				_ = collection.Remove(attribute);
 
 			ICorLibTypes corLibTypes = source.CorLibTypes;
 			CorLibTypeSig stringType = corLibTypes.String;
@@ -333,12 +337,13 @@ namespace ObmeLia.ILSupport
 			if (collection is not null)
 			{
 				CustomAttribute? attribute = GetTargetFrameworkAttribute(collection);
-				// The attribute must have exactly one constructor argument. A non-string value
-				// becomes null, and TryParse then fails with ArgNull.
+				// The attribute must have exactly one constructor argument. A string read from
+				// metadata is a UTF8String; a non-string value becomes null, and TryParse then
+				// fails with ArgNull.
 				if (attribute?.ConstructorArguments is {Count: 1} args)
 				{
 					CAArgument arg = args[0];
-					return TryParse(arg.Value as string, out result);
+					return TryParse(arg.Value is UTF8String s ? s.String : arg.Value as string, out result);
 				}
 			}
 

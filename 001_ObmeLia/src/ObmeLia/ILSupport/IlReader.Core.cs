@@ -381,11 +381,13 @@ namespace ObmeLia.ILSupport
             NextWord next = default;
             CallingConvention callingConvention = ReadCallingConvention(ref next);
             TypeSig retType = ReadTypeSig(gpp, ref next, out Position position, out _, out _, in methodGenParams, flags & (ReadTypeSigFlags.ReadingMethodDef | ReadTypeSigFlags.VarNumOnly) | ReadTypeSigFlags.AllowFnPtr, TypeDefKind.None);
+            // The type reader takes the '*' as a pointer suffix of the return type; the '(' after it
+            // shows that it ends the return type instead.
             if (next.HasValue)
                 position = next.Position;
-            else if (tokenReader.Read(out position) == '*')
-                return new MethodSig(callingConvention, 0, retType, ReadMethodParamSig(gpp, out next));
-            throw Error("'*' expected in function pointer signature.", position);
+            else if (retType is PtrSig && tokenReader.Peek(out position) == '(')
+                return new MethodSig(callingConvention, 0, retType.Next, ReadMethodParamSig(gpp, out next));
+            throw Error("'*' expected followed by the parameters of the function pointer.", position);
         }
 
         /// <summary>
@@ -1071,14 +1073,14 @@ namespace ObmeLia.ILSupport
                     return typeSig;
 
                 case ConstOrCAArgType.Object:
-                    value = ReadConstant(gpp, ref next, out _, out bool pending, ReadConstantFlags.ReadCAArgument | ReadConstantFlags.Recursion).Value;
+                    value = ReadConstant(gpp, ref next, out _, out bool pending, ReadConstantFlags.ReadCAArgument).Value;
                     isPending |= pending;
                     return value;
 
                 default:
                     // An enum value is an integer, or a typed value that gives the underlying type.
                     if (Sym.IsValidStartingWordChar(reader.Peek()))
-                        return ((CAArgument)ReadConstant(gpp, ref next, out _, out _, ReadConstantFlags.ReadCAArgument | ReadConstantFlags.Recursion).Value).Value;
+                        return ((CAArgument)ReadConstant(gpp, ref next, out _, out _, ReadConstantFlags.ReadCAArgument).Value).Value;
                     errorCode = reader.TryReadInteger(out int e, out position);
                     value = e;
                     break;
@@ -1236,7 +1238,7 @@ namespace ObmeLia.ILSupport
                     if (c != ')' || count is not (2 or 4))
                         throw Error("')' expected. Custom marshaler format: custom(\"guid\", \"native type\", \"marshaler\", \"cookie\") | custom(\"marshaler\", \"cookie\")", position);
                     if (count == 2)
-                        (parts[2], parts[3], parts[0]) = (parts[0], parts[1], null);
+                        (parts[2], parts[3], parts[0], parts[1]) = (parts[0], parts[1], null, null);
                     result = new CustomMarshalType(parts[0], parts[1], parts[2]!.Length == 0 ? null : TypeNameParser.ParseReflection(source, parts[2], asmRefFinder), parts[3]);
                     break;
 

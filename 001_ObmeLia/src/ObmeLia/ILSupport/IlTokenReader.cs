@@ -11,7 +11,6 @@ using System.Text;
 namespace ObmeLia.ILSupport
 {
 	using static ErrorMessages;
-	using static MakesNet.MakesNet;
 	using static Math;
 	using static ObmeLia.ILSupport.FormatFlags;
 	using static Throw;

@@ -237,7 +237,7 @@ namespace ObmeLia.ILSupport
         {
             directory = FileX.GetFullPath(directory);
             var path = string.Empty;
-            if (Directory.GetDirectories(directory) is { Length: > 0 } paths)
+            if (FileX.DirectoryExists(directory) && Directory.GetDirectories(directory) is { Length: > 0 } paths)
             {
                 // By default the upper bound is the next minor, so 6.0 accepts 6.0.x but not 6.1.
                 maxExclusive ??= new(version.Major, version.Minor + 1);

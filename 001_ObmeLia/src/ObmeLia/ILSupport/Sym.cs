@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using DK.Diagnostics;
 
 #pragma warning disable CA1069
 

@@ -1,4 +1,3 @@
-using DK.Diagnostics;
 using dnlib.DotNet;
 
 namespace ObmeLia.ILSupport;

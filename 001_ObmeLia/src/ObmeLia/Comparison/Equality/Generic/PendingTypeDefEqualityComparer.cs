@@ -8,11 +8,12 @@ namespace ObmeLia.Comparison.Equality.Generic
 {
 	/// <summary>
 	/// Compares pending types through their value or key, using a fixed signature comparer that
-	/// checks assembly token, version and locale but ignores modifiers.
+	/// checks assembly token, version and locale but ignores modifiers and the type scope, which a
+	/// pending type does not have yet.
 	/// </summary>
 	sealed class PendingTypeDefEqualityComparer : EqualityComparerBase<PendingTypeDef, PendingTypeDefEqualityComparer>
 	{
-		const SigComparerOptions Options = SigComparerOptions.CompareAssemblyPublicKeyToken | SigComparerOptions.CompareAssemblyVersion | SigComparerOptions.CompareAssemblyLocale | SigComparerOptions.TypeRefCanReferenceGlobalType | SigComparerOptions.IgnoreModifiers;
+		const SigComparerOptions Options = SigComparerOptions.CompareAssemblyPublicKeyToken | SigComparerOptions.CompareAssemblyVersion | SigComparerOptions.CompareAssemblyLocale | SigComparerOptions.TypeRefCanReferenceGlobalType | SigComparerOptions.IgnoreModifiers | SigComparerOptions.DontCompareTypeScope;
 
 		public static readonly PendingTypeDefEqualityComparer Default = new PendingTypeDefEqualityComparer();
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -114,8 +114,8 @@ namespace ObmeLia.Comparison.Equality.Generic {
 
 		/// <summary>
 		/// Returns true when the object matches any type this class compares. Every arm gives the
-		/// same answer, so their order has no effect; types derived from an earlier arm's type
-		/// match that arm. Null matches no type pattern, so it falls through to false.
+		/// same answer, so their order has no effect. Null matches no type pattern, so it falls
+		/// through to false.
 		/// </summary>
 		public static bool IsComparableObject(object a) => a switch {
 			InterfaceImpl i       => true,

@@ -1,2 +1,0 @@
-// Sym.cs, KeywordX.cs and TypeDefKindX.cs import this namespace; nothing in it is used.
-namespace DK.Diagnostics { }
