@@ -40,6 +40,8 @@ public class IlDeclarationTests
             .data D_Seed = int32(7)
             .class public abstract sealed Sample.Calc
             {
+                .permissionset demand = (2E 00)
+                .permissionset assert = (2E 00)
                 .method public static int32 Thrice(int32 x) cil managed { ldarg.0 ldc.i4.3 mul ret }
             }
             """));
@@ -54,6 +56,7 @@ public class IlDeclarationTests
         Assert.Equal("get_Count", box.Properties.Single().GetMethod.Name);
         var calc = Assert.Single(module.Types, t => t.FullName == "Sample.Calc");
         Assert.Equal(["Twice", "Todo", "Thrice"], calc.Methods.Select(m => m.Name.String));
+        Assert.Equal([SecurityAction.Demand, SecurityAction.Assert], calc.DeclSecurities.Select(d => d.Action));
     }
 
     [Fact]

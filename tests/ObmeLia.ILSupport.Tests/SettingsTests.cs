@@ -59,4 +59,26 @@ public class SettingsTests
         Assert.Equal((ModuleKind.Console, 0x1000u, 0x400000ul), (module.Kind, header.FileAlignment, header.ImageBase));
         Assert.True(module.Assembly.EnableJITcompileTracking);
     }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void MergeReferenceResolvesTypesNamedInIl(bool asmRefFile)
+    {
+        var dir = TestModules.NewDir();
+        var refs = Directory.CreateDirectory(Path.Combine(dir, "refs")).FullName;
+        var lib = TestModules.WriteInput(refs, "Lib", m => m.Types.Add(new TypeDefUser("Lib", "Pt", m.CorLibTypes.GetTypeRef("System", "ValueType"))
+        {
+            Attributes = TypeAttributes.Public | TypeAttributes.Sealed | TypeAttributes.SequentialLayout,
+        }));
+        // A generic argument is accepted only when its type resolves: through the merge reference or the search path.
+        var il = TestModules.WriteText(dir, "a.il", ".class public abstract sealed Sample.Calc\n{\n.method public static int32 Todo(int32 x) cil managed\n{\n"
+            + "call instance void class [System.Runtime]System.Collections.Generic.List`1<valuetype [Lib]Lib.Pt>::Clear()\nldarg.0\nret\n}\n}\n");
+        var output = Path.Combine(dir, "out.dll");
+
+        Assert.Equal("", TestModules.Run("/Input=" + TestModules.WriteInput(dir), "/Output=" + output, "/Overwrite", asmRefFile ? "/AsmRefFiles=" + lib : "/PreSearchPaths=" + refs, il));
+        using var module = TestModules.Load(output);
+        var call = (IMethod)module.Find("Sample.Calc", false).FindMethod("Todo").Body.Instructions[0].Operand;
+        Assert.Equal("Lib", ((GenericInstSig)((TypeSpec)call.DeclaringType).TypeSig).GenericArguments[0].DefinitionAssembly.Name);
+    }
 }

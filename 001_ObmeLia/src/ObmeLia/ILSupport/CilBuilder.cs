@@ -224,11 +224,19 @@ namespace ObmeLia.ILSupport
                                 continue;
                             }
 
-                            // A forward walk counts each instruction's size, its own included, so
-                            // a value of 0 resolves to the instruction right after the branch.
+                            // A forward walk compares each instruction's start before adding its
+                            // size, so a value of 0 resolves to the instruction right after the
+                            // branch.
                             while (position != count)
                             {
                                 var current = instrList[position++];
+                                // As above, the first instruction starting at or past the value is
+                                // chosen, and an unreached value leaves the operand unchanged.
+                                if (offset >= value)
+                                {
+                                    operand = current;
+                                    break;
+                                }
                                 offset += current.OpCode.Size;
                                 switch (current.OpCode.OperandType)
                                 {
@@ -258,14 +266,6 @@ namespace ObmeLia.ILSupport
                                     case OperandType.ShortInlineVar:
                                         offset += 1;
                                         break;
-                                }
-
-                                // As above, the first instruction at or past the value is chosen,
-                                // and an unreached value leaves the operand unchanged.
-                                if (offset >= value)
-                                {
-                                    operand = current;
-                                    break;
                                 }
                             }
 

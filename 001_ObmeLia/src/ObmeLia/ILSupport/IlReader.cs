@@ -894,9 +894,10 @@ namespace ObmeLia.ILSupport
         /// <param name="reader">The reader used for merging.</param>
         public static void AddDeclSec(DeclSecurity ds, ModuleDef dsModule, IList<DeclSecurity> dst, ref IlReader reader)
         {
-            // Adds a declarative security entry to an empty list; otherwise merges its attributes
-            // into every entry with the same action. A null list is ignored.
+            // Adds a declarative security entry to a list with no entry of its action; otherwise
+            // merges its attributes into every entry with the same action. A null list is ignored.
             int count = 0;
+            bool found = false;
             if (dst is null)
                 return;
 
@@ -917,6 +918,7 @@ namespace ObmeLia.ILSupport
                 DeclSecurity declSec = dst[i];
                 if (declSec is not null && declSec.Action == action)
                 {
+                    found = true;
                     // An entry with the same action but no attributes ends the merge when the
                     // incoming entry also has none, since there is nothing to add.
                     if ((attrs = declSec.SecurityAttributes) is null || attrs.Count == 0)
@@ -930,6 +932,9 @@ namespace ObmeLia.ILSupport
                         MergeSecurityAttributes(attrsR, dsModule, attrs, ref reader);
                 }
             }
+
+            if (!found)
+                dst.Add(ds);
         }
 
         /// <summary>
