@@ -43,6 +43,7 @@ public class IlDeclarationTests
                 .permissionset demand = (2E 00)
                 .permissionset assert = (2E 00)
                 .method public static int32 Thrice(int32 x) cil managed { ldarg.0 ldc.i4.3 mul ret }
+                .method public static !!T[] One<T>(!!T x) cil managed { ldc.i4.1 newarr !!T ret }
             }
             """));
 
@@ -55,7 +56,9 @@ public class IlDeclarationTests
         Assert.Equal(new byte[] { 7, 0, 0, 0 }, box.FindField("Seed").InitialValue);
         Assert.Equal("get_Count", box.Properties.Single().GetMethod.Name);
         var calc = Assert.Single(module.Types, t => t.FullName == "Sample.Calc");
-        Assert.Equal(["Twice", "Todo", "Thrice"], calc.Methods.Select(m => m.Name.String));
+        Assert.Equal(["Twice", "Todo", "Thrice", "One"], calc.Methods.Select(m => m.Name.String));
+        // A generic parameter named in the return type before its declaration.
+        Assert.Equal("T[]", calc.FindMethod("One").MethodSig.RetType.FullName);
         Assert.Equal([SecurityAction.Demand, SecurityAction.Assert], calc.DeclSecurities.Select(d => d.Action));
     }
 

@@ -306,6 +306,13 @@ namespace ObmeLia.ILSupport
                 message = "Generic parameter number expected.";
             else
             {
+                // A method's return type comes before its generic parameters: while it is read
+                // (mvarNames set) the name is kept and numbered once they are read.
+                if (isMethod && mvarNames is not null)
+                {
+                    mvarNames.Add((name, position));
+                    return new GenericMVar(MVarNamePlaceholder + (uint)(mvarNames.Count - 1));
+                }
                 IList<GenericParam>? genParams = !isMethod ? type?.GenericParameters
                     : (flags & ReadTypeSigFlags.ReadingMethodDef) != 0 ? (IList<GenericParam>)methodGenParams : method?.GenericParameters;
                 if (genParams is not null)
@@ -320,6 +327,37 @@ namespace ObmeLia.ILSupport
             }
 
             throw Error(message, position);
+        }
+
+        private const uint MVarNamePlaceholder = 0x80000000u;
+        private List<(string Name, Position Position)>? mvarNames;
+
+        /// <summary>
+        /// Numbers the method generic parameters that sig names before they were declared, from the
+        /// method's generic parameters; a name none of them has is an error at its position.
+        /// </summary>
+        private TypeSig ResolveGenericMVarNames(TypeSig sig, in ListBuilder<GenericParam> genParams)
+        {
+            switch (sig)
+            {
+                case GenericMVar mvar when mvar.Number >= MVarNamePlaceholder:
+                    var (name, position) = mvarNames![(int)(mvar.Number - MVarNamePlaceholder)];
+                    for (int i = 0; i != genParams.count; i++)
+                        if (NameComparerX.Equals(genParams[i].Name, name))
+                            return new GenericMVar(genParams[i].Number);
+                    throw Error("Generic parameter not found. Name: '" + name + "'", position);
+                case GenericInstSig inst:
+                    for (int i = 0; i != inst.GenericArguments.Count; i++)
+                        inst.GenericArguments[i] = ResolveGenericMVarNames(inst.GenericArguments[i], in genParams);
+                    return inst;
+                case SZArraySig array: return new SZArraySig(ResolveGenericMVarNames(array.Next, in genParams));
+                case ArraySig array: return new ArraySig(ResolveGenericMVarNames(array.Next, in genParams), array.Rank, array.Sizes, array.LowerBounds);
+                case PtrSig ptr: return new PtrSig(ResolveGenericMVarNames(ptr.Next, in genParams));
+                case ByRefSig byRef: return new ByRefSig(ResolveGenericMVarNames(byRef.Next, in genParams));
+                case CModReqdSig mod: return new CModReqdSig(mod.Modifier, ResolveGenericMVarNames(mod.Next, in genParams));
+                case CModOptSig mod: return new CModOptSig(mod.Modifier, ResolveGenericMVarNames(mod.Next, in genParams));
+                default: return sig;
+            }
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

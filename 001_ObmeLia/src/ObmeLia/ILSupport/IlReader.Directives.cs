@@ -482,6 +482,7 @@ namespace ObmeLia.ILSupport
             ListBuilder<GenericParam> genParams = default;
             try
             {
+                mvarNames = [];
                 TypeSig retType = ReadTypeSig(type, ref next, out position, out _, out _, in genParams, ReadTypeSigFlags.ReadingMethodDef | ReadTypeSigFlags.AllowFnPtr, TypeDefKind.None);
                 string? name = ReadDottedName(ref next, ref position, out isSpan, NameOwnerCode.Method);
                 if (name == "marshal" && !isSpan)
@@ -493,6 +494,9 @@ namespace ObmeLia.ILSupport
                     throw Error(NameOwnerCode.Method.GetError(), position);
 
                 ReadGenParamsAsList(ref genParams, type);
+                if (mvarNames.Count != 0)
+                    retType = ResolveGenericMVarNames(retType, in genParams);
+                mvarNames = null;
                 var paramTypes = ReadMethodParams(type, in genParams, paramDefs);
 
                 while ((word = reader.ReadWord(out position, out isSpan)) is not null && !isSpan)
