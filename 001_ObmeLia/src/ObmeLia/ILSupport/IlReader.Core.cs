@@ -329,6 +329,22 @@ namespace ObmeLia.ILSupport
             throw Error(message, position);
         }
 
+        /// <summary>
+        /// Reads the version of a '.ver' directive: major:minor:build:revision.
+        /// </summary>
+        private Version ReadVersion()
+        {
+            ref IlTokenReader reader = ref tokenReader;
+            ushort major = 0, minor = 0, build = 0, revision = 0;
+            ParsingErrorCode errorCode;
+            if ((errorCode = reader.TryReadInteger(out major, out Position position)) != ParsingErrorCode.NoError
+             || reader.Read(out position) != ':' || (errorCode = reader.TryReadInteger(out minor, out position)) != ParsingErrorCode.NoError
+             || reader.Read(out position) != ':' || (errorCode = reader.TryReadInteger(out build, out position)) != ParsingErrorCode.NoError
+             || reader.Read(out position) != ':' || (errorCode = reader.TryReadInteger(out revision, out position)) != ParsingErrorCode.NoError)
+                throw Error(errorCode != ParsingErrorCode.NoError ? Number.GetErrorMessageInt(errorCode, "Version number", 2) : "Version expected. Expected format: .ver major:minor:build:revision", position);
+            return new Version(major, minor, build, revision);
+        }
+
         private const uint MVarNamePlaceholder = 0x80000000u;
         private List<(string Name, Position Position)>? mvarNames;
 
@@ -1557,14 +1573,7 @@ namespace ObmeLia.ILSupport
                 switch (reader.ReadWordNoSkipWhite(out position, out isSpan))
                 {
                     case "ver":
-                        ushort major = 0, minor = 0, build = 0, revision = 0;
-                        ParsingErrorCode errorCode;
-                        if ((errorCode = reader.TryReadInteger(out major, out position)) != ParsingErrorCode.NoError
-                         || reader.Read(out position) != ':' || (errorCode = reader.TryReadInteger(out minor, out position)) != ParsingErrorCode.NoError
-                         || reader.Read(out position) != ':' || (errorCode = reader.TryReadInteger(out build, out position)) != ParsingErrorCode.NoError
-                         || reader.Read(out position) != ':' || (errorCode = reader.TryReadInteger(out revision, out position)) != ParsingErrorCode.NoError)
-                            throw Error(errorCode != ParsingErrorCode.NoError ? Number.GetErrorMessageInt(errorCode, "Version number", 2) : "Version expected. Expected format: .ver major:minor:build:revision", position);
-                        asmRef.Version = new Version(major, minor, build, revision);
+                        asmRef.Version = ReadVersion();
                         flags |= AssemblyNameComparerFlags.Version;
                         break;
 

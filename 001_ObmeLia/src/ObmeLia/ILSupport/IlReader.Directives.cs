@@ -934,15 +934,9 @@ namespace ObmeLia.ILSupport
                 switch (reader.ReadWordNoSkipWhite(out isSpan))
                 {
                     case "ver":
-                        ushort major = 0, minor = 0, build = 0, revision = 0;
-                        ParsingErrorCode errorCode;
-                        if ((errorCode = reader.TryReadInteger(out major, out position)) != ParsingErrorCode.NoError
-                         || reader.Read(out position) != ':' || (errorCode = reader.TryReadInteger(out minor, out position)) != ParsingErrorCode.NoError
-                         || reader.Read(out position) != ':' || (errorCode = reader.TryReadInteger(out build, out position)) != ParsingErrorCode.NoError
-                         || reader.Read(out position) != ':' || (errorCode = reader.TryReadInteger(out revision, out position)) != ParsingErrorCode.NoError)
-                            throw Error(errorCode != ParsingErrorCode.NoError ? Number.GetErrorMessageInt(errorCode, "Version number", 2) : "Version expected. Expected format: .ver major:minor:build:revision", position);
+                        var version = ReadVersion();
                         if (setIdentity)
-                            asm.Version = new Version(major, minor, build, revision);
+                            asm.Version = version;
                         continue;
 
                     case "publickey":
