@@ -1,4 +1,7 @@
 using System.IO;
+using dnlib.DotNet;
+using dnlib.DotNet.Pdb;
+using dnlib.DotNet.Writer;
 using System.Runtime.Loader;
 using Xunit;
 
@@ -51,7 +54,24 @@ public class IlBodyTests
     public void BodiesRunAsWritten(string body, int x, int expected)
         => Assert.Equal(expected, CallTodo(body, x));
 
-    [Theory]
+    [Fact]
+    public void FullDebugTypeWritesLineDirectiveToPdb()
+    {
+        var dir = TestModules.NewDir();
+        var input = TestModules.WriteInput(dir);
+        var module = TestModules.Load(input);
+        module.SetPdbState(new PdbState(module, PdbFileKind.PortablePDB));
+        module.Write(input, new ModuleWriterOptions(module) { WritePdb = true });
+        var il = TestModules.WriteText(dir, "a.il", Head + "ldarg.0\n.line 4:5:4:20 'dbg.il'\nldarg.0\nmul\nret\n}\n}\n");
+        var output = Path.Combine(dir, "out.dll");
+
+        Assert.Equal("", TestModules.Run("/Input=" + input, "/Output=" + output, "/Overwrite", "/DebugType=Full", il));
+        using var written = ModuleDefMD.Load(output);
+        var point = written.Find("Sample.Calc", false).FindMethod("Todo").Body.Instructions[1].SequencePoint;
+        Assert.Equal(("dbg.il", 4, 5, 4, 20), (point.Document.Url, point.StartLine, point.StartColumn, point.EndLine, point.EndColumn));
+    }
+
+[Theory]
     [InlineData("ldarg.0\nfrob\nret", true, "(6,1): Unknown instruction: 'frob'.")]
     [InlineData("br L9\nret", true, "(3,1): Label not defined. Name: 'L9'")]
     // Without /Overwrite the placeholder body stays and the new one is an error.

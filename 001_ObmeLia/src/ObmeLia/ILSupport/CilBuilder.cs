@@ -304,7 +304,7 @@ namespace ObmeLia.ILSupport
                 // one-based lines and columns cannot overflow int.
                 const ulong int32Max = int.MaxValue - 1ul;
 
-                sequencePoint = new SequencePoint { Document = X.CreatePdbDocument(fileName) };
+                sequencePoint = new SequencePoint { Document = X.CreatePdbDocument(fileName, pdbState) };
 
                 ulong value;
                 // A column is set only if its line fitted; an out-of-range value leaves that field

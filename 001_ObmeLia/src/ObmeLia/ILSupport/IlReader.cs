@@ -168,7 +168,7 @@ namespace ObmeLia.ILSupport
                     // A quoted file name counts as given even when it is empty, while an empty
                     // unquoted word means no file name was written.
                     if (message is not null && (message.Length | (isSpan ? 1 : 0)) != 0)
-                        return new SequencePoint { Document = X.CreatePdbDocument(message), StartLine = startLine, StartColumn = startColumn, EndLine = endLine, EndColumn = endColumn };
+                        return new SequencePoint { Document = X.CreatePdbDocument(message, source.PdbState), StartLine = startLine, StartColumn = startColumn, EndLine = endLine, EndColumn = endColumn };
                     message = "File name expected in line directive.";
                 }
             }

@@ -1,4 +1,6 @@
 using dnlib.DotNet;
+using dnlib.DotNet.Pdb;
+using dnlib.DotNet.Pdb.Symbols;
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -11,6 +13,22 @@ namespace ObmeLia.ILSupport.Extensions
         /// CorSym_LanguageType_ILAssembly, the PDB language of IL assembly source.
         /// </summary>
         private static readonly Guid CorSym_LanguageType_ILAssembly = new Guid("AF046CD3-D0E1-11D2-977C-00A0C9B4D50C");
+
+        /// <summary>
+        /// An IL source file as a symbol document. dnlib's writer reads every document's
+        /// CustomDebugInfos, which only PdbDocument's SymbolDocument constructor fills.
+        /// </summary>
+        private sealed class IlSymbolDocument(string url) : SymbolDocument
+        {
+            public override string URL => url;
+            public override Guid Language => CorSym_LanguageType_ILAssembly;
+            public override Guid LanguageVendor => PdbDocumentConstants.LanguageVendorMicrosoft;
+            public override Guid DocumentType => PdbDocumentConstants.DocumentTypeText;
+            public override Guid CheckSumAlgorithmId => PdbDocumentConstants.HashSHA1;
+            public override byte[] CheckSum => null;
+            public override PdbCustomDebugInfo[] CustomDebugInfos => [];
+            public override MDToken? MDToken => null;
+        }
 
         /// <summary>
         /// True when the assembly is the core library. A definition asks its first module; any

@@ -437,9 +437,11 @@ namespace ObmeLia.ILSupport.Extensions
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static PdbDocument CreatePdbDocument(string fileName)
+        public static PdbDocument CreatePdbDocument(string fileName, PdbState? pdbState)
         {
-            return new PdbDocument(fileName, CorSym_LanguageType_ILAssembly, PdbDocumentConstants.LanguageVendorMicrosoft, PdbDocumentConstants.DocumentTypeText, PdbDocumentConstants.HashSHA1, null);
+            // dnlib's writer finds a method's documents among the module's; an equal one there is reused.
+            var document = new PdbDocument(new IlSymbolDocument(fileName));
+            return pdbState?.Add(document) ?? document;
         }
 
 
