@@ -1,49 +1,21 @@
 using dnlib.DotNet;
-using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 
 namespace ObmeLia.ILSupport
 {
     /// <summary>
-    /// An event referenced before its declaration was read. Key is the reference; Value, when set,
-    /// is the placeholder definition that the declaration completes later.
+    /// An event referenced before its declaration was read, as its comparer sees it: Key is
+    /// the reference; Value, when set, is the placeholder definition that the declaration completes.
     /// </summary>
-    internal struct PendingEventDef : IPending, IPendingLog
+    internal struct PendingEventDef
     {
         public IMemberRef Key;
         public EventDef? Value;
-        string fileName;
-        Position position;
-
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public PendingEventDef(IMemberRef key) : this() => Key = key;
-
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public PendingEventDef(EventDef value, string fileName, in Position position)
-        {
-            Key = value;
-            Value = value;
-            this.fileName = fileName;
-            this.position = position;
-        }
 
         public readonly IMemberRef ValueOrKey
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
             get => Value ?? Key;
-        }
-
-        public readonly string FileName
-        {
-            [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => fileName;
-        }
-
-        [UnscopedRef]
-        public ref Position Position
-        {
-            [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => ref position;
         }
     }
 }
