@@ -103,7 +103,7 @@ namespace ObmeLia.ILSupport
         /// <summary>
         /// Reads "/Name=value", where any name prefix char may start the name and ':' may stand for
         /// '='; with no delimiter the arg is null, as for a switch. Text with no prefix, or whose
-        /// name is no identifier (such as the path "/home/u/a.il"), is one nameless arg. A value
+        /// name is no identifier (such as an absolute Unix path), is one nameless arg. A value
         /// wrapped in single quotes loses them. Null or empty prefix chars mean the default ones.
         /// Fails for null or empty text and for a quote that is not closed.
         /// </summary>
