@@ -145,7 +145,7 @@ namespace ObmeLia.ILSupport
                     return;
             }
 
-            if (directive is null || !TryReadMethodDirective(directive, method, in position))
+            if (directive is null || !TryReadMethodDirective(directive, method))
                 throw Error("Unknown directive in method body: '." + directive + "'.", position);
         }
 

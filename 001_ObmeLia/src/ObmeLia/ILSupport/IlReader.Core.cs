@@ -17,12 +17,6 @@ namespace ObmeLia.ILSupport
             => new(message, in tokenReader);
 
         /// <summary>
-        /// Logs the error at <paramref name="position"/> of the file being read, without throwing.
-        /// </summary>
-        internal void LogError(string message, Position position)
-            => LoggerX.Error(merger.logger, message, tokenReader.FileName, position);
-
-        /// <summary>
         /// Reads a name; a word left in next is taken first. Type names come one segment at a time,
         /// since ReadTypeName splits namespace and name at the dots. Other names take the segments
         /// glued on with '.', as in "System.Runtime", and member and method names may begin with one,

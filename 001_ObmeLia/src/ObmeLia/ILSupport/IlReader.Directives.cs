@@ -693,7 +693,6 @@ namespace ObmeLia.ILSupport
                 if (other is not null && NameComparerX.Equals(other.Name, name) && comparer.Equals(other.PropertySig, sig))
                     property = other;
             }
-            bool createdNew = property is null;
             if (property is null)
                 type.Properties.Add(property = UpdateRowId(new PropertyDefUser(UTF8StringPool.Intern(name), sig, flags))!);
             else if (overwrite)
@@ -1007,7 +1006,7 @@ namespace ObmeLia.ILSupport
         /// '.permissionset' and '.data'. Returns false for any other directive.
         /// </summary>
         [SkipLocalsInit]
-        private bool TryReadMethodDirective(string directive, MethodDef method, in Position position)
+        private bool TryReadMethodDirective(string directive, MethodDef method)
         {
             ref IlTokenReader reader = ref tokenReader;
             if (directive == "custom")
