@@ -575,8 +575,8 @@ internal static partial class AssemblyNameComparer
                 if (ax == 0)
                 {
                     ax = b.Build;
-                    if ((ax + 1 >> 1) != 0)
-                        ax = b.Revision;
+                    if ((ax + 1 >> 1) == 0)
+                        ax = b.Revision + 1 >> 1;
                 }
             }
             return ax < 0;
@@ -590,7 +590,7 @@ internal static partial class AssemblyNameComparer
                 if (ax == 0)
                 {
                     ax = a.Build;
-                    if ((ax + 1 >> 1) != 0)
+                    if ((ax + 1 >> 1) == 0)
                         ax = a.Revision;
                 }
             }
