@@ -253,6 +253,9 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
                             ref Node head = ref this.head;
                             b = head;
 
+                            if(!ReferenceEquals( b.l, QL ))
+                                goto retry;
+
                             value = b.value;
                             if(value != null)
                             {
@@ -276,7 +279,10 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
                                 {
                                     R = a.p;
                                     if(!R.TryEnterWriteLock( 0 ))
+                                    {
+                                        Interlocked.Exchange( ref b.removed2, 0 );
                                         goto retry;
+                                    }
 
                                     try
                                     {
@@ -284,7 +290,10 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
 
                                         L = m.n;
                                         if(!L.TryEnterWriteLock( 0 ))
+                                        {
+                                            Interlocked.Exchange( ref b.removed2, 0 );
                                             goto retry;
+                                        }
 
                                         try
                                         {
@@ -640,8 +649,8 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
         {
             if(Interlocked.CompareExchange( ref q.version, 0, 0 ) == version)
             {
+                Dispose( );
                 completed = false;
-                current   = null;
 
                 return;
             }
