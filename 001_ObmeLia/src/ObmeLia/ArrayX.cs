@@ -162,7 +162,7 @@ namespace ObmeLia
             Type type;
             Type t_Array = TypeOf<Array>.Value;
             type = TypeOf<int>.Value;
-            _Array_IsSimpleCopy = CreateDelegate<Func<Array, Array, bool>>(GetMethod(t_Array, "IsSimpleCopy", InitArray<Type>(t_Array, t_Array, TypeOf<bool>.Value), BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
+            _Array_IsSimpleCopy = CreateDelegate<Func<Array, Array, bool>>(GetMethod(t_Array, "IsSimpleCopy", InitArray<Type>(t_Array, t_Array), BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
             _Array_CopySlow = CreateDelegate<Action<Array, int, Array, int, int>>(GetMethod(t_Array, "CopySlow", InitArray<Type>(t_Array, type, t_Array, type, type), BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
             _Array_InternalSetValue = CreateDelegate<Action<Array, object?, nint>>(GetMethod(t_Array, "InternalSetValue", InitArray<Type>(TypeOf<object>.Value, TypeOf<nint>.Value), BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic));
             // True when at least one reflected member failed to bind, not when all bound.
