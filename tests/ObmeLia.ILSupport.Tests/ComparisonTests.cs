@@ -21,13 +21,18 @@ public class ComparisonTests
             Assert.Equal(AssemblyComparer.Default.GetHashCode(a), AssemblyComparer.Default.GetHashCode(b));
     }
 
-    // The main modules of two core libraries are one scope whatever their names, so they hash alike.
+    // Two core libraries, as main modules or as assembly references, are one scope whatever their
+    // names and versions, so they hash alike.
     [Fact]
-    public void CorLibMainModulesAreOneScope()
+    public void CorLibsAreOneScope()
     {
         ModuleDef a = CorLibModule("mscorlib"), b = CorLibModule("System.Private.CoreLib");
         Assert.True(IResolutionScopeEqualityComparer.Default.Equals(a, b));
         Assert.Equal(IResolutionScopeEqualityComparer.Default.GetHashCode(a), IResolutionScopeEqualityComparer.Default.GetHashCode(b));
+        var x = new AssemblyRefUser("mscorlib", new Version(2, 0, 0, 0));
+        var y = new AssemblyRefUser("System.Private.CoreLib", new Version(4, 0, 0, 0));
+        Assert.True(IResolutionScopeEqualityComparer.Default.Equals(x, y));
+        Assert.Equal(IResolutionScopeEqualityComparer.Default.GetHashCode(x), IResolutionScopeEqualityComparer.Default.GetHashCode(y));
     }
 
     static ModuleDef CorLibModule(string name)

@@ -466,6 +466,8 @@ namespace ObmeLia.Comparison.Equality.Generic
 			// A core library hashes under the fixed name "mscorlib" unless MscorlibIsNotSpecial is
 			// set, matching the core-library shortcut in Equals.
 			int hash = ((options & SigComparerOptions.MscorlibIsNotSpecial) == 0 && a.IsCorLib2()) ? NameGetHashCode("mscorlib") : NameGetHashCode(a.Name);
+			if ( (options & SigComparerOptions.MscorlibIsNotSpecial) == 0 && a.IsCorLib2() )
+				return hash;
 			if ( (options & SigComparerOptions.CompareAssemblyPublicKeyToken) != 0 )
 				hash = (hash*1610612741) ^ TokenGetHashCode(a.PublicKeyOrToken);
 			if ( (options & SigComparerOptions.CompareAssemblyVersion) != 0 )
@@ -513,6 +515,8 @@ namespace ObmeLia.Comparison.Equality.Generic
 			// Without the Name flag the hash starts at 0. Each selected field is then mixed in, in
 			// the same order as the checks in Equals.
 			int hash = ((flags & AssemblyNameComparerFlags.Name) == 0) ? 0 : (mscorlibIsNotSpecial == false && a.IsCorLib2()) ? NameGetHashCode("mscorlib") : NameGetHashCode(a.Name);
+			if ( mscorlibIsNotSpecial == false && a.IsCorLib2() )
+				return hash;
 			if ( (flags & AssemblyNameComparerFlags.PublicKeyToken) != 0 )
 				hash = (hash*1610612741) ^ TokenGetHashCode(a.PublicKeyOrToken);
 			if ( (flags & AssemblyNameComparerFlags.Version) != 0 )
