@@ -44,9 +44,9 @@ public sealed class ExportedTypeEqualityComparer : EqualityComparerBase<Exported
 		if (a is not null && b is not null &&
 			NameComparerX.Equals(a.TypeName, b.TypeName) &&
 			NameComparerX.Equals(a.TypeNamespace, b.TypeNamespace) &&
-			a.Implementation.ImplementationTag == b.Implementation.ImplementationTag)
+			a.Implementation?.ImplementationTag == b.Implementation?.ImplementationTag)
 		{
-			switch (a.Implementation.ImplementationTag)
+			switch (a.Implementation?.ImplementationTag)
 			{
 				case ImplementationTag.File:
                     return SignatureEqualityComparer.IlReaderComparer.Equals((FileDef)a.Implementation, (FileDef)b.Implementation);
