@@ -65,9 +65,9 @@ namespace ObmeLia.Comparison.Equality.Generic
 			}
 		}
 		/// <summary>
-		/// This field has the type of the other comparer, not of this class.
+		/// This field has the type of this class.
 		/// </summary>
-		public static readonly IResolutionScopeEqualityComparer Default = new IResolutionScopeEqualityComparer();
+		public static new readonly IScopeEqualityComparer Default = new IScopeEqualityComparer();
 	}
 	/// <summary>
 	/// Resolution scopes are told apart by their tag: 0 module def, 1 module ref, 2 assembly, 3
