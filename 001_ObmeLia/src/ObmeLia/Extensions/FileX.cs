@@ -737,7 +737,7 @@ namespace ObmeLia.Extensions
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		private static bool IsExtended(char* buffer, int charCount) =>
 			charCount >= 4 &&
-			(*(long*)buffer == 395145314396L || *(long*)buffer == 395141120092L);
+			(*(long*)buffer == 0x005C003F005C005CL || *(long*)buffer == 0x005C003F003F005CL);
 
 		#endregion
 
