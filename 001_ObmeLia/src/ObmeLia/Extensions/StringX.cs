@@ -29,8 +29,6 @@ public static partial class StringX
 {
     private static byte _IsAsciiCasingSameAsInvariant;
 
-    private static byte _needsTurkishCasing;
-
     private static readonly char maxInvariantChar = (GlobalizationModeSettings.Invariant ? '\uFFFF' : '\u007f');
 
     /// <summary>
@@ -96,12 +94,12 @@ public static partial class StringX
         }
 
         // A single char is left over after the pairs.
-        if (aLength > bLength)
+        if (*a != *b)
         {
-            return a[0];
+            return a[0] - b[0];
         }
 
-        return -b[0];
+        return (int)(aLength - bLength);
     }
 
     [CLSCompliant(false)]
@@ -150,12 +148,12 @@ public static partial class StringX
             return aLength - bLength;
         }
 
-        if (aLength > bLength)
+        if (*a != *b)
         {
-            return a[0];
+            return a[0] - b[0];
         }
 
-        return -b[0];
+        return aLength - bLength;
     }
 
     [CLSCompliant(false)]
@@ -204,12 +202,12 @@ public static partial class StringX
             return (int)(aLength - bLength);
         }
 
-        if (aLength > bLength)
+        if (*a != *b)
         {
-            return a[0];
+            return a[0] - b[0];
         }
 
-        return -b[0];
+        return (int)(aLength - bLength);
     }
 
     [CLSCompliant(false)]
@@ -258,12 +256,12 @@ public static partial class StringX
             return (int)(aLength - bLength);
         }
 
-        if (aLength > bLength)
+        if (*a != *b)
         {
-            return a[0];
+            return a[0] - b[0];
         }
 
-        return -b[0];
+        return (int)(aLength - bLength);
     }
 
     /// <summary>
@@ -1123,14 +1121,8 @@ string? comparand)
             return;
         }
 
-        // The Turkish flag is computed once from the first non-empty locale name seen. Later calls
-        // reuse it whatever name they pass.
-        if (_needsTurkishCasing == 0)
-        {
-            _needsTurkishCasing = (NeedsTurkishCasing(localeName) ? ((byte)2) : ((byte)1));
-        }
-
-        if (_needsTurkishCasing == 2)
+        // The Turkish flag is computed from the locale name passed to each call.
+        if (NeedsTurkishCasing(localeName))
         {
             ChangeCase(src, srcLen, dstBuffer, dstBufferCapacity, bToUpper, CultureInfo.GetCultureInfo("tr-TR"));
         }
@@ -1347,10 +1339,10 @@ string? comparand)
                 byteCount -= 8;
                 ulong num4 = *(ulong*)((byte*)a + byteCount);
                 ulong num3 = *(ulong*)((byte*)b + byteCount);
-                // A word that differs only passes when every lane differs solely in the 0x20 case
-                // bit and each lane is an ASCII letter. For a single lane, masking with 0xFFDF
+                // A word that differs only passes when every differing lane differs solely in the
+                // 0x20 case bit and is an ASCII letter. For a single lane, masking with 0xFFDF
                 // folds lowercase into uppercase, and the result must lie in 65..90.
-                if (num4 != num3 && (((num4 ^ num3) & 18437736737013759967uL) != 0L || (uint)(((ushort)num4 & 65503u) - 65) > 25u || (num4 & 4292804608uL) - 4259840 > 1638400 || (num4 & 281333242789888uL) - 279172874240uL > 107374182400uL || (num4 & 18437455399478099968uL) - 18295873486192640uL > 7036874417766400uL))
+                if (num4 != num3 && !AsciiLanesEqualIgnoreCase(num4, num3, 4))
                 {
                     return false;
                 }
@@ -1363,7 +1355,7 @@ string? comparand)
             uint num2 = *(uint*)((byte*)a + byteCount);
             uint num = *(uint*)((byte*)b + byteCount);
             // The same rule applied to 4-byte chunks of two chars.
-            if (num2 != num && (((num2 ^ num) & 4292870111u) != 0 || (uint)(((ushort)num2 & 65503u) - 65) > 25u || (num2 & 4292804608u) - 4259840u > 1638400u))
+            if (num2 != num && !AsciiLanesEqualIgnoreCase(num2, num, 2))
             {
                 return false;
             }
@@ -1404,7 +1396,7 @@ string? comparand)
                 byteCount -= 8;
                 ulong num4 = *(ulong*)((byte*)a + byteCount);
                 ulong num3 = *(ulong*)((byte*)b + byteCount);
-                if (num4 != num3 && (((num4 ^ num3) & 18437736737013759967uL) != 0L || (uint)(((ushort)num4 & 65503u) - 65) > 25u || (num4 & 4292804608uL) - 4259840 > 1638400 || (num4 & 281333242789888uL) - 279172874240uL > 107374182400uL || (num4 & 18437455399478099968uL) - 18295873486192640uL > 7036874417766400uL))
+                if (num4 != num3 && !AsciiLanesEqualIgnoreCase(num4, num3, 4))
                 {
                     return false;
                 }
@@ -1416,7 +1408,7 @@ string? comparand)
             byteCount -= 4;
             uint num2 = *(uint*)((byte*)a + byteCount);
             uint num = *(uint*)((byte*)b + byteCount);
-            if (num2 != num && (((num2 ^ num) & 4292870111u) != 0 || (uint)(((ushort)num2 & 65503u) - 65) > 25u || (num2 & 4292804608u) - 4259840u > 1638400u))
+            if (num2 != num && !AsciiLanesEqualIgnoreCase(num2, num, 2))
             {
                 return false;
             }
@@ -1431,6 +1423,19 @@ string? comparand)
             return (uint)((*a & 0xFFDF) - 65) <= 25u;
         }
 
+        return true;
+    }
+
+    private static bool AsciiLanesEqualIgnoreCase(ulong x, ulong y, int lanes)
+    {
+        for (int i = 0; i < lanes; i++, x >>= 16, y >>= 16)
+        {
+            uint p = (ushort)x, q = (ushort)y;
+            if (p != q && ((p ^ q) != 0x20 || (uint)((p & 0xFFDF) - 65) > 25u))
+            {
+                return false;
+            }
+        }
         return true;
     }
 
