@@ -41,7 +41,7 @@ namespace ObmeLia.ILSupport
         /// The name hash is multiplied before the XOR so that swapping name and arg changes the
         /// hash.
         /// </summary>
-        public int GetHashCode() =>
+        public override int GetHashCode() =>
             Name.GetHashCode2() * 1610612741 ^ Arg.GetHashCode2();
 
         [SkipLocalsInit]
