@@ -159,6 +159,14 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<object>, IEnumerable<C
                                             ref this.head;
                                     var head2 =
                                         head;
+                                    // A competing dequeue may have moved head after lSlim was
+                                    // read; the lock held must be the head's own.
+                                    if (!ReferenceEquals(
+                                            head2.l,
+                                            lSlim
+                                        )) {
+                                        continue;
+                                    }
                                     var value =
                                         head2.value;
                                     // A null value marks the empty sentinel, so an empty queue
@@ -1072,12 +1080,12 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<object>, IEnumerable<C
                 ==
                 this.version
             ) {
+                // Reset clears the position and releases a read lock that may still be
+                // held on the current node.
+                this.Dispose(
+                );
                 this.completed =
                     false;
-                // Reset clears the position but does not release a read lock that may still be
-                // held on the current node.
-                this.current =
-                    null;
                 return;
             }
 
