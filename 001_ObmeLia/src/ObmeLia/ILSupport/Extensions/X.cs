@@ -702,9 +702,9 @@ namespace ObmeLia.ILSupport.Extensions
                 }
             }
 
-            // Without a corLibTypes argument, this line throws once the chain runs out without a
+            // Without a corLibTypes argument, the result is false once the chain runs out without a
             // match.
-            return sigComparer.Equals(corLibTypes.Object.TypeDefOrRef, (ITypeDefOrRef)comparand);
+            return corLibTypes is not null && sigComparer.Equals(corLibTypes.Object.TypeDefOrRef, (ITypeDefOrRef)comparand);
         }
 
 
@@ -727,9 +727,9 @@ namespace ObmeLia.ILSupport.Extensions
                 }
             }
 
-            // Without a corLibTypes argument, this line throws once the chain runs out without a
+            // Without a corLibTypes argument, the result is false once the chain runs out without a
             // match.
-            return sigComparer.Equals((IType)corLibTypes.Object.TypeDefOrRef, comparand);
+            return corLibTypes is not null && sigComparer.Equals((IType)corLibTypes.Object.TypeDefOrRef, comparand);
         }
 
         [SkipLocalsInit]
