@@ -20,6 +20,7 @@ namespace ObmeLia.ILSupport
             input = FileX.GetFullPath(input!);
 
             Logger logger = Logger.Default;
+            options ??= new FrameworkLibraryOptions();
             try
             {
                 // The input's own folder is added last, so its neighbouring files resolve after
