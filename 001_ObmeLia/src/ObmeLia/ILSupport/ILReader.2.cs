@@ -659,11 +659,13 @@ namespace ObmeLia.ILSupport
 			// in the checks below.
 			if (lookupAttrs is not null && lookupAttrs.Count == 0) lookupAttrs = null;
 			int j = 0;
+			bool found = false;
 			do
 			{
 				DeclSecurity currSecAction = dst[j];
 				if (currSecAction != null && currSecAction.Action == lookupAction)
 				{
+					found = true;
 					var thisAttrs = currSecAction.SecurityAttributes;
 					// A matching action with no attributes absorbs a new declaration that also has
 					// none.
@@ -674,13 +676,14 @@ namespace ObmeLia.ILSupport
 					else if (lookupAttrs is not null)
 					{
 						// Attributes of a matching action are merged into each existing
-						// declaration with that action. The new declaration is never added when
-						// the list already has entries.
+						// declaration with that action. The new declaration is added only when
+						// no entry has its action.
 						MergeSecurityAttributes(lookupAttrs, dsModule, thisAttrs, ref reader);
 					}
 				}
 			}
 			while (i != (j = j + 1));
+			if (!found) dst.Add(ds);
 		}
 
 		private MethodDef GetOrCreateMethod(IMethod method, out bool createdNew, Position methodPos)
@@ -1090,7 +1093,7 @@ namespace ObmeLia.ILSupport
 				// Version is not part of the comparison, later matches replace earlier ones only
 				// if their version is not lower, so the highest version wins and a null version
 				// never replaces a found one.
-				for (uint rid = 0x23000001; rid != 0x24000000; rid++)
+				for (uint rid = 1; rid != 0x01000000; rid++)
 				{
 					AssemblyRef curr;
 					if ((curr = module.ResolveAssemblyRef(rid)) == null) break;
