@@ -409,9 +409,10 @@ namespace ObmeLia.ILSupport
                     assembly = Resolve((IAssembly)scope, throwOnError);
                 }
 
-                // Resolve with throwOnError false can return null here, and the dereference would
-                // then throw.
-                result = assembly!.Find(type.FullName, false) ??
+                // Resolve with throwOnError false can return null here, and no search is made
+                // then.
+                result = assembly == null ? null :
+                         assembly.Find(type.FullName, false) ??
                          _ResolveExportedType(assembly.Modules, type, module);
             }
             else
@@ -435,7 +436,13 @@ namespace ObmeLia.ILSupport
                         for (uint token = 0x23000001u; token != 0x24000000u; token++)
                         {
                             AssemblyDef? assembly1;
-                            if ((assembly1 = Resolve((IAssembly)(module.ResolveToken(token, default) as AssemblyRef), false)) != null &&
+                            AssemblyRef? asmRef1;
+                            if ((asmRef1 = module.ResolveToken(token, default) as AssemblyRef) == null)
+                            {
+                                break;
+                            }
+
+                            if ((assembly1 = Resolve((IAssembly)asmRef1, false)) != null &&
                                 (target = assembly1.FindModule(((ModuleRef)scope).Name)) != null)
                             {
                                 break;
@@ -731,8 +738,8 @@ namespace ObmeLia.ILSupport
 
         /// <summary>
         /// Merges a security declaration into dst. The first entry is added as is; later ones with
-        /// the same action merge their attributes into the matching entry. A null dst ignores the
-        /// call.
+        /// the same action merge their attributes into the matching entry, and one with a new action
+        /// is added. A null dst ignores the call.
         /// </summary>
         private static void AddDeclSec(DeclSecurity ds, ModuleDef? dsModule, IList<DeclSecurity>? dst, ref ILReader reader)
         {
@@ -764,11 +771,13 @@ namespace ObmeLia.ILSupport
             }
 
             int row = 0;
+            bool found = false;
             do
             {
                 old = dst[row];
                 if (old != null && (oldAction = old.Action) == newAction)
                 {
+                    found = true;
                     oldAttrs = old.SecurityAttributes as List<SecurityAttribute>;
                     if (oldAttrs == null || oldAttrs.Count == 0)
                     {
@@ -785,6 +794,11 @@ namespace ObmeLia.ILSupport
                     }
                 }
             } while (++row != t);
+
+            if (!found)
+            {
+                dst.Add(ds);
+            }
         }
 
         private MethodDef GetOrCreateMethod(IMethod method, out bool createdNew, Position methodPos)
@@ -1333,13 +1347,12 @@ namespace ObmeLia.ILSupport
                     contentType = comparand.Attributes & AssemblyAttributes.ContentType_Mask;
                 }
 
-                // 0x23 is the AssemblyRef metadata table, so these tokens walk its rows from row
-                // 1. The walk stops at the first token that fails to resolve, which is taken as
-                // the end of the table.
-                for (uint token = 0x23000001u; token != 0x24000000u; token++)
+                // These row ids walk the AssemblyRef table from row 1. The walk stops at the first
+                // row that fails to resolve, which is taken as the end of the table.
+                for (uint rid = 1u; rid != 0x01000000u; rid++)
                 {
                     AssemblyRef? candidate;
-                    if ((candidate = module.ResolveAssemblyRef(token)) == null)
+                    if ((candidate = module.ResolveAssemblyRef(rid)) == null)
                     {
                         break;
                     }
