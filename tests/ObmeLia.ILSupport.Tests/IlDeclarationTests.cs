@@ -30,6 +30,7 @@ public class IlDeclarationTests
                 .field public !T Item
                 .field public static literal int32 Answer = int32(42)
                 .field public static int32 Seed at D_Seed
+                .field public static int64 Pair at D_Pair
                 .method public hidebysig specialname static int32 get_Count() cil managed
                 {
                     ldc.i4.3
@@ -38,6 +39,7 @@ public class IlDeclarationTests
                 .property int32 Count() { .get int32 Sample.Box`1::get_Count() }
             }
             .data D_Seed = int32(7)
+            .data D_Pair = { &(D_Seed), &(D_Seed) }
             .class public abstract sealed Sample.Calc
             {
                 .permissionset demand = (2E 00)
@@ -54,6 +56,8 @@ public class IlDeclarationTests
         Assert.IsType<GenericVar>(box.FindField("Item").FieldType);
         Assert.Equal(42, box.FindField("Answer").Constant.Value);
         Assert.Equal(new byte[] { 7, 0, 0, 0 }, box.FindField("Seed").InitialValue);
+        // A block named twice in another is no cycle.
+        Assert.Equal(new byte[] { 7, 0, 0, 0, 7, 0, 0, 0 }, box.FindField("Pair").InitialValue);
         Assert.Equal("get_Count", box.Properties.Single().GetMethod.Name);
         var calc = Assert.Single(module.Types, t => t.FullName == "Sample.Calc");
         Assert.Equal(["Twice", "Todo", "Thrice", "One"], calc.Methods.Select(m => m.Name.String));

@@ -301,7 +301,8 @@ namespace ObmeLia.ILSupport
             if (data != null)
             {
                 // A name seen twice means the walk re-entered a block, which indicates a cycle.
-                // The set is never cleared, so two blocks sharing one name also trigger this.
+                // Names leave the set on the way back out, so it holds only the current path;
+                // two blocks sharing one name on that path also trigger this.
                 if (!set.Add(Name))
                 {
                     IsError = true;
@@ -344,6 +345,7 @@ namespace ObmeLia.ILSupport
                         }
                     }
                 }
+                set.Remove(Name);
             }
             return 0;
         }
