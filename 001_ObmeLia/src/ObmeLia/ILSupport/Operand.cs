@@ -2123,64 +2123,63 @@ namespace ObmeLia.ILSupport {
 		/// <returns></returns>
 		[SkipLocalsInit]
 		static bool __SequenceEqual([NotNull] IEnumerable a, [NotNull] IEnumerable b) {
-			// Precondition: b must be a sequence of the same element type as a. The direct cast
-			// throws InvalidCastException otherwise. Callers reach this only after both sides
-			// passed the IEnumerable checks.
+			// When b is not a sequence of the same element type as a, the result is false.
+			// Callers reach this only after both sides passed the IEnumerable checks.
 			switch(a) {
 				case IEnumerable<string> seq:
-					return EnumerableComparer<string>.SequenceEqual(seq, (IEnumerable<string>)b, Equals);
+					return b is IEnumerable<string> s1 && EnumerableComparer<string>.SequenceEqual(seq, s1, Equals);
 				case IEnumerable<byte> seq:
-					return EnumerableComparer<byte>.SequenceEqual(seq, (IEnumerable<byte>)b, Equals);
+					return b is IEnumerable<byte> s2 && EnumerableComparer<byte>.SequenceEqual(seq, s2, Equals);
 				case IEnumerable<sbyte> seq:
-					return EnumerableComparer<sbyte>.SequenceEqual(seq, (IEnumerable<sbyte>)b, Equals);
+					return b is IEnumerable<sbyte> s3 && EnumerableComparer<sbyte>.SequenceEqual(seq, s3, Equals);
 				case IEnumerable<bool> seq:
-					return EnumerableComparer<bool>.SequenceEqual(seq, (IEnumerable<bool>)b, Equals);
+					return b is IEnumerable<bool> s4 && EnumerableComparer<bool>.SequenceEqual(seq, s4, Equals);
 				case IEnumerable<char> seq:
-					return EnumerableComparer<char>.SequenceEqual(seq, (IEnumerable<char>)b, Equals);
+					return b is IEnumerable<char> s5 && EnumerableComparer<char>.SequenceEqual(seq, s5, Equals);
 				case IEnumerable<ushort> seq:
-					return EnumerableComparer<ushort>.SequenceEqual(seq, (IEnumerable<ushort>)b, Equals);
+					return b is IEnumerable<ushort> s6 && EnumerableComparer<ushort>.SequenceEqual(seq, s6, Equals);
 				case IEnumerable<short> seq:
-					return EnumerableComparer<short>.SequenceEqual(seq, (IEnumerable<short>)b, Equals);
+					return b is IEnumerable<short> s7 && EnumerableComparer<short>.SequenceEqual(seq, s7, Equals);
 				case IEnumerable<uint> seq:
-					return EnumerableComparer<uint>.SequenceEqual(seq, (IEnumerable<uint>)b, Equals);
+					return b is IEnumerable<uint> s8 && EnumerableComparer<uint>.SequenceEqual(seq, s8, Equals);
 				case IEnumerable<int> seq:
-					return EnumerableComparer<int>.SequenceEqual(seq, (IEnumerable<int>)b, Equals);
+					return b is IEnumerable<int> s9 && EnumerableComparer<int>.SequenceEqual(seq, s9, Equals);
 				case IEnumerable<ulong> seq:
-					return EnumerableComparer<ulong>.SequenceEqual(seq, (IEnumerable<ulong>)b, Equals);
+					return b is IEnumerable<ulong> s10 && EnumerableComparer<ulong>.SequenceEqual(seq, s10, Equals);
 				case IEnumerable<long> seq:
-					return EnumerableComparer<long>.SequenceEqual(seq, (IEnumerable<long>)b, Equals);
+					return b is IEnumerable<long> s11 && EnumerableComparer<long>.SequenceEqual(seq, s11, Equals);
 				case IEnumerable<nuint> seq:
-					return EnumerableComparer<nuint>.SequenceEqual(seq, (IEnumerable<nuint>)b, Equals);
+					return b is IEnumerable<nuint> s12 && EnumerableComparer<nuint>.SequenceEqual(seq, s12, Equals);
 				case IEnumerable<nint> seq:
-					return EnumerableComparer<nint>.SequenceEqual(seq, (IEnumerable<nint>)b, Equals);
+					return b is IEnumerable<nint> s13 && EnumerableComparer<nint>.SequenceEqual(seq, s13, Equals);
 				case IEnumerable<float> seq:
-					return EnumerableComparer<float>.SequenceEqual(seq, (IEnumerable<float>)b, Equals);
+					return b is IEnumerable<float> s14 && EnumerableComparer<float>.SequenceEqual(seq, s14, Equals);
 				case IEnumerable<double> seq:
-					return EnumerableComparer<double>.SequenceEqual(seq, (IEnumerable<double>)b, Equals);
+					return b is IEnumerable<double> s15 && EnumerableComparer<double>.SequenceEqual(seq, s15, Equals);
 				case IEnumerable<decimal> seq:
-					return EnumerableComparer<decimal>.SequenceEqual(seq, (IEnumerable<decimal>)b, Equals);
+					return b is IEnumerable<decimal> s16 && EnumerableComparer<decimal>.SequenceEqual(seq, s16, Equals);
 				case IEnumerable<Type> seq:
-					return EnumerableComparer<Type>.SequenceEqual(seq, (IEnumerable<Type>)b, Equals);
+					return b is IEnumerable<Type> s17 && EnumerableComparer<Type>.SequenceEqual(seq, s17, Equals);
 				case IEnumerable<Delegate> seq:
-					return EnumerableComparer<Delegate>.SequenceEqual(seq, (IEnumerable<Delegate>)b, Equals);
+					return b is IEnumerable<Delegate> s18 && EnumerableComparer<Delegate>.SequenceEqual(seq, s18, Equals);
 				case IEnumerable<Enum> seq:
-					return EnumerableComparer<Enum>.SequenceEqual(seq, (IEnumerable<Enum>)b, Equals);
+					return b is IEnumerable<Enum> s19 && EnumerableComparer<Enum>.SequenceEqual(seq, s19, Equals);
 				case IEnumerable<UTF8String> seq:
-					return EnumerableComparer<UTF8String>.SequenceEqual(seq, (IEnumerable<UTF8String>)b, Equals);
+					return b is IEnumerable<UTF8String> s20 && EnumerableComparer<UTF8String>.SequenceEqual(seq, s20, Equals);
 				case IEnumerable<Instruction> seq:
-					return EnumerableComparer<Instruction>.SequenceEqual(seq, (IEnumerable<Instruction>)b, Equals);
+					return b is IEnumerable<Instruction> s21 && EnumerableComparer<Instruction>.SequenceEqual(seq, s21, Equals);
 				case IEnumerable<OpCode> seq:
-					return EnumerableComparer<OpCode>.SequenceEqual(seq, (IEnumerable<OpCode>)b, Equals);
+					return b is IEnumerable<OpCode> s22 && EnumerableComparer<OpCode>.SequenceEqual(seq, s22, Equals);
 				case IEnumerable<Constant> seq:
-					return EnumerableComparer<Constant>.SequenceEqual(seq, (IEnumerable<Constant>)b, Equals);
+					return b is IEnumerable<Constant> s23 && EnumerableComparer<Constant>.SequenceEqual(seq, s23, Equals);
 				case IEnumerable<IDnlibDef> seq:
-					return EnumerableComparer<IDnlibDef>.SequenceEqual(seq, (IEnumerable<IDnlibDef>)b, Equals);
+					return b is IEnumerable<IDnlibDef> s24 && EnumerableComparer<IDnlibDef>.SequenceEqual(seq, s24, Equals);
 				case IEnumerable<ICodedToken> seq:
-					return EnumerableComparer<ICodedToken>.SequenceEqual(seq, (IEnumerable<ICodedToken>)b, Equals);
+					return b is IEnumerable<ICodedToken> s25 && EnumerableComparer<ICodedToken>.SequenceEqual(seq, s25, Equals);
 				case IEnumerable<IMDTokenProvider> seq:
-					return EnumerableComparer<IMDTokenProvider>.SequenceEqual(seq, (IEnumerable<IMDTokenProvider>)b, Equals);
+					return b is IEnumerable<IMDTokenProvider> s26 && EnumerableComparer<IMDTokenProvider>.SequenceEqual(seq, s26, Equals);
 				case IEnumerable<IFullName> seq:
-					return EnumerableComparer<IFullName>.SequenceEqual(seq, (IEnumerable<IFullName>)b, Equals);
+					return b is IEnumerable<IFullName> s27 && EnumerableComparer<IFullName>.SequenceEqual(seq, s27, Equals);
 				// Non-generic sequences compare element by element through Equals(object).
 				default:
 					return EnumerableComparer.SequenceEqual(a, b, Equals);
