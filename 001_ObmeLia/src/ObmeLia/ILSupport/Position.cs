@@ -131,8 +131,8 @@ namespace ObmeLia.ILSupport
         #region static Compare, Equals
 
         /// <summary>
-        /// Returns 0, 1 or -1, decided only by line unless lines are equal; then the result comes
-        /// from the column (x &gt; w is false when lines tie).
+        /// Returns 0, 1 or -1, decided by line unless lines are equal; then the result comes from
+        /// the column.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static unsafe short Compare(in Position value, in Position comparand)
@@ -144,7 +144,7 @@ namespace ObmeLia.ILSupport
                 var (w, z) = (*b, *(b + 1));
                 // For unequal values, (flag - 1) | 1 maps 1 to 1 and 0 to -1, since -1 | 1 is
                 // still -1.
-                return (x == w) && (y == z) ? (short)0 : (short)((x > w ? 1 : 0) - 1 | 1);
+                return (x == w) && (y == z) ? (short)0 : (short)((x > w || (x == w && y > z) ? 1 : 0) - 1 | 1);
             }
         }
 
@@ -154,7 +154,7 @@ namespace ObmeLia.ILSupport
             ulong* a = (ulong*)&value, b = (ulong*)&comparand;
             var (x, y) = (*a, *(a + 1));
             var (w, z) = (*b, *(b + 1));
-            return (x == w) && (y == z) ? (short)0 : (short)((x > w ? 1 : 0) - 1 | 1);
+            return (x == w) && (y == z) ? (short)0 : (short)((x > w || (x == w && y > z) ? 1 : 0) - 1 | 1);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
