@@ -533,11 +533,13 @@ namespace ObmeLia.ILSupport
                     else
                     {
                         // Walks every AssemblyRef row token from the first (0x23000001) upward
-                        // until the table id changes, so all referenced assemblies are searched
+                        // until one no longer resolves, so all referenced assemblies are searched
                         // for a module with the referenced name.
                         for (uint resolutionToken = 0x23000001u; resolutionToken != 0x24000000u; resolutionToken++)
                         {
-                            if (Resolve(module.ResolveToken(resolutionToken, gpContext) as AssemblyRef, false) is AssemblyDef assemblyDef
+                            if (module.ResolveToken(resolutionToken, gpContext) is not AssemblyRef referencedAssembly)
+                                break;
+                            if (Resolve(referencedAssembly, false) is AssemblyDef assemblyDef
                              && (moduleDef = assemblyDef.FindModule(moduleRef.Name)) is not null)
                                 break;
                         }
