@@ -15,7 +15,7 @@ public sealed class ExportedTypeEqualityComparer : EqualityComparerBase<Exported
 	/// <summary>
 	/// Provides default instance of <see cref="ExportedTypeEqualityComparer"/>.
 	/// </summary>
-	public static readonly ExportedTypeEqualityComparer Refault = new();
+	public static new readonly ExportedTypeEqualityComparer Default = new();
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	private ExportedTypeEqualityComparer()
