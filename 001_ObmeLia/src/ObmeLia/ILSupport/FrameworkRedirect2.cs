@@ -30,9 +30,9 @@ namespace ObmeLia.ILSupport
                 var module = ModuleLoader2.Load(input, options.ModuleCreationOptions);
                 try
                 {
-                    var stata = new FrameworkLibrary(options);
+                    var library = new FrameworkLibrary(options);
 
-                    stata.Redirect(module, throwOnError: true);
+                    library.Redirect(module, throwOnError: true);
                     Export(output, module, logger);
                 }
                 finally { module!.Dispose(); }
