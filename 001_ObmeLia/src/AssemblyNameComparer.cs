@@ -74,25 +74,25 @@ internal static partial class AssemblyNameComparer
             PublicKeyBase tok_a, tok_b;
             AssemblyAttributes attrs_a, attrs_b;
 
-            byte cmpA, cmpB;
+            byte kindA, kindB;
 
             // Each side is tagged by concrete type: 1 is AssemblyRef, 2 is AssemblyNameInfo, and 0
             // is anything else. The switches below cast tag 0 to AssemblyDef, so any other
             // IAssembly type throws InvalidCastException there.
             if (a is AssemblyRef)
-                cmpA = 1;
+                kindA = 1;
             else if (a is AssemblyNameInfo)
-                cmpA = 2;
+                kindA = 2;
             else
-                cmpA = 0;
+                kindA = 0;
             if (b is AssemblyRef)
-                cmpB = 1;
+                kindB = 1;
             else if (b is AssemblyNameInfo)
-                cmpB = 2;
+                kindB = 2;
             else
-                cmpB = 0;
+                kindB = 0;
 
-            switch (cmpA)
+            switch (kindA)
             {
                 case (0):
                     name_a = ((AssemblyDef)a).Name;
@@ -104,7 +104,7 @@ internal static partial class AssemblyNameComparer
                     name_a = ((AssemblyNameInfo)a).Name;
                     break;
             }
-            switch (cmpB)
+            switch (kindB)
             {
                 case (0):
                     name_b = ((AssemblyDef)b).Name;
@@ -120,7 +120,7 @@ internal static partial class AssemblyNameComparer
             // reads version, culture, token or attributes.
             if (NameEqualityComparer.EqualsIgnoreCase(name_a, name_b))
             {
-                switch (cmpA)
+                switch (kindA)
                 {
                     case (0):
                         vers_a = ((AssemblyDef)a).Version;
@@ -132,7 +132,7 @@ internal static partial class AssemblyNameComparer
                         vers_a = ((AssemblyNameInfo)a).Version;
                         break;
                 }
-                switch (cmpB)
+                switch (kindB)
                 {
                     case (0):
                         vers_b = ((AssemblyDef)b).Version;
@@ -146,7 +146,7 @@ internal static partial class AssemblyNameComparer
                 }
                 if (VersionEquals(vers_a, vers_b))
                 {
-                    switch (cmpA)
+                    switch (kindA)
                     {
                         case (0):
                             culture_a = ((AssemblyDef)a).Culture;
@@ -158,7 +158,7 @@ internal static partial class AssemblyNameComparer
                             culture_a = ((AssemblyNameInfo)a).Culture;
                             break;
                     }
-                    switch (cmpB)
+                    switch (kindB)
                     {
                         case (0):
                             culture_b = ((AssemblyDef)b).Culture;
@@ -172,7 +172,7 @@ internal static partial class AssemblyNameComparer
                     }
                     if (CultureEquals(culture_a, culture_b))
                     {
-                        switch (cmpA)
+                        switch (kindA)
                         {
                             case (0):
                                 tok_a = ((AssemblyDef)a).PublicKeyOrToken;
@@ -184,7 +184,7 @@ internal static partial class AssemblyNameComparer
                                 tok_a = ((AssemblyNameInfo)a).PublicKeyOrToken;
                                 break;
                         }
-                        switch (cmpB)
+                        switch (kindB)
                         {
                             case (0):
                                 tok_b = ((AssemblyDef)b).PublicKeyOrToken;
@@ -198,7 +198,7 @@ internal static partial class AssemblyNameComparer
                         }
                         if (PublicKeyBase.TokenEquals(tok_a, tok_b))
                         {
-                            switch (cmpA)
+                            switch (kindA)
                             {
                                 case (0):
                                     attrs_a = ((AssemblyDef)a).Attributes;
@@ -210,7 +210,7 @@ internal static partial class AssemblyNameComparer
                                     attrs_a = ((AssemblyNameInfo)a).Attributes;
                                     break;
                             }
-                            switch (cmpB)
+                            switch (kindB)
                             {
                                 case (0):
                                     attrs_b = ((AssemblyDef)b).Attributes;
@@ -500,22 +500,21 @@ internal static partial class AssemblyNameComparer
     /// </summary>
     public static bool CultureEquals(UTF8String a, UTF8String b)
     {
-        // aStr starts as null only for definite assignment. It is read below only when invA is
-        // false, which means the condition that assigns it has run.
+        // aStr starts as null only for definite assignment. It is read below only when aIsNeutral
+        // is false, which means the condition that assigns it has run.
         string aStr = null, bStr;
-        // Here invA true means a is neutral; in CultureCompare the same name means the opposite.
-        bool invA = true;
+        bool aIsNeutral = true;
         if (a == b)
             return true;
         // The length test skips the string comparisons for any text that is not seven characters
         // long, the length of "neutral".
         if (a is not null && a.Data is not null && a.Data.Length > 0 && (aStr = a.String) is not null && aStr.Length > 0 && (aStr.Length != 7 || (!("neutral" == aStr) && !("NEUTRAL" == aStr) && !EqualsNeutralCompareChars(aStr))))
-            invA = false;
+            aIsNeutral = false;
         // When b is specific, the two are equal only if a is specific too and the texts match.
         if (b is not null && b.Data is not null && b.Data.Length > 0 && (bStr = b.String) is not null && bStr.Length > 0 && (bStr.Length != 7 || (!("neutral" == bStr) && !("NEUTRAL" == bStr) && !EqualsNeutralCompareChars(bStr))))
-            return (!invA && StringComparer.OrdinalIgnoreCase.Equals(aStr, bStr));
+            return (!aIsNeutral && StringComparer.OrdinalIgnoreCase.Equals(aStr, bStr));
         // b is neutral here, so the two are equal exactly when a is neutral as well.
-        return invA;
+        return aIsNeutral;
     }
     /// <summary>
     /// Neutral cultures, decided by the same test as CultureEquals, sort first and tie with each
@@ -524,21 +523,20 @@ internal static partial class AssemblyNameComparer
     public static int CultureCompare(UTF8String a, UTF8String b)
     {
         string aStr = null, bStr;
-        // invA true means a has a specific culture.
-        bool invA = false;
+        bool aIsSpecific = false;
         if (a == b)
             return 0;
         if (a is not null && a.Data is not null && a.Data.Length > 0 && (aStr = a.String) is not null && aStr.Length > 0 && (aStr.Length != 7 || (!("neutral" == aStr) && !("NEUTRAL" == aStr) && !EqualsNeutralCompareChars(aStr))))
-            invA = true;
+            aIsSpecific = true;
         if (b is not null && b.Data is not null && b.Data.Length > 0 && (bStr = b.String) is not null && bStr.Length > 0 && (bStr.Length != 7 || (!("neutral" == bStr) && !("NEUTRAL" == bStr) && !EqualsNeutralCompareChars(bStr))))
         {
             // a is neutral and b is specific, so a sorts first.
-            if (!invA)
+            if (!aIsSpecific)
                 return -1;
             return StringComparer.OrdinalIgnoreCase.Compare(aStr, bStr);
         }
         // b is neutral: a specific a sorts after it, and two neutrals tie.
-        return (invA ? 1 : 0);
+        return (aIsSpecific ? 1 : 0);
     }
     /// <summary>
     /// Returns the culture text, or an empty string when it is null, empty or neutral, so "neutral"
