@@ -355,9 +355,9 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
     /// </summary>
     public void Remove( Node node )
     {
-        var   r = new SpinWait( );
+        var   w = new SpinWait( );
         Node m, a;
-        bool t;
+        bool isHead;
 
         ref var   h = ref head;
 
@@ -407,7 +407,7 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
                                                         // The head node's n and p locks are the ones the
                                                         // queue aliases, so they must be write-locked too
                                                         // before head moves.
-                                                        if(t = ReferenceEquals( h, node ))
+                                                        if(isHead = ReferenceEquals( h, node ))
 														{
                                                             if(!S.TryEnterWriteLock( 0))
                                                             {
@@ -416,7 +416,7 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
                                                         }
                                                         try
                                                         {
-                                                            if(t && !T.TryEnterWriteLock( 0))
+                                                            if(isHead && !T.TryEnterWriteLock( 0))
                                                             {
                                                                  goto retry;
                                                             }
@@ -426,7 +426,7 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
                                                                 a.prev  = m;
                                                                 m.next  = a;
 
-                                                                if(t)
+                                                                if(isHead)
                                                                 {
                                                                     h = a;
                                                                     // U is the new head's prev lock; the queue locks
@@ -438,7 +438,7 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
                                                             }
                                                             finally
                                                             {
-                                                                if(t)
+                                                                if(isHead)
                                                                 {
                                                                     T.ExitWriteLock( );
                                                                 }
@@ -446,7 +446,7 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
                                                         }
                                                         finally 
 														{
-                                                            if(t)
+                                                            if(isHead)
 															{
                                                                 S.ExitWriteLock( );
                                                             }
@@ -489,7 +489,7 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
             }
 
             retry:
-            r.SpinOnce();
+            w.SpinOnce();
         }
     }
 
@@ -561,7 +561,7 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
 
             // Any dequeue or remove since creation makes further enumeration fail.
             if(Interlocked.CompareExchange( ref q.version, 0, 0 ) != version)
-                throw Error.InvalidOperationException_Enumeration( 2 );
+                throw Error.InvalidOperationException_EnumOpCantHappen( );
 
             if(!completed)
             {
@@ -595,13 +595,13 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
 
                     try
                     {
-                        Node _q = a;
+                        Node prev = a;
 
                         a = a.next;
 
                         // Reaching the node itself or coming back around to the head means the
                         // whole circle has been visited.
-                        if(ReferenceEquals( _q, a ) || ReferenceEquals( head, a ))
+                        if(ReferenceEquals( prev, a ) || ReferenceEquals( head, a ))
                             goto to_end;
                     }
                     finally
@@ -655,7 +655,7 @@ internal sealed class ConcurrentLinkedQueue : IEnumerable<ConcurrentLinkedQueue.
                 return;
             }
 
-            throw Error.InvalidOperationException_Enumeration( 2 );
+            throw Error.InvalidOperationException_EnumOpCantHappen( );
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
