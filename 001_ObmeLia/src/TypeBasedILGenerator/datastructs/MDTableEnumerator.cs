@@ -976,10 +976,8 @@ internal struct ModuleRefMDTableEnumerator : IMDTableEnumerator<ModuleRef>
 	public bool MoveNext()
 	{
 		uint rid = this.rid;
-		// ptr aliases the current field, so the assignment below stores the resolved row in this
-		// enumerator.
-		ref ModuleRef? ptr = ref this.current;
-		if (rid is not 0 and not uint.MaxValue && ptr == null)
+		ref ModuleRef? current = ref this.current;
+		if (rid is not 0 and not uint.MaxValue && current == null)
 		{
 			return false;
 		}
@@ -987,7 +985,7 @@ internal struct ModuleRefMDTableEnumerator : IMDTableEnumerator<ModuleRef>
 		this.rid = rid = rid + 1;
 		// 0x1A in the top byte selects the ModuleRef table.
 		ModuleRef? next = this.module.ResolveToken(0x1A000000u | rid) as ModuleRef;
-		ptr = next;
+		current = next;
 		return next != null;
 	}
 
