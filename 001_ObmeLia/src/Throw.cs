@@ -521,8 +521,8 @@ internal static class Throw {
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     [DoesNotReturn]
-    public static void IlFormatException(in IlTokenReader @this, string message) {
-        throw Error.IlFormatException(in @this, message);
+    public static void IlFormatException(in IlTokenReader tokenReader, string message) {
+        throw Error.IlFormatException(in tokenReader, message);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -563,9 +563,9 @@ internal static class Throw {
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     [DoesNotReturn]
-    public static void OverflowException_Scope(bool b) {
+    public static void OverflowException_Scope(bool overflow) {
         throw new OverflowException(
-            b
+            overflow
                 ? "Preprocessor scope count exceeds 18446744073709551615 (UInt64.MaxValue)."
                 : "No preprocessor scope exists in this current context. Cannot declare #elif, #else, or #endif before #if directive is declared.");
         // ReSharper disable once ExceptionNotDocumentedOptional
