@@ -11,9 +11,7 @@ internal static class TypeDefKindX
 	{
 		// The two low bits are cleared first, so any combination of them passes when the remaining
 		// bits form an accepted pattern.
-		TypeDefKind x = kind & ~(TypeDefKind)3;
-
-		switch (x)
+		switch (kind & ~TypeDefKind.ClassStructMask)
 		{
 			// Only these upper-bit patterns are accepted; any other pattern, including one mixing
 			// Interface with NonInterface, throws.
