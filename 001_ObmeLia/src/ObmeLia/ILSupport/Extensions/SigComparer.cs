@@ -53,10 +53,10 @@ namespace ObmeLia.ILSupport.Extensions
             SigComparerOptions.CompareAssemblyLocale; // 0x801E0
 
         /// <summary>
-        /// Same as Type plus the raw 0x800000 bit, which has no named member here.
+        /// Same as Type plus the IgnoreMultiDimensionalArrayLowerBoundsAndSizes bit (0x800000).
         /// </summary>
         public const SigComparerOptions TypeIgnoreExtra =
-            (SigComparerOptions)0x800000 |
+            SigComparerOptions.IgnoreMultiDimensionalArrayLowerBoundsAndSizes |
             SigComparerOptions.DontCheckTypeEquivalence |
             SigComparerOptions.TypeRefCanReferenceGlobalType |
             SigComparerOptions.CompareAssemblyPublicKeyToken |
@@ -68,7 +68,7 @@ namespace ObmeLia.ILSupport.Extensions
         /// regardless of the defining scope.
         /// </summary>
         public const SigComparerOptions TypeNoScope =
-            (SigComparerOptions)0x800000 |
+            SigComparerOptions.IgnoreMultiDimensionalArrayLowerBoundsAndSizes |
             SigComparerOptions.DontCheckTypeEquivalence |
             SigComparerOptions.TypeRefCanReferenceGlobalType |
             SigComparerOptions.DontCompareTypeScope; // 0x880101
@@ -87,7 +87,7 @@ namespace ObmeLia.ILSupport.Extensions
             SigComparerOptions.CompareMethodFieldDeclaringType; // 0xA03E2
 
         public const SigComparerOptions MethodNoScope =
-            (SigComparerOptions)0x800000 |
+            SigComparerOptions.IgnoreMultiDimensionalArrayLowerBoundsAndSizes |
             SigComparerOptions.DontCheckTypeEquivalence |
             SigComparerOptions.MscorlibIsNotSpecial |
             SigComparerOptions.DontCompareReturnType |
@@ -105,7 +105,7 @@ namespace ObmeLia.ILSupport.Extensions
             SigComparerOptions.ComparePropertyDeclaringType; // 0x803E4
     
         public const SigComparerOptions PropertyNoScope =
-            (SigComparerOptions)0x800000 |
+            SigComparerOptions.IgnoreMultiDimensionalArrayLowerBoundsAndSizes |
             SigComparerOptions.DontCheckTypeEquivalence |
             SigComparerOptions.DontCompareReturnType |
             SigComparerOptions.TypeRefCanReferenceGlobalType |
@@ -122,7 +122,7 @@ namespace ObmeLia.ILSupport.Extensions
             SigComparerOptions.CompareEventDeclaringType; // 0x803E8
     
         public const SigComparerOptions EventNoScope =
-            (SigComparerOptions)0x800000 |
+            SigComparerOptions.IgnoreMultiDimensionalArrayLowerBoundsAndSizes |
             SigComparerOptions.DontCheckTypeEquivalence |
             SigComparerOptions.DontCompareReturnType |
             SigComparerOptions.TypeRefCanReferenceGlobalType |
@@ -142,7 +142,7 @@ namespace ObmeLia.ILSupport.Extensions
             SigComparerOptions.CompareMethodFieldDeclaringType; // 0x901E2
     
         public const SigComparerOptions FieldNoScope =
-            (SigComparerOptions)0x800000 |
+            SigComparerOptions.IgnoreMultiDimensionalArrayLowerBoundsAndSizes |
             SigComparerOptions.DontCheckTypeEquivalence |
             SigComparerOptions.IgnoreModifiers |
             SigComparerOptions.TypeRefCanReferenceGlobalType |
