@@ -24,8 +24,8 @@ namespace ObmeLia.ILSupport
                 {
                     // Keeps the default logger when there is one, otherwise takes the command
                     // line's; any error already logged while parsing stops the run before loading.
-                    var logger_Copy = logger ??= cmdLine.Logger;
-                    if (logger_Copy.HasError)
+                    logger ??= cmdLine.Logger;
+                    if (logger.HasError)
                         throw new ModuleWriterException();
                 }
 
@@ -37,11 +37,11 @@ namespace ObmeLia.ILSupport
                     using var m = ModuleLoader2.Load(cmdLine.Input, cmdLine.ModuleCreationOptions);
                     {
                         cmdLine.ApplyTo(m);
-                        var writer = ModuleLoader2.GetModuleWriter(m, out var wrappingOptions);
-                        // ApplyTo(wrappingOptions) runs before InitStrongName reads the options,
+                        var writer = ModuleLoader2.GetModuleWriter(m, out var writerOptions);
+                        // ApplyTo(writerOptions) runs before InitStrongName reads the options,
                         // so the signing setup sees the final writer options.
-                        cmdLine.InitStrongName(m, cmdLine.ApplyTo(wrappingOptions));
-                        IlMerger.Main(m, cmdLine, mergeRefs, wrappingOptions);
+                        cmdLine.InitStrongName(m, cmdLine.ApplyTo(writerOptions));
+                        IlMerger.Main(m, cmdLine, mergeRefs, writerOptions);
 
                         // Redirects references only when a target framework was requested and the
                         // assembly already declares a different one; with no framework attribute
@@ -180,10 +180,10 @@ namespace ObmeLia.ILSupport
                 // nearest installed version, and a path is added only when one exists.
                 default:
                 {
-                    var tfm = FrameworkName.ParseTargetFrameworkMoniker(targetFrameworkMoniker, out var version);
+                    var framework = FrameworkName.ParseTargetFrameworkMoniker(targetFrameworkMoniker, out var version);
                     // Two-part version text, such as "7.0" for version 7.0.
                     var versions = version.ToString(2);
-                    switch (tfm)
+                    switch (framework)
                     {
                         case TargetFramework.Core:
                             options.CorLibAssemblyRef = new AssemblyRefUser(UTF8StringCache.System_Runtime);
@@ -242,12 +242,12 @@ namespace ObmeLia.ILSupport
                 // By default the upper bound is the next minor, so 6.0 accepts 6.0.x but not 6.1.
                 maxExclusive ??= new(version.Major, version.Minor + 1);
                 Version? candidateVersion = null;
-                foreach (var arg in paths)
+                foreach (var dir in paths)
                 {
-                    if (Version.TryParse(FileX.GetFileName(arg), out var entryVersion))
+                    if (Version.TryParse(FileX.GetFileName(dir), out var entryVersion))
                         if (entryVersion.CompareTo(maxExclusive) < 0 && (candidateVersion is null || entryVersion.CompareTo(candidateVersion) >= 0))
                         {
-                            path = FileX.GetFullPath(arg);
+                            path = FileX.GetFullPath(dir);
                             candidateVersion = entryVersion;
                         }
                 }
