@@ -163,10 +163,8 @@ namespace ObmeLia.ILSupport
 			in FrameworkName b
 		)
 		{
-			// The in parameter is copied to a local before Equals(in b) is called on it.
-			FrameworkName _ = a;
-
-			return _.Equals(in b);
+			// Equals(in b) is not a readonly member, so the compiler still copies a before the call.
+			return a.Equals(in b);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -496,7 +494,7 @@ namespace ObmeLia.ILSupport
 			if (Version.TryParse(versionStr, out targetFrameworkVersion))
 			{
 				if (targetFramework == TargetFramework.Framework
-				    && targetFrameworkVersion.Major >= 5u)
+				    && targetFrameworkVersion.Major >= FirstNonCoreVersion.Major)
 					targetFramework = TargetFramework.NET;
 
 				return true;
