@@ -629,10 +629,10 @@ namespace ObmeLia.ILSupport.Extensions
             type = type.RemovePinnedAndModifiers2();
             // A generic instance gives the base of its open generic type, so its type arguments
             // are not applied.
-            if ((type is TypeDefOrRefSig tyOrRef
-                || (type is GenericInstSig gvr && (tyOrRef = (gvr.GenericType as TypeDefOrRefSig)) is not null)))
+            if ((type is TypeDefOrRefSig defOrRefSig
+                || (type is GenericInstSig genericInst && (defOrRefSig = (genericInst.GenericType as TypeDefOrRefSig)) is not null)))
             {
-                return tyOrRef.TypeDefOrRef.GetBaseType(ref reader, throwOnResolveFailure);
+                return defOrRefSig.TypeDefOrRef.GetBaseType(ref reader, throwOnResolveFailure);
             }
             return null;
         }
@@ -867,22 +867,22 @@ namespace ObmeLia.ILSupport.Extensions
             }
             // A TypeSpec is reduced to its scope type. An existing TypeRef is returned as is.
             // Anything else that is not a TypeDef gives null.
-            if (scopeType is not TypeDef resScope)
+            if (scopeType is not TypeDef typeDef)
             {
                 return scopeType as TypeRef;
             }
 
-            IResolutionScope thisModule;
-            TypeDef declaringType = resScope.DeclaringType;
+            IResolutionScope resScope;
+            TypeDef declaringType = typeDef.DeclaringType;
             if (declaringType is not null)
             {
-                thisModule = ToTypeRefHelper(declaringType, source);
+                resScope = ToTypeRefHelper(declaringType, source);
             }
             else
             {
-                thisModule = resScope.Module;
+                resScope = typeDef.Module;
             }
-            return new TypeRefUser(source, resScope.Namespace, resScope.Name, thisModule);
+            return new TypeRefUser(source, typeDef.Namespace, typeDef.Name, resScope);
         }
 
 
@@ -1022,13 +1022,13 @@ namespace ObmeLia.ILSupport.Extensions
                 return type.Next.IsValidGenericTypeArgument(source, resolver, asmResolver);
 
             case ElementType.GenericInst:
-                IList<TypeSig> gargs = ((GenericInstSig)type).GenericArguments;
+                IList<TypeSig> genericArgs = ((GenericInstSig)type).GenericArguments;
                 // A generic instance is checked through its arguments only, not its generic type.
-                if (gargs != null && gargs.Count != 0)
+                if (genericArgs != null && genericArgs.Count != 0)
                 {
-                    foreach (var intr in gargs)
+                    foreach (var arg in genericArgs)
                     {
-                        if (!IsValidGenericTypeArgument(intr, source, resolver, asmResolver))
+                        if (!IsValidGenericTypeArgument(arg, source, resolver, asmResolver))
                             return false;
                     }
                 }
@@ -1057,19 +1057,19 @@ namespace ObmeLia.ILSupport.Extensions
             TypeDef td = tdr as TypeDef;
             if (td is null)
             {
-                if (tdr is TypeRef txr)
+                if (tdr is TypeRef typeRef)
                 {
                     // A reference to a core library primitive is decided by name, without
                     // resolving it. TypedByRef is the only one rejected.
-                    ElementType corLibElementType = txr.GetCorLibElementTypeViaTypeName();
+                    ElementType corLibElementType = typeRef.GetCorLibElementTypeViaTypeName();
                     if (corLibElementType != ElementType.End)
                     {
                         return corLibElementType != ElementType.TypedByRef;
                     }
                 }
-                if (tdr is TypeSpec specx)
+                if (tdr is TypeSpec typeSpec)
                 {
-                    return specx.TypeSig.IsValidGenericTypeArgument(source, resolver, asmResolver);
+                    return typeSpec.TypeSig.IsValidGenericTypeArgument(source, resolver, asmResolver);
                 }
                 // What remains is resolved, and an unresolvable reference is rejected.
                 if ((td = IlMerger.Resolve((TypeRef)tdr, source, resolver, asmResolver)) is null)
@@ -1085,8 +1085,8 @@ namespace ObmeLia.ILSupport.Extensions
             if ((cattr != null) && cattr.Count != 0)
             foreach (var customAttribute in cattr)
             {
-                string tyf = customAttribute?.TypeFullName;
-                if (tyf is not null && EqualsTypeFullName_IsByRefLikeAttribute(tyf))
+                string typeFullName = customAttribute?.TypeFullName;
+                if (typeFullName is not null && EqualsTypeFullName_IsByRefLikeAttribute(typeFullName))
                 {
                     return false;
                 }
@@ -1117,9 +1117,8 @@ namespace ObmeLia.ILSupport.Extensions
         [SkipLocalsInit]
         public static TypeSig RemovePinnedAndModifiers2(this TypeSig type)
         {
-            TypeSig foo = type;
-            while (foo is ModifierSig or PinnedSig) foo = foo.Next;
-            return foo;
+            while (type is ModifierSig or PinnedSig) type = type.Next;
+            return type;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -1132,9 +1131,8 @@ namespace ObmeLia.ILSupport.Extensions
         [SkipLocalsInit]
         public static TypeSig RemoveModifiers2(this TypeSig type)
         {
-            TypeSig foo = type;
-            while (foo is ModifierSig) foo = foo.Next;
-            return foo;
+            while (type is ModifierSig) type = type.Next;
+            return type;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -1216,7 +1214,7 @@ namespace ObmeLia.ILSupport.Extensions
         {
             // Reports whether any attribute's type matches the full name. Null entries are
             // skipped.
-            var buff = false;
+            var found = false;
 
             {
                 var t = collection.Count;
@@ -1228,18 +1226,18 @@ namespace ObmeLia.ILSupport.Extensions
                     s = collection[i++];
                     if (s is not null && s.TypeNameEquals(fullName))
                     {
-                        buff = true;
+                        found = true;
                         break;
                     }
                 }
             }
-            return buff;
+            return found;
         }
 
 
         public static bool IsDefined(this CustomAttributeCollection collection, string @namespace, string name)
         {
-            var buff = false;
+            var found = false;
 
             {
                 var t = collection.Count;
@@ -1251,18 +1249,18 @@ namespace ObmeLia.ILSupport.Extensions
                     s = collection[i++];
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
-                        buff = true;
+                        found = true;
                         break;
                     }
                 }
             }
-            return buff;
+            return found;
         }
 
 
         public static bool IsDefined(this CustomAttributeCollection collection, UTF8String @namespace, UTF8String name)
         {
-            var buff = false;
+            var found = false;
 
             {
                 var t = collection.Count;
@@ -1274,12 +1272,12 @@ namespace ObmeLia.ILSupport.Extensions
                     s = collection[i++];
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
-                        buff = true;
+                        found = true;
                         break;
                     }
                 }
             }
-            return buff;
+            return found;
         }
 
 
@@ -1289,7 +1287,7 @@ namespace ObmeLia.ILSupport.Extensions
         public static bool RemoveAll(this CustomAttributeCollection collection, string @namespace, string name)
         {
             CustomAttribute s;
-            var buff = false;
+            var removed = false;
             // Removing from the end keeps the remaining indexes valid.
             {
                 var t = collection.Count;
@@ -1301,17 +1299,17 @@ namespace ObmeLia.ILSupport.Extensions
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
                         collection.RemoveAt(t);
-                        buff = true;
+                        removed = true;
                     }
                 }
             }
-            return buff;
+            return removed;
         }
 
         [SkipLocalsInit]
         public static bool RemoveAll(this CustomAttributeCollection collection, string namespace0, string name0, string namespace1, string name1)
         {
-            var buff = false;
+            var removed = false;
 
             {
                 var t = collection.Count;
@@ -1324,18 +1322,18 @@ namespace ObmeLia.ILSupport.Extensions
                         if (s.TypeNameEquals(namespace0, name0) || s.TypeNameEquals(namespace1, name1))
                         {
                             collection.RemoveAt(t);
-                            buff = true;
+                            removed = true;
                         }
                     }
                 }
             }
-            return buff;
+            return removed;
         }
 
 
         public static CustomAttribute Find(this CustomAttributeCollection collection, string fullName)
         {
-            CustomAttribute buff = null;
+            CustomAttribute match = null;
 
             {
                 int i = 0;
@@ -1347,17 +1345,17 @@ namespace ObmeLia.ILSupport.Extensions
                     s = collection[i++];
                     if (s is not null && s.TypeNameEquals(fullName))
                     {
-                        buff = s;
+                        match = s;
                         break;
                     }
                 }
             }
-            return buff;
+            return match;
         }
 
         public static int IndexOf(this CustomAttributeCollection collection, string @namespace, string name, out CustomAttribute result)
         {
-            int buff = -1;
+            int index = -1;
             CustomAttribute value = null;
 
             {
@@ -1373,19 +1371,19 @@ namespace ObmeLia.ILSupport.Extensions
                         value = s;
                         // i has already moved past the match, so the match's index is i - 1. -1
                         // means no match.
-                        buff = i - 1;
+                        index = i - 1;
                         break;
                     }
                 }
             }
             result = value;
-            return buff;
+            return index;
         }
 
 
         public static CustomAttribute Find(this CustomAttributeCollection collection, string @namespace, string name)
         {
-            CustomAttribute buff = null;
+            CustomAttribute match = null;
 
             {
                 int i = 0;
@@ -1397,19 +1395,19 @@ namespace ObmeLia.ILSupport.Extensions
                     s = collection[i++];
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
-                        buff = s;
+                        match = s;
                         break;
                     }
                 }
             }
-            return buff;
+            return match;
         }
 
 
 
         public static CustomAttribute Find(this CustomAttributeCollection collection, UTF8String @namespace, UTF8String name)
         {
-            CustomAttribute buff = null;
+            CustomAttribute match = null;
 
             {
                 int i = 0;
@@ -1421,12 +1419,12 @@ namespace ObmeLia.ILSupport.Extensions
                     s = collection[i++];
                     if (s is not null && s.TypeNameEquals(@namespace, name))
                     {
-                        buff = s;
+                        match = s;
                         break;
                     }
                 }
             }
-            return buff;
+            return match;
         }
 
 
