@@ -49,15 +49,14 @@ namespace ObmeLia.ILSupport {
             get {
                 uint rid = this.rid;
                 if (rid != 0) {
-                    ModuleRef moduleRef2 = this.current;
-                    if (moduleRef2 != null) {
-                        return moduleRef2;
+                    var current = this.current;
+                    if (current != null) {
+                        return current;
                     }
                 }
                 // Current throws before the first MoveNext and after the last one. The rid is
                 // narrowed to a byte for the error helper.
-                Exception ex = Error.InvalidOperationException_Enumeration((byte)rid);
-                throw ex;
+                throw Error.InvalidOperationException_Enumeration((byte)rid);
             }
         }
 
