@@ -276,13 +276,13 @@ namespace ObmeLia.ILSupport
                         + ulong.MaxValue
                         + ").";
 
-                LinkedList<RvaDataItem> marshal_list = data.Elements;
+                LinkedList<RvaDataItem> targetElements = data.Elements;
                 for (
                     var node = Elements.First;
                     node != null;
                     node = node.Next
                 )
-                    marshal_list.AddLast(node.Value);
+                    targetElements.AddLast(node.Value);
             }
             return null;
         }
@@ -388,8 +388,7 @@ namespace ObmeLia.ILSupport
                     node = node.Next
                 )
                 {
-                    var obj = node.Value;
-                    switch (obj)
+                    switch (node.Value)
                     {
                         case Blob item:
                             // WriteTo copies the whole buffer regardless of the stream position.
