@@ -343,7 +343,6 @@ public partial struct CommandLine
     {
         if (module is not null && Enter())
         {
-            AssemblyDefUser asmDef;
             var cl = this;
             if (cl.Add(module))
             {
@@ -360,8 +359,7 @@ public partial struct CommandLine
                             return;
                         // The new assembly takes the module's name; asmDef2.Modules.Add links the
                         // module both ways, setting module.Assembly.
-                        asmDef = new(module.Name);
-                        asmDef2 = asmDef;
+                        asmDef2 = new AssemblyDefUser(module.Name);
                         cl = this;
                         cl.ApplyTo(asmDef2);
                         asmDef2.Modules.Add(module);
@@ -489,29 +487,29 @@ public partial struct CommandLine
         {
             try
             {
-                StrongNamePublicKey nPK;
-                StrongNameKey kN;
+                StrongNamePublicKey publicKey;
+                StrongNameKey key;
                 if (IsStrongNameSigned)
                 {
                     module.IsStrongNameSigned = true;
-                    string? kFN;
+                    string? fileName;
                     // KeyFileName is required for signing. Without it the module is only marked as
                     // signed and no key is loaded.
-                    if ((kFN = KeyFileName) is not null)
+                    if ((fileName = KeyFileName) is not null)
                     {
-                        kN = new(FileX.ReadAllBytes(kFN!));
+                        key = new(FileX.ReadAllBytes(fileName!));
                         // A separate public key file selects enhanced signing; without it, plain
                         // signing is used.
-                        if ((kFN = PublicKeyFileName) is not null)
+                        if ((fileName = PublicKeyFileName) is not null)
                         {
-                            nPK = new(FileX.ReadAllBytes(kFN!));
+                            publicKey = new(FileX.ReadAllBytes(fileName!));
                             // When an identity key file is given, IdentityPublicKeyFileName is
                             // read as well and must also be given.
-                            if ((kFN = IdentityKeyFileName) is not null)
-                                options.InitializeEnhancedStrongNameSigning(module, kN, nPK, new(FileX.ReadAllBytes(kFN!)), new(FileX.ReadAllBytes(IdentityPublicKeyFileName!)));
-                            else options.InitializeEnhancedStrongNameSigning(module, kN, nPK);
+                            if ((fileName = IdentityKeyFileName) is not null)
+                                options.InitializeEnhancedStrongNameSigning(module, key, publicKey, new(FileX.ReadAllBytes(fileName!)), new(FileX.ReadAllBytes(IdentityPublicKeyFileName!)));
+                            else options.InitializeEnhancedStrongNameSigning(module, key, publicKey);
                         }
-                        else options.InitializeStrongNameSigning(module, kN);
+                        else options.InitializeStrongNameSigning(module, key);
                         // dnlib's calls above set StrongNameKey (with the public key's hash
                         // algorithm) and StrongNamePublicKey (the identity key) themselves.
                     }
