@@ -21,9 +21,9 @@ namespace ObmeLia.ILSupport {
             if (a == b) return true;
             var aData = a is null ? null : a.Data;
             if (aData?.Length == 0) aData = null;
-            var a2 = b is null ? null : b.Data;
-            if (a2?.Length == 0) a2 = null;
-            return Extensions.X.BlobEquals(aData, a2);
+            var bData = b is null ? null : b.Data;
+            if (bData?.Length == 0) bData = null;
+            return Extensions.X.BlobEquals(aData, bData);
         }
 
         /// <summary>
@@ -38,11 +38,11 @@ namespace ObmeLia.ILSupport {
             if (a == b) return 0;
             var aData = a is null ? null : a.Data;
             if (aData?.Length == 0) aData = null;
-            var a2 = b is null ? null : b.Data;
-            if (a2?.Length == 0) a2 = null;
+            var bData = b is null ? null : b.Data;
+            if (bData?.Length == 0) bData = null;
             // A null or empty name sorts before any non-empty name. Two null or empty names
             // compare as 0.
-            return aData is null ? a2 is null ? 0 : -1 : a2 is null ? 1 : Extensions.X.BlobCompare(aData, a2);
+            return aData is null ? bData is null ? 0 : -1 : bData is null ? 1 : Extensions.X.BlobCompare(aData, bData);
         }
 
         /// <summary>
@@ -58,13 +58,13 @@ namespace ObmeLia.ILSupport {
             // Only a has its string read here. A null or empty a is then equal only to a null or
             // empty b.
             string s = ((isNull = (aData is null || aData.Length == 0)) ? null : a.String);
-            var a2 = b is null ? null : b.Data;
-            if (a2?.Length == 0) a2 = null;
+            var bData = b is null ? null : b.Data;
+            if (bData?.Length == 0) bData = null;
             // An ordinal case-insensitive match, so culture rules never apply. For example "Foo"
             // and "FOO" are equal, but empty and null are also equal.
-            return isNull ? a2 is null :
+            return isNull ? bData is null :
                     // Check ordinal case insensitive
-                    a2 != null && StringComparer.OrdinalIgnoreCase.Equals(b.String, s);
+                    bData != null && StringComparer.OrdinalIgnoreCase.Equals(b.String, s);
         }
 
         /// <summary>
@@ -80,12 +80,12 @@ namespace ObmeLia.ILSupport {
             var aData = a is null ? null : a.Data;
             bool isNull;
             string s = ((isNull = (aData is null || aData.Length == 0)) ? null : a.String);
-            var a2 = b is null ? null : b.Data;
-            if (a2?.Length == 0) a2 = null;
+            var bData = b is null ? null : b.Data;
+            if (bData?.Length == 0) bData = null;
             // Same null ordering as Compare. Non-empty names are ordered ordinally without regard
             // to case.
-            return isNull ? a2 is null ? 0 : -1 :
-                    a2 is null ? 1 :
+            return isNull ? bData is null ? 0 : -1 :
+                    bData is null ? 1 :
                     // Check ordinal case insensitive
                     StringComparer.OrdinalIgnoreCase.Compare(s, b.String);
         }
