@@ -168,16 +168,16 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
         public Enumerator(RsIlConcurrentSet<T> set)
         {
             Unsafe.SkipInit(out this);
-            bool unsafeSuppressed;
+            bool enumeratorCreated;
             var @lock = set.GetLock();
-            unsafeSuppressed = false;
+            enumeratorCreated = false;
             @lock.EnterReadLock();
             try
             {
                 // The inner HashSet enumerator is created under the read lock. While the read lock
                 // is held, no write can invalidate it.
                 e = set.set.GetEnumerator();
-                unsafeSuppressed = true;
+                enumeratorCreated = true;
                 r = new CriticalFinalizerReaderLock(@lock);
                 disposed = false;
             }
@@ -191,7 +191,7 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
                 {
                     try
                     {
-                        if (unsafeSuppressed)
+                        if (enumeratorCreated)
                         {
                             this.e.Dispose();
                         }
