@@ -62,17 +62,17 @@ namespace ObmeLia.ILSupport
         {
             // References with the same cite object are equal. Different non-field cites are never
             // equal.
-            object cite = value.Cite, citee = comparand.Cite;
-            if (cite == citee)
+            object cite = value.Cite, otherCite = comparand.Cite;
+            if (cite == otherCite)
                 return true;
 
-            if (!(cite is dnlib.DotNet.FieldDef) || !(citee is dnlib.DotNet.FieldDef))
+            if (!(cite is dnlib.DotNet.FieldDef) || !(otherCite is dnlib.DotNet.FieldDef))
                 return false;
 
             // Fields match by signature across modules: type scope, modifiers and array bounds are
             // ignored, while the declaring type is compared.
             var comparer = new dnlib.DotNet.SigComparer(dnlib.DotNet.SigComparerOptions.DontCompareTypeScope | dnlib.DotNet.SigComparerOptions.CompareMethodFieldDeclaringType | dnlib.DotNet.SigComparerOptions.TypeRefCanReferenceGlobalType | dnlib.DotNet.SigComparerOptions.PrivateScopeFieldIsComparable | dnlib.DotNet.SigComparerOptions.IgnoreModifiers | dnlib.DotNet.SigComparerOptions.IgnoreMultiDimensionalArrayLowerBoundsAndSizes, source);
-            return comparer.Equals((dnlib.DotNet.FieldDef)cite, (dnlib.DotNet.FieldDef)citee);
+            return comparer.Equals((dnlib.DotNet.FieldDef)cite, (dnlib.DotNet.FieldDef)otherCite);
         }
 
         [SkipLocalsInit]
