@@ -106,7 +106,7 @@ namespace ObmeLia.ILSupport {
 		#region Structs
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.FileDef for equality.
+		/// Checks dnlib.DotNet.FileDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -252,7 +252,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.Resource for equality.
+		/// Checks dnlib.DotNet.Resource for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -318,7 +318,7 @@ namespace ObmeLia.ILSupport {
 		#region IScope
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IScope for equality.
+		/// Checks dnlib.DotNet.IScope for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -333,7 +333,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IScope hash code.
+		/// Gets a dnlib.DotNet.IScope hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -351,7 +351,7 @@ namespace ObmeLia.ILSupport {
 		#region IAssembly
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.AssemblyDef for equality.
+		/// Checks dnlib.DotNet.AssemblyDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -361,7 +361,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.AssemblyDef hash code.
+		/// Gets a dnlib.DotNet.AssemblyDef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -370,7 +370,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.AssemblyRef for equality.
+		/// Checks dnlib.DotNet.AssemblyRef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -380,7 +380,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.AssemblyRef hash code.
+		/// Gets a dnlib.DotNet.AssemblyRef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -389,7 +389,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.AssemblyNameInfo for equality.
+		/// Checks dnlib.DotNet.AssemblyNameInfo for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -399,7 +399,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.AssemblyNameInfo hash code.
+		/// Gets a dnlib.DotNet.AssemblyNameInfo hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -408,7 +408,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IAssembly for equality.
+		/// Checks dnlib.DotNet.IAssembly for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -418,7 +418,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IAssembly hash code.
+		/// Gets a dnlib.DotNet.IAssembly hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -431,7 +431,7 @@ namespace ObmeLia.ILSupport {
 		#region IModule
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.ModuleDef for equality.
+		/// Checks dnlib.DotNet.ModuleDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -441,7 +441,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.ModuleDef hash code.
+		/// Gets a dnlib.DotNet.ModuleDef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -450,7 +450,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.ModuleRef for equality.
+		/// Checks dnlib.DotNet.ModuleRef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -460,7 +460,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.ModuleRef hash code.
+		/// Gets a dnlib.DotNet.ModuleRef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -469,7 +469,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IModule for equality.
+		/// Checks dnlib.DotNet.IModule for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -479,7 +479,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IModule hash code.
+		/// Gets a dnlib.DotNet.IModule hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -492,7 +492,7 @@ namespace ObmeLia.ILSupport {
 		#region IType
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.TypeDef for equality.
+		/// Checks dnlib.DotNet.TypeDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -502,7 +502,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.TypeDef hash code.
+		/// Gets a dnlib.DotNet.TypeDef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -511,7 +511,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.TypeRef for equality.
+		/// Checks dnlib.DotNet.TypeRef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -521,7 +521,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.TypeRef hash code.
+		/// Gets a dnlib.DotNet.TypeRef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -530,7 +530,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.TypeSpec for equality.
+		/// Checks dnlib.DotNet.TypeSpec for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -540,7 +540,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.TypeSpec hash code.
+		/// Gets a dnlib.DotNet.TypeSpec hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -549,7 +549,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.TypeSig for equality.
+		/// Checks dnlib.DotNet.TypeSig for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -559,7 +559,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.TypeSig hash code.
+		/// Gets a dnlib.DotNet.TypeSig hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -568,7 +568,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.ExportedType for equality.
+		/// Checks dnlib.DotNet.ExportedType for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -578,7 +578,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.ExportedType hash code.
+		/// Gets a dnlib.DotNet.ExportedType hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -587,7 +587,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.ITypeDefOrRef for equality.
+		/// Checks dnlib.DotNet.ITypeDefOrRef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -597,7 +597,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.ITypeDefOrRef hash code.
+		/// Gets a dnlib.DotNet.ITypeDefOrRef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -606,7 +606,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IType for equality.
+		/// Checks dnlib.DotNet.IType for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -616,7 +616,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IType hash code.
+		/// Gets a dnlib.DotNet.IType hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -629,7 +629,7 @@ namespace ObmeLia.ILSupport {
 		#region IField
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.FieldDef for equality.
+		/// Checks dnlib.DotNet.FieldDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -639,7 +639,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.FieldDef hash code.
+		/// Gets a dnlib.DotNet.FieldDef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -648,7 +648,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IField for equality.
+		/// Checks dnlib.DotNet.IField for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -658,7 +658,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IField hash code.
+		/// Gets a dnlib.DotNet.IField hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -671,7 +671,7 @@ namespace ObmeLia.ILSupport {
 		#region IMethod
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IMethod for equality.
+		/// Checks dnlib.DotNet.IMethod for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -681,7 +681,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IMethod hash code.
+		/// Gets a dnlib.DotNet.IMethod hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -690,7 +690,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IMethodDefOrRef for equality.
+		/// Checks dnlib.DotNet.IMethodDefOrRef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -700,7 +700,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IMethodDefOrRef hash code.
+		/// Gets a dnlib.DotNet.IMethodDefOrRef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -713,7 +713,7 @@ namespace ObmeLia.ILSupport {
 		#region Members (EventDef/PropertyDef/MethodDef/MethodSpec)
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.EventDef for equality.
+		/// Checks dnlib.DotNet.EventDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -723,7 +723,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.EventDef hash code.
+		/// Gets a dnlib.DotNet.EventDef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -732,7 +732,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.PropertyDef for equality.
+		/// Checks dnlib.DotNet.PropertyDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -742,7 +742,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.PropertyDef hash code.
+		/// Gets a dnlib.DotNet.PropertyDef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -751,7 +751,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.MethodDef for equality.
+		/// Checks dnlib.DotNet.MethodDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -761,7 +761,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.MethodDef hash code.
+		/// Gets a dnlib.DotNet.MethodDef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -770,7 +770,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.MethodSpec for equality.
+		/// Checks dnlib.DotNet.MethodSpec for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -780,7 +780,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.MethodSpec hash code.
+		/// Gets a dnlib.DotNet.MethodSpec hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -793,7 +793,7 @@ namespace ObmeLia.ILSupport {
 		#region Member interfaces
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IMemberDef for equality.
+		/// Checks dnlib.DotNet.IMemberDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -803,7 +803,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IMemberDef hash code.
+		/// Gets a dnlib.DotNet.IMemberDef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -812,7 +812,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.MemberRef for equality.
+		/// Checks dnlib.DotNet.MemberRef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -822,7 +822,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.MemberRef hash code.
+		/// Gets a dnlib.DotNet.MemberRef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -831,7 +831,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IMemberRef for equality.
+		/// Checks dnlib.DotNet.IMemberRef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -841,7 +841,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IMemberRef hash code.
+		/// Gets a dnlib.DotNet.IMemberRef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -854,7 +854,7 @@ namespace ObmeLia.ILSupport {
 		#region Signatures and child members
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.MethodBaseSig for equality.
+		/// Checks dnlib.DotNet.MethodBaseSig for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -864,7 +864,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.MethodBaseSig hash code.
+		/// Gets a dnlib.DotNet.MethodBaseSig hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -873,7 +873,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.LocalSig for equality.
+		/// Checks dnlib.DotNet.LocalSig for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -883,7 +883,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.LocalSig hash code.
+		/// Gets a dnlib.DotNet.LocalSig hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -892,7 +892,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.InterfaceImpl for equality.
+		/// Checks dnlib.DotNet.InterfaceImpl for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -902,7 +902,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.InterfaceImpl hash code.
+		/// Gets a dnlib.DotNet.InterfaceImpl hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -911,7 +911,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.GenericParam for equality.
+		/// Checks dnlib.DotNet.GenericParam for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -921,7 +921,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.GenericParam hash code.
+		/// Gets a dnlib.DotNet.GenericParam hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -930,7 +930,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.GenericParamConstraint for equality.
+		/// Checks dnlib.DotNet.GenericParamConstraint for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -940,7 +940,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.GenericParamConstraint hash code.
+		/// Gets a dnlib.DotNet.GenericParamConstraint hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -949,7 +949,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.ParamDef for equality.
+		/// Checks dnlib.DotNet.ParamDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -959,7 +959,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.ParamDef hash code.
+		/// Gets a dnlib.DotNet.ParamDef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -968,7 +968,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IFullName for equality.
+		/// Checks dnlib.DotNet.IFullName for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -978,7 +978,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IFullName hash code.
+		/// Gets a dnlib.DotNet.IFullName hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -989,7 +989,7 @@ namespace ObmeLia.ILSupport {
 		#endregion
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IDnlibDef for equality.
+		/// Checks dnlib.DotNet.IDnlibDef for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1048,7 +1048,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IDnlibDef hash code.
+		/// Gets a dnlib.DotNet.IDnlibDef hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -1082,7 +1082,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IImplementation for equality.
+		/// Checks dnlib.DotNet.IImplementation for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1113,7 +1113,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IImplementation hash code.
+		/// Gets a dnlib.DotNet.IImplementation hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -1133,7 +1133,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IHasFieldMarshal for equality.
+		/// Checks dnlib.DotNet.IHasFieldMarshal for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1160,7 +1160,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IHasFieldMarshal hash code.
+		/// Gets a dnlib.DotNet.IHasFieldMarshal hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -1178,7 +1178,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IHasSemantic for equality.
+		/// Checks dnlib.DotNet.IHasSemantic for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1205,7 +1205,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IHasSemantic hash code.
+		/// Gets a dnlib.DotNet.IHasSemantic hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -1223,7 +1223,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IManagedEntryPoint for equality.
+		/// Checks dnlib.DotNet.IManagedEntryPoint for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1250,7 +1250,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IManagedEntryPoint hash code.
+		/// Gets a dnlib.DotNet.IManagedEntryPoint hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -1268,7 +1268,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IHasConstant for equality.
+		/// Checks dnlib.DotNet.IHasConstant for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1299,7 +1299,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IHasConstant hash code.
+		/// Gets a dnlib.DotNet.IHasConstant hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -1319,7 +1319,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.ImplMap for equality.
+		/// Checks dnlib.DotNet.ImplMap for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1338,7 +1338,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.ImplMap hash code.
+		/// Gets a dnlib.DotNet.ImplMap hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -1411,7 +1411,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.SecurityAttribute for equality.
+		/// Checks dnlib.DotNet.SecurityAttribute for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1436,7 +1436,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets a Dnlib.DotNet.SecurityAttribute's hash code.
+		/// Gets a dnlib.DotNet.SecurityAttribute's hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -1453,7 +1453,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.DeclSecurity for equality.
+		/// Checks dnlib.DotNet.DeclSecurity for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1495,7 +1495,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.ManifestResource for equality.
+		/// Checks dnlib.DotNet.ManifestResource for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1530,7 +1530,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.StandAloneSig for equality.
+		/// Checks dnlib.DotNet.StandAloneSig for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1547,7 +1547,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.StandAloneSig hash code.
+		/// Gets a dnlib.DotNet.StandAloneSig hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -1559,7 +1559,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.IMDTokenProvider for equality.
+		/// Checks dnlib.DotNet.IMDTokenProvider for equality.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <param name="b"></param>
@@ -1600,7 +1600,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.IMDTokenProvider hash code.
+		/// Gets a dnlib.DotNet.IMDTokenProvider hash code.
 		/// </summary>
 		/// <param name="a"></param>
 		/// <returns></returns>
@@ -1624,7 +1624,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Checks Dnlib.DotNet.ICodedToken for equality. Concrete token types are checked
+		/// Checks dnlib.DotNet.ICodedToken for equality. Concrete token types are checked
 		/// first, then the member interfaces.
 		/// </summary>
 		/// <param name="a"></param>
@@ -1769,7 +1769,7 @@ namespace ObmeLia.ILSupport {
 		}
 
 		/// <summary>
-		/// Gets an Dnlib.DotNet.ICodedToken hash code, dispatching in the same order as
+		/// Gets a dnlib.DotNet.ICodedToken hash code, dispatching in the same order as
 		/// the equality check.
 		/// </summary>
 		/// <param name="a"></param>
