@@ -46,7 +46,7 @@ internal static partial class Sym
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	private static bool ReadBool(in UInt128 table, int index) => ((table >> index) & UInt128.One) != UInt128.Zero;
 
-																														#region P0001 (Word Characters)
+																														#region Word Characters
 
 	/// <summary>
 	/// The shift test rejects every value of 128 or above before the table lookup, so the table
@@ -64,8 +64,8 @@ internal static partial class Sym
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static bool IsValidStartingWordChar(int c) => unchecked((uint)c >> 7) == 0 && ReadBool(in sW, c);
 
-																														#endregion P0001 (Word Characters)
-																														#region P0002 (Op-Code/Label Characters)
+																														#endregion Word Characters
+																														#region Op-Code/Label Characters
 
 	/// <summary>Checks whether the character is a valid ASCII op-code or label mnemonic character.</summary>
 	/// <param name="c">The character to be checked.</param>
@@ -85,5 +85,5 @@ internal static partial class Sym
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static bool IsValidContinuingOpCodeOrLabelChar(char c) => unchecked((uint)c >> 7) == 0 && ReadBool(in cO, c);
 
-																														#endregion P0002 (Op-Code/Label Characters)
+																														#endregion Op-Code/Label Characters
 }
