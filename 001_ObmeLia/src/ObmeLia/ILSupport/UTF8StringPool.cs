@@ -10,11 +10,12 @@ namespace ObmeLia.ILSupport;
 internal static partial class UTF8StringPool
 {
 	/// <summary>
-	/// Interned strings keyed by their .NET text; V builds the value on a miss, and E encodes it.
+	/// Interned strings keyed by their .NET text; valueFactory builds the value on a miss, and
+	/// encoding encodes it.
 	/// </summary>
-	private static readonly ConcurrentDictionary<string, UTF8String> P = new();
-	private static readonly Func<string, UTF8String> V = GetBytes;
-	private static readonly UTF8Encoding E = new(false, false);
+	private static readonly ConcurrentDictionary<string, UTF8String> pool = new();
+	private static readonly Func<string, UTF8String> valueFactory = GetBytes;
+	private static readonly UTF8Encoding encoding = new(false, false);
 
 	/// <summary>
 	/// Shared instances for names compared or emitted often, so callers need not build them each
@@ -46,14 +47,14 @@ internal static partial class UTF8StringPool
 	/// Encodes s once, gives the new value to the caller and keys the entry by s.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	private static UTF8String GetBytes(string s) => new UTF8String(E.GetBytes(s));
+	private static UTF8String GetBytes(string s) => new UTF8String(encoding.GetBytes(s));
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	private static KeyValuePair<string, UTF8String> CreateEntry(string s, out UTF8String result) => new KeyValuePair<string, UTF8String>(s, result = GetBytes(s));
 
 	/// <summary>
 	/// Null maps to null and empty to UTF8String.Empty without touching the pool; GetOrAdd may call
-	/// V more than once under contention, but only one result is stored and returned.
+	/// valueFactory more than once under contention, but only one result is stored and returned.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.AggressiveInlining)] [SkipLocalsInit]
-	public static UTF8String? Intern(this string? a) => a == null ? null : a.Length != 0 ? P.GetOrAdd(a, V) : UTF8String.Empty;
+	public static UTF8String? Intern(this string? a) => a == null ? null : a.Length != 0 ? pool.GetOrAdd(a, valueFactory) : UTF8String.Empty;
 }
