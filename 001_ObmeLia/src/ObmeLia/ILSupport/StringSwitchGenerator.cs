@@ -360,7 +360,7 @@ namespace ObmeLia.ILSupport
 		{
 			// The longest non-null length caps how far the argument search may go. An empty set,
 			// or one with only nulls, leaves it at 0, so only argument 0 is tried.
-			uint max_value_length = (uint)0;
+			uint max_value_length = 0;
 
 			foreach (string s in set)
 			{
@@ -431,7 +431,7 @@ namespace ObmeLia.ILSupport
 		/// </summary>
 		private static SortedSet<StringCase> GetCasesHelperSorted(out uint maxLength, HashSet<string> set, StringHashFlags flags, uint maxDuplicateHashCount)
 		{
-			uint max_value_length = (uint)0;
+			uint max_value_length = 0;
 
 			foreach (string s in set)
 			{
@@ -482,7 +482,7 @@ namespace ObmeLia.ILSupport
 		/// </summary>
 		private static HashSet<StringCase> GetCasesHelper(out uint maxLength, SortedSet<string> set, StringHashFlags flags, uint maxDuplicateHashCount)
 		{
-			uint max_value_length = (uint)0;
+			uint max_value_length = 0;
 
 			foreach (string s in set)
 			{
@@ -529,7 +529,7 @@ namespace ObmeLia.ILSupport
 
 		private static SortedSet<StringCase> GetCasesHelperSorted(out uint maxLength, SortedSet<string> set, StringHashFlags flags, uint maxDuplicateHashCount)
 		{
-			uint max_value_length = (uint)0;
+			uint max_value_length = 0;
 
 			foreach (string s in set)
 			{
@@ -584,7 +584,7 @@ namespace ObmeLia.ILSupport
 			if (set is SortedSet<string> sorted_set)
 				return GetCasesHelper(out maxLength, sorted_set, flags, maxDuplicateHashCount);
 
-			uint max_value_length = (uint)0;
+			uint max_value_length = 0;
 
 			foreach (string s in set)
 			{
@@ -641,7 +641,7 @@ namespace ObmeLia.ILSupport
 			if (set is SortedSet<string> sorted_set)
 				return GetCasesHelperSorted(out maxLength, sorted_set, flags, maxDuplicateHashCount);
 
-			uint max_value_length = (uint)0;
+			uint max_value_length = 0;
 
 			foreach (string s in set)
 			{
@@ -703,7 +703,7 @@ namespace ObmeLia.ILSupport
 				StringComparer2.OrdinalIgnoreCase;
 
 			HashSet<StringCase> cases = new HashSet<StringCase>(new StringCaseComparer(comparer));
-			uint argCount = (uint)0;
+			uint argCount = 0;
 
 
 
@@ -716,7 +716,7 @@ namespace ObmeLia.ILSupport
 			else
 				set = new HashSet<string>(comparer);
 
-			uint max_value_length = (uint)0;
+			uint max_value_length = 0;
 			foreach (string s in enumerable)
 			{
 				// Nulls and values already present under the comparer are skipped. They count
@@ -775,7 +775,7 @@ namespace ObmeLia.ILSupport
 			// collided with a kept one.
 			StringCaseComparer comparer = StringCaseComparer.GetOrdinalComparer((flags & StringHashFlags.IgnoreCase) != 0);
 			SortedSet<StringCase> cases = new SortedSet<StringCase>(comparer);
-			uint argCount = (uint)0;
+			uint argCount = 0;
 
 
 
@@ -788,7 +788,7 @@ namespace ObmeLia.ILSupport
 			else
 				set = new HashSet<string>(comparer.Comparer);
 
-			uint max_value_length = (uint)0;
+			uint max_value_length = 0;
 			foreach (string s in enumerable)
 			{
 				if (s != null && set.Add(s))
