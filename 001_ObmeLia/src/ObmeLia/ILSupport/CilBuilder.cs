@@ -302,26 +302,26 @@ namespace ObmeLia.ILSupport
             {
                 // Limit one below int.MaxValue, so adding 1 to convert zero-based offsets to
                 // one-based lines and columns cannot overflow int.
-                const ulong int32Max = int.MaxValue - 1ul;
+                const ulong maxZeroBasedOffset = int.MaxValue - 1ul;
 
                 sequencePoint = new SequencePoint { Document = X.CreatePdbDocument(fileName, pdbState) };
 
                 ulong value;
                 // A column is set only if its line fitted; an out-of-range value leaves that field
                 // at its default.
-                if ((value = start.LineOffset) <= int32Max)
+                if ((value = start.LineOffset) <= maxZeroBasedOffset)
                 {
                     sequencePoint.StartLine = (int)value + 1;
-                    if ((value = start.ColumnOffset) <= int32Max)
+                    if ((value = start.ColumnOffset) <= maxZeroBasedOffset)
                     {
                         sequencePoint.StartColumn = (int)value + 1;
                     }
                 }
 
-                if ((value = end.LineOffset) <= int32Max)
+                if ((value = end.LineOffset) <= maxZeroBasedOffset)
                 {
                     sequencePoint.EndLine = (int)value + 1;
-                    if ((value = end.ColumnOffset) <= int32Max)
+                    if ((value = end.ColumnOffset) <= maxZeroBasedOffset)
                     {
                         sequencePoint.EndColumn = (int)value + 1;
                     }
@@ -337,12 +337,9 @@ namespace ObmeLia.ILSupport
                 List<ExceptionHandler> exceptionHandlers = new(count);
                 WriteExceptionHandlersTo(count, exceptionHandlers, in exceptionHandlerBuilders, instrList);
 
-                var locals = Locals;
-                var localsArr = locals;
+                Locals.TrimExcess();
 
-                locals.TrimExcess();
-
-                body = new(InitLocals, instrList, exceptionHandlers, localsArr.Values);
+                body = new(InitLocals, instrList, exceptionHandlers, Locals.Values);
                 // The sequence point goes on the first instruction; an empty instruction list
                 // would throw here.
                 if (sequencePoint is not null) instrList[default].SequencePoint = sequencePoint;
@@ -604,18 +601,18 @@ namespace ObmeLia.ILSupport
             if (OpCodes.Switch != opCode)
                 throw new ArgumentException("Must be switch instruction.", nameof(opCode));
 
-            int index;
+            int switchSize;
             int count = labels.count;
             switch (count >>> 1)
             {
                 case 0:
                     // Switch size: opcode plus a 4-byte count plus 4 bytes per target.
-                    index = (count + 1) * 4 + opCode.Size;
+                    switchSize = (count + 1) * 4 + opCode.Size;
                     if (count != 0)
                         AddSwitch_DoLabel(ref labels.elem, this.labels);
                     break;
                 default:
-                    index = (count + 1) * 4 + opCode.Size;
+                    switchSize = (count + 1) * 4 + opCode.Size;
                     var labelsSet = this.labels;
 
                     do
@@ -628,7 +625,7 @@ namespace ObmeLia.ILSupport
 
             var offset = Size;
 
-            Size = (uint)index + offset;
+            Size = (uint)switchSize + offset;
             // The label list is stored as the operand as-is; CompileLabels later resolves and
             // disposes it.
             instrs.Add(new(opCode, labels) { Offset = offset <= uint.MaxValue ? (uint)offset : uint.MaxValue, SequencePoint = sequencePoint });
@@ -695,11 +692,11 @@ namespace ObmeLia.ILSupport
                     break;
             }
 
-            var localSize = Size;
+            var offset = Size;
 
             // The stored offset is capped at uint.MaxValue, while Size keeps counting in 64 bits.
-            instr.Offset = localSize <= uint.MaxValue ? (uint)localSize : uint.MaxValue;
-            Size = (uint)instr.OpCode.Size + addSize + localSize;
+            instr.Offset = offset <= uint.MaxValue ? (uint)offset : uint.MaxValue;
+            Size = (uint)instr.OpCode.Size + addSize + offset;
 
             instrs.Add(instr);
         }
