@@ -257,7 +257,6 @@ namespace ObmeLia.ILSupport
 		[SkipLocalsInit]
 		private static unsafe Boolean ReadFloatWord(ref IlTokenReader @this, Int32 charPos, void* wordChars, UInt64 byteCount, Boolean ignoreCase = true)
 		{
-			UInt32 c1;
 			ref Char[] charBuffer = ref @this.charBuffer;
 			Char c, w;
 			Int32 count;
@@ -282,11 +281,10 @@ namespace ObmeLia.ILSupport
 					// OR with 32 maps 'A'..'Z' onto 'a'..'z'; the unsigned compare keeps only
 					// results in 97..122. For example 'N' (78) becomes 110 and matches a word char
 					// 'n' or 'N'.
-					Int32 t = (Int32)(c | 32);
-					c1 = (UInt32)t;
+					Int32 t = c | 32;
 					if ((UInt32)(t - 97) <= 25)
 					{
-						if ((w | 32) != (Int32)c1) goto ReturnFalse;
+						if ((w | 32) != t) goto ReturnFalse;
 						continue;
 					}
 				}
