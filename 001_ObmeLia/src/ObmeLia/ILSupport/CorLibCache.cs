@@ -9,14 +9,14 @@ namespace ObmeLia.ILSupport
     /// </summary>
     internal sealed class CorLibCache
     {
-        public readonly TypeRef ValueTypeTemp;
-        public readonly TypeRef EnumTemp;
+        public readonly TypeRef ValueTypeRef;
+        public readonly TypeRef EnumRef;
         ICustomAttributeType? isUnmanagedAttributeCtor;
 
         public CorLibCache(CorLibTypes corLibTypes)
         {
-            ValueTypeTemp = corLibTypes.GetTypeRef("System", "ValueType");
-            EnumTemp = corLibTypes.GetTypeRef("System", "Enum");
+            ValueTypeRef = corLibTypes.GetTypeRef("System", "ValueType");
+            EnumRef = corLibTypes.GetTypeRef("System", "Enum");
         }
 
         /// <summary>

@@ -737,7 +737,7 @@ namespace ObmeLia.ILSupport
 				var v = reader.corLibCache;
 				// Types deriving from the cached ValueType or Enum references are value types
 				// without any name comparison.
-				if (v.ValueTypeTemp == baseType || v.EnumTemp == baseType) goto LValueType;
+				if (v.ValueTypeRef == baseType || v.EnumRef == baseType) goto LValueType;
 				if (baseType.DefinitionAssembly.IsCorLib2())
 				{
 					UTF8String currName;

@@ -872,8 +872,8 @@ namespace ObmeLia.ILSupport
                 object corLibCache = reader.corLibCache;
                 // The cached reference objects are compared by identity first, to avoid a lookup
                 // by name.
-                bool isValueType = (object)((CorLibCache)corLibCache).ValueTypeTemp == baseType ||
-                                   (object)((CorLibCache)corLibCache).EnumTemp == baseType;
+                bool isValueType = (object)((CorLibCache)corLibCache).ValueTypeRef == baseType ||
+                                   (object)((CorLibCache)corLibCache).EnumRef == baseType;
 
                 if (!isValueType && Extensions.IsCorLib2(baseType.DefinitionAssembly))
                 {

@@ -1146,7 +1146,7 @@ namespace ObmeLia.ILSupport
                 return false;
 
             var cache = reader.corLibCache;
-            if (cache.ValueTypeTemp != baseType && cache.EnumTemp != baseType)
+            if (cache.ValueTypeRef != baseType && cache.EnumRef != baseType)
             {
                 if (!baseType.DefinitionAssembly.IsCorLib2())
                     return false;
