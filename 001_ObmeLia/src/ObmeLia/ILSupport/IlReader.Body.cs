@@ -75,7 +75,7 @@ namespace ObmeLia.ILSupport
                             reader.MoveNextNoSkipWhite();
                             ReadBodyDirective(method, ref b, ref next, ref sequencePoint, position);
                             continue;
-                        case -1:
+                        case IlTokenReader.NoCharReadResult:
                             throw Error("'}' expected. Unclosed method body.", position);
                     }
                 }
@@ -84,7 +84,7 @@ namespace ObmeLia.ILSupport
                 if (word is null || (word.Length | (isSpan ? 1 : 0)) == 0)
                     throw Error("Unexpected token. Instruction, label or directive expected.", position);
 
-                if (reader.CompareRead(':') == -2)
+                if (reader.CompareRead(':') == IlTokenReader.CharsEqualResult)
                 {
                     if (!b.DefineLabel(word))
                         throw Error("Duplicate label. Label: '" + word + "'", position);
@@ -189,7 +189,7 @@ namespace ObmeLia.ILSupport
                         break;
                     case "filter":
                         handlerType = ExceptionHandlerType.Filter;
-                        if (reader.CompareRead('{') == -2)
+                        if (reader.CompareRead('{') == IlTokenReader.CharsEqualResult)
                         {
                             // The filter block runs up to the handler block that follows it.
                             filter = new IndexOrLabel(b.GetInstructionCount());
@@ -222,7 +222,7 @@ namespace ObmeLia.ILSupport
 
             if (word is not null && !isSpan)
             {
-                if (word.Length == 0 && reader.CompareRead('{', out position) == -2)
+                if (word.Length == 0 && reader.CompareRead('{', out position) == IlTokenReader.CharsEqualResult)
                     return ReadScopeBlock(method, ref b, ref sequencePoint);
                 if (word == "handler" && ReadLabelRange(ref reader, false, out IndexOrLabelBlock block))
                     return block;
@@ -255,7 +255,7 @@ namespace ObmeLia.ILSupport
             if (word is null || isSpan || word.Length == 0)
                 return word;
 
-            while (reader.CompareReadNoSkipWhite('.') == -2)
+            while (reader.CompareReadNoSkipWhite('.') == IlTokenReader.CharsEqualResult)
             {
                 if ((segment = reader.ReadWordNoSkipWhite()) is not null && segment.Length == 0)
                     segment = reader.ReadIntegerNoSkipWhite(out _, 10);
@@ -404,7 +404,7 @@ namespace ObmeLia.ILSupport
                         throw Error("'(' expected followed by the switch labels.", position);
 
                     ListBuilder<Label> labels = default;
-                    if (reader.CompareRead(')') != -2)
+                    if (reader.CompareRead(')') != IlTokenReader.CharsEqualResult)
                     {
                         do labels.Add(new Label(ReadLabelName(ref next), -1));
                         while ((c = reader.Read(out position)) == ',');
@@ -498,7 +498,7 @@ namespace ObmeLia.ILSupport
             TypeSig fieldType = ReadTypeSig(method, ref next, out Position position, out _, out _, default, ReadTypeSigFlags.AllowFnPtr | ReadTypeSigFlags.AllowArrayBracesToBeAsmRef, TypeDefKind.None);
             ITypeDefOrRef owner = X.ToTypeDefOrRef(ReadTypeSig(method, ref next, out Position pos, out _, out _, default, ReadTypeSigFlags.AllowTypeDefOrRefResult, TypeDefKind.None), source);
 
-            if (next.HasValue || reader.Read(out pos) != ':' || reader.CompareReadNoSkipWhite(':') != -2)
+            if (next.HasValue || reader.Read(out pos) != ':' || reader.CompareReadNoSkipWhite(':') != IlTokenReader.CharsEqualResult)
                 throw Error("'::' expected followed by the field name.", next.HasValue ? next.Position : pos);
 
             string? name = ReadDottedName(ref next, ref pos, out bool isSpan, NameOwnerCode.Field);

@@ -119,8 +119,8 @@ namespace ObmeLia.ILSupport
                 throw Error("Unsupported directive: '." + directive + "'.", position);
             }
 
-            if (type is not null ? c != '}' : c != -1)
-                throw Error(c == -1 ? "'}' expected. Unclosed class body." : "Unexpected token. Directive expected.", position);
+            if (type is not null ? c != '}' : c != IlTokenReader.NoCharReadResult)
+                throw Error(c == IlTokenReader.NoCharReadResult ? "'}' expected. Unclosed class body." : "Unexpected token. Directive expected.", position);
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace ObmeLia.ILSupport
                         }
                         type.Interfaces.Add(UpdateRowId(new InterfaceImplUser(iface))!);
                     Next: { }
-                    } while (!next.HasValue && reader.CompareRead(',') == -2);
+                    } while (!next.HasValue && reader.CompareRead(',') == IlTokenReader.CharsEqualResult);
                 }
                 else break;
             }
@@ -341,7 +341,7 @@ namespace ObmeLia.ILSupport
             bool isSpan;
             int access;
 
-            if (reader.CompareRead('[') == -2)
+            if (reader.CompareRead('[') == IlTokenReader.CharsEqualResult)
             {
                 ParsingErrorCode errorCode = reader.TryReadInteger(out uint value, out position);
                 if (errorCode != ParsingErrorCode.NoError || reader.Read(out position) != ']')
@@ -409,7 +409,7 @@ namespace ObmeLia.ILSupport
                 field.MarshalType = marshalType;
             if (label is not null)
                 merger.AddRvaDataRef(new RvaDataRef(label, field, reader.FileName, in position));
-            if (reader.CompareRead('=') == -2)
+            if (reader.CompareRead('=') == IlTokenReader.CharsEqualResult)
                 SetConstant(field, ReadConstant(type, out _, out _), fieldType);
             return field;
         }
@@ -567,14 +567,14 @@ namespace ObmeLia.ILSupport
 
             if (reader.Read(out position) != '(')
                 throw Error("Method parameters expected.", position);
-            if (reader.CompareRead(')') == -2)
+            if (reader.CompareRead(')') == IlTokenReader.CharsEqualResult)
                 return paramTypes;
 
             do
             {
                 ParamAttributes flags = 0;
                 MarshalType? marshalType = null;
-                while (reader.CompareRead('[', out position) == -2)
+                while (reader.CompareRead('[', out position) == IlTokenReader.CharsEqualResult)
                 {
                     switch (reader.ReadWord(out position))
                     {
@@ -602,7 +602,7 @@ namespace ObmeLia.ILSupport
             } while ((c = reader.Read(out position)) == ',');
 
             if (c != ')')
-                throw Error(c == -1 ? "')' expected. Unclosed method parameters." : "Unexpected token in method parameters.", position);
+                throw Error(c == IlTokenReader.NoCharReadResult ? "')' expected. Unclosed method parameters." : "Unexpected token in method parameters.", position);
             return paramTypes;
         }
 
@@ -636,7 +636,7 @@ namespace ObmeLia.ILSupport
             ushort number = 0;
             string? name = null;
 
-            if (reader.CompareRead('[', out position) == -2)
+            if (reader.CompareRead('[', out position) == IlTokenReader.CharsEqualResult)
             {
                 ParsingErrorCode errorCode = reader.TryReadInteger(out number, out position);
                 if (errorCode != ParsingErrorCode.NoError || reader.Read(out position) != ']')
@@ -698,7 +698,7 @@ namespace ObmeLia.ILSupport
             else if (overwrite)
                 property.Attributes = flags;
 
-            if (reader.CompareRead('=') == -2)
+            if (reader.CompareRead('=') == IlTokenReader.CharsEqualResult)
                 SetConstant(property, ReadConstant(type, out _, out _), propertyType);
 
             if (reader.Read(out position) != '{')
@@ -822,7 +822,7 @@ namespace ObmeLia.ILSupport
                 if (word is not null && (word.Length | (isSpan ? 1 : 0)) != 0)
                     next = new(word, isSpan, in position);
                 owner = X.ToTypeDefOrRef(ReadTypeSig(gpp, ref next, out position, out _, out _, default, ReadTypeSigFlags.AllowTypeDefOrRefResult, TypeDefKind.None), source);
-                if (next.HasValue || reader.Read(out position) != ':' || reader.CompareReadNoSkipWhite(':') != -2)
+                if (next.HasValue || reader.Read(out position) != ':' || reader.CompareReadNoSkipWhite(':') != IlTokenReader.CharsEqualResult)
                     throw Error("'::' expected followed by the method name.", next.HasValue ? next.Position : position);
                 if ((name = ReadDottedName(ref next, ref position, out isSpan, NameOwnerCode.Method)) is null || (name.Length | (isSpan ? 1 : 0)) == 0)
                     throw Error(NameOwnerCode.Method.GetError(), position);
@@ -870,7 +870,7 @@ namespace ObmeLia.ILSupport
                 throw Error("Security action expected.", position);
             if (reader.Read(out position) != '=')
                 throw Error("'=' expected followed by the permission set.", position);
-            if (reader.CompareRead('{') != -2)
+            if (reader.CompareRead('{') != IlTokenReader.CharsEqualResult)
                 return new DeclSecurityUser((SecurityAction)action, DeclSecurityReader.Read(source, reader.ReadBlob()));
 
             List<SecurityAttribute> attributes = [];
@@ -1019,7 +1019,7 @@ namespace ObmeLia.ILSupport
             switch (directive)
             {
                 case "param":
-                    if (reader.CompareRead('[') != -2)
+                    if (reader.CompareRead('[') != IlTokenReader.CharsEqualResult)
                     {
                         if (reader.ReadWord(out Position pos) != "type")
                             throw Error("'[' or 'type' expected. Expected format: .param [index] | .param type [index] | .param type name", pos);
@@ -1034,7 +1034,7 @@ namespace ObmeLia.ILSupport
                     if (sequence > sig.Params.Count)
                         throw Error("Parameter index out of range.", p);
                     ParamDef paramDef = GetOrCreateParamDef(method, sequence, out _);
-                    if (reader.CompareRead('=') == -2)
+                    if (reader.CompareRead('=') == IlTokenReader.CharsEqualResult)
                         SetConstant(paramDef, ReadConstant(method, out _, out _), sequence == 0 ? sig.RetType : sig.Params[sequence - 1]);
                     caTarget = paramDef.CustomAttributes;
                     return true;
