@@ -33,7 +33,7 @@ namespace ObmeLia.ILSupport
              || (name.Length | (isSpan ? 1 : 0)) == 0 && code is not (NameOwnerCode.Member or NameOwnerCode.Method))
                 return name;
 
-            while (reader.CompareReadNoSkipWhite('.') == -2)
+            while (reader.CompareReadNoSkipWhite('.') == IlTokenReader.CharsEqualResult)
             {
                 if ((segment = reader.ReadWordNoSkipWhite(out Position position, out bool segmentIsSpan)) is null
                  || (segment.Length | (segmentIsSpan ? 1 : 0)) == 0)
@@ -94,7 +94,7 @@ namespace ObmeLia.ILSupport
                 goto Throw;
             }
 
-            if (!isSpan && word.Length == 0 && reader.CompareRead('!') == -2)
+            if (!isSpan && word.Length == 0 && reader.CompareRead('!') == IlTokenReader.CharsEqualResult)
                 result = ReadGenericVar(gpp, in methodGenParams, flags);
             else if (!isSpan && word == "method")
             {
@@ -221,7 +221,7 @@ namespace ObmeLia.ILSupport
             int c, lower, upper;
             bool hasLower, hasSize;
 
-            if (reader.CompareRead(']') == -2)
+            if (reader.CompareRead(']') == IlTokenReader.CharsEqualResult)
                 return new SZArraySig(elementType);
 
             do
@@ -238,9 +238,9 @@ namespace ObmeLia.ILSupport
                         hasLower = true;
                     }
 
-                    if (reader.CompareRead('.', out position) == -2)
+                    if (reader.CompareRead('.', out position) == IlTokenReader.CharsEqualResult)
                     {
-                        if (reader.CompareReadNoSkipWhite('.') != -2 || reader.CompareReadNoSkipWhite('.') != -2)
+                        if (reader.CompareReadNoSkipWhite('.') != IlTokenReader.CharsEqualResult || reader.CompareReadNoSkipWhite('.') != IlTokenReader.CharsEqualResult)
                             throw Error("'...' expected in array bound.", position);
                         if ((c = reader.Peek()) is not (',' or ']'))
                         {
@@ -283,7 +283,7 @@ namespace ObmeLia.ILSupport
         private TypeSig ReadGenericVar(ITypeOrMethodDef? gpp, in ListBuilder<GenericParam> methodGenParams, ReadTypeSigFlags flags)
         {
             ref IlTokenReader reader = ref tokenReader;
-            bool isMethod = reader.CompareReadNoSkipWhite('!') == -2;
+            bool isMethod = reader.CompareReadNoSkipWhite('!') == IlTokenReader.CharsEqualResult;
             MethodDef? method = gpp as MethodDef;
             TypeDef? type = method is not null ? method.DeclaringType : gpp as TypeDef;
             string? name = reader.ReadWordNoSkipWhite(out Position position, out bool isSpan);
@@ -396,11 +396,11 @@ namespace ObmeLia.ILSupport
                 do
                 {
                     currType = ReadTypeSig(gpp, ref next, out position, out _, out _, in methodGenParams, flags & (ReadTypeSigFlags.ReadingMethodDef | ReadTypeSigFlags.VarNumOnly) | ReadTypeSigFlags.AllowFnPtr, TypeDefKind.None);
-                    if (next.HasValue) goto LUnknown;
+                    if (next.HasValue) goto UnexpectedToken;
                     if (!currType.IsValidGenericTypeArgument(source, resolver, asmResolver))
                     {
                         message = "Invalid generic argument.";
-                        goto LErrOk;
+                        goto Throw;
                     }
 
                     result.Add(currType);
@@ -408,15 +408,15 @@ namespace ObmeLia.ILSupport
                 while ((currentChar = reader.Read(out position)) == ',');
                 // end of '<', read '>'
                 if (currentChar == '>') return result;
-                if (currentChar == -1)
+                if (currentChar == IlTokenReader.NoCharReadResult)
                 {
                     message = "Unclosed generic arguments scope.";
-                    goto LErrOk;
+                    goto Throw;
                 }
-            LUnknown:;
+            UnexpectedToken:;
                 message = "Unexpected token in generic argument list.";
             }
-        LErrOk:;
+        Throw:;
             throw Error(message, position);
         }
 
@@ -564,7 +564,7 @@ namespace ObmeLia.ILSupport
              && (code = SEQ.GetClassOrValueTypeCode(word)) != ClassOrValueTypeCode.Unknown)
                 word = reader.ReadWord(out position, out isSpan);
 
-            if (word is not null && !isSpan && (word == "[" || word.Length == 0 && reader.CompareRead('[', out position) == -2))
+            if (word is not null && !isSpan && (word == "[" || word.Length == 0 && reader.CompareRead('[', out position) == IlTokenReader.CharsEqualResult))
                 scope = ReadResolutionScope();
             else if (word is not null && (word.Length | (isSpan ? 1 : 0)) != 0)
                 next = new(word, isSpan, in position);
@@ -586,7 +586,7 @@ namespace ObmeLia.ILSupport
         {
             ref IlTokenReader reader = ref tokenReader;
             NextWord next = default;
-            bool isModule = reader.CompareRead('.', out Position position) == -2;
+            bool isModule = reader.CompareRead('.', out Position position) == IlTokenReader.CharsEqualResult;
             NameOwnerCode code = isModule ? NameOwnerCode.Module : NameOwnerCode.TypeResolutionScope;
 
             if (isModule && reader.ReadWordNoSkipWhite() != "module")
@@ -697,7 +697,7 @@ namespace ObmeLia.ILSupport
                 if (word is not null && (word.Length | (isSpan ? 1 : 0)) != 0)
                     next = new(word, isSpan, in pos);
                 owner = X.ToTypeDefOrRef2(ReadTypeSig(gpp, ref next, out pos, out _, out _, default, ReadTypeSigFlags.AllowTypeDefOrRefResult, TypeDefKind.None));
-                if (next.HasValue || reader.Read(out pos) != ':' || reader.CompareReadNoSkipWhite(':') != -2)
+                if (next.HasValue || reader.Read(out pos) != ':' || reader.CompareReadNoSkipWhite(':') != IlTokenReader.CharsEqualResult)
                     throw Error("'::' expected followed by the method name.", next.HasValue ? next.Position : pos);
                 if ((name = ReadDottedName(ref next, ref pos, out isSpan, NameOwnerCode.Method)) is null || (name.Length | (isSpan ? 1 : 0)) == 0)
                     throw Error(NameOwnerCode.Method.GetError(), pos);
@@ -755,9 +755,9 @@ namespace ObmeLia.ILSupport
                 caType = (ICustomAttributeType)(ctor as MethodSpec);
             }
             UpdateRowId(caType);
-            if (reader.CompareRead('=') == -2)
+            if (reader.CompareRead('=') == IlTokenReader.CharsEqualResult)
             {
-                if ((currChar = reader.CompareRead('{', out position)) == -2)
+                if ((currChar = reader.CompareRead('{', out position)) == IlTokenReader.CharsEqualResult)
                 {
                     try
                     {
@@ -786,7 +786,7 @@ namespace ObmeLia.ILSupport
                 }
                 if (currChar != '(')
                 {
-                    message = currChar == -1
+                    message = currChar == IlTokenReader.NoCharReadResult
                         ? "Custom attribute arguments expected."
                         : "Unexpected token. Custom attribute arguments expected.";
                     goto LError;
@@ -843,7 +843,7 @@ namespace ObmeLia.ILSupport
         {
             ref IlTokenReader reader = ref tokenReader;
             isPending = false;
-            while (next.HasValue || reader.CompareRead('}') != -2)
+            while (next.HasValue || reader.CompareRead('}') != IlTokenReader.CharsEqualResult)
             {
                 string? word = next.Read(ref reader, out Position position, out bool isSpan);
                 if (word is null)
@@ -992,7 +992,7 @@ namespace ObmeLia.ILSupport
 
             if (!isCA && !isSpan && word.Length == 0 && (text = reader.ReadStringSpan(out position)) is not null)
             {
-                while (reader.CompareRead('+') == -2)
+                while (reader.CompareRead('+') == IlTokenReader.CharsEqualResult)
                     text += reader.ReadStringSpan(out position) ?? throw Error("String expected after '+'.", position);
                 type = ConstOrCAArgType.String;
                 return new ConstantUser(text, ElementType.String);
@@ -1021,7 +1021,7 @@ namespace ObmeLia.ILSupport
 
             // An array of arguments: 'type[n]' with the count optional, then its elements in one
             // pair of parentheses.
-            bool isArray = isCA && reader.CompareRead('[') == -2;
+            bool isArray = isCA && reader.CompareRead('[') == IlTokenReader.CharsEqualResult;
             if (isArray && (reader.Peek() != ']' && reader.TryReadInteger(out uint _, out position) != ParsingErrorCode.NoError || reader.Read(out position) != ']'))
                 throw Error("']' expected. Unclosed array count.", position);
 
@@ -1034,7 +1034,7 @@ namespace ObmeLia.ILSupport
                 while (reader.Peek() != ')')
                 {
                     elements.Add(new CAArgument(typeSig!, ReadConstantValue(gpp, type, ref isPending)));
-                    if (reader.Peek(out position) == -1)
+                    if (reader.Peek(out position) == IlTokenReader.NoCharReadResult)
                         throw Error("')' expected. Unclosed array value.", position);
                 }
                 value = elements;
@@ -1308,7 +1308,7 @@ namespace ObmeLia.ILSupport
                 case "safearray":
                     VariantType variantType = ReadVariantType();
                     ITypeDefOrRef? userDefinedType = null;
-                    if (reader.CompareRead(',') == -2)
+                    if (reader.CompareRead(',') == IlTokenReader.CharsEqualResult)
                         userDefinedType = TypeNameParser.ParseReflection(source, reader.ReadStringSpan(out position) ?? throw Error("Quoted type name expected in safearray.", position), asmRefFinder);
                     result = new SafeArrayMarshalType(variantType, userDefinedType);
                     break;
@@ -1318,7 +1318,7 @@ namespace ObmeLia.ILSupport
                 case "interface":
                     nativeType = word[1] == 'u' ? NativeType.IUnknown : word[1] == 'd' ? NativeType.IDispatch : NativeType.IntF;
                     size = -1;
-                    if (reader.CompareRead('(') == -2)
+                    if (reader.CompareRead('(') == IlTokenReader.CharsEqualResult)
                     {
                         if (reader.ReadWord(out position) != "iidparam" || reader.Read(out position) != '=' || reader.TryReadInteger(out size, out position) != ParsingErrorCode.NoError || reader.Read(out position) != ')')
                             throw Error("Format expected: (iidparam = index)", position);
@@ -1334,7 +1334,7 @@ namespace ObmeLia.ILSupport
                     break;
             }
 
-            while (reader.CompareRead('[') == -2)
+            while (reader.CompareRead('[') == IlTokenReader.CharsEqualResult)
             {
                 // '[]', '[n]', '[n + param]' or '[+ param]': a size, the index of the parameter that
                 // holds the size, or both.
@@ -1345,7 +1345,7 @@ namespace ObmeLia.ILSupport
                         throw Error("Array size expected in native type.", position);
                     flags = 0;
                     paramNum = 0;
-                    if (reader.CompareRead('+') == -2)
+                    if (reader.CompareRead('+') == IlTokenReader.CharsEqualResult)
                     {
                         if (reader.TryReadInteger(out paramNum, out position) != ParsingErrorCode.NoError)
                             throw Error("Size parameter index expected in native type.", position);
@@ -1445,7 +1445,7 @@ namespace ObmeLia.ILSupport
             string? word = reader.ReadWord(out Position position, out bool isSpan);
             VariantType variantType = isSpan ? VariantType.NotInitialized : word switch
             {
-                null or "" => reader.CompareRead('*') == -2 ? VariantType.Ptr : VariantType.Empty,
+                null or "" => reader.CompareRead('*') == IlTokenReader.CharsEqualResult ? VariantType.Ptr : VariantType.Empty,
                 "null" => VariantType.Null,
                 "variant" => VariantType.Variant,
                 "currency" => VariantType.CY,
@@ -1501,7 +1501,7 @@ namespace ObmeLia.ILSupport
 
             while (true)
             {
-                if (reader.CompareRead('&') == -2)
+                if (reader.CompareRead('&') == IlTokenReader.CharsEqualResult)
                     variantType |= VariantType.ByRef;
                 else if (reader.Peek() == '[')
                 {
@@ -1620,7 +1620,7 @@ namespace ObmeLia.ILSupport
             if (result is null && asmRefCache.TryGetValue(key, out var cached) && AssemblyComparerX.Equals(cached, asmRef, flags, false))
                 result = cached;
             if (createdNew = result is null)
-                result = UpdateRowId((AssemblyRef)asmRef)!;
+                result = UpdateRowId(asmRef)!;
 
             // The latest declaration decides what '[name]' refers to from now on.
             asmRefCache[key] = result;
@@ -1671,7 +1671,7 @@ namespace ObmeLia.ILSupport
 
             if (itemType == ConstOrCAArgType.Const)
             {
-                if (reader.CompareRead('&', out position) == -2)
+                if (reader.CompareRead('&', out position) == IlTokenReader.CharsEqualResult)
                 {
                     if (reader.Read(out position) != '(' || (word = reader.ReadWord(out position)) is null || word.Length == 0 || reader.Read(out position) != ')')
                         throw Error("Data label reference expected. Expected format: &(label)", position);
@@ -1698,7 +1698,7 @@ namespace ObmeLia.ILSupport
                 default:
                     long value = 0;
                     double real = 0;
-                    if (reader.CompareRead('(', out position) == -2)
+                    if (reader.CompareRead('(', out position) == IlTokenReader.CharsEqualResult)
                     {
                         errorCode = itemType switch
                         {
@@ -1708,7 +1708,7 @@ namespace ObmeLia.ILSupport
                         if (errorCode != ParsingErrorCode.NoError || reader.Read(out position) != ')')
                             throw Error(errorCode != ParsingErrorCode.NoError ? Number.GetErrorMessageInt(errorCode, "Data value", -8) : "')' expected. Unclosed data value.", position);
                     }
-                    if (reader.CompareRead('[', out position) == -2
+                    if (reader.CompareRead('[', out position) == IlTokenReader.CharsEqualResult
                      && ((errorCode = reader.TryReadInteger(out count, out position)) != ParsingErrorCode.NoError || reader.Read(out position) != ']'))
                         throw Error(errorCode != ParsingErrorCode.NoError ? Number.GetErrorMessageInt(errorCode, "Data item count", 4) : "']' expected. Unclosed data item count.", position);
 
