@@ -148,15 +148,15 @@ namespace ObmeLia.ILSupport
                 endLine = startLine;
                 message = null;
 
-                if (reader.CompareRead(':', out position) == -2)
+                if (reader.CompareRead(':', out position) == IlTokenReader.CharsEqualResult)
                 {
                     if ((errorCode = reader.TryReadInteger(out startColumn, out position)) != ParsingErrorCode.NoError || startColumn < 0)
                         message = Number.GetErrorMessageInt(errorCode == ParsingErrorCode.NoError ? ParsingErrorCode.IntNeg : errorCode, "Start column of sequence point", -4);
-                    else if (reader.CompareRead(':', out position) == -2)
+                    else if (reader.CompareRead(':', out position) == IlTokenReader.CharsEqualResult)
                     {
                         if ((errorCode = reader.TryReadInteger(out endLine, out position)) != ParsingErrorCode.NoError || endLine < 0)
                             message = Number.GetErrorMessageInt(errorCode == ParsingErrorCode.NoError ? ParsingErrorCode.IntNeg : errorCode, "End line of sequence point", -4);
-                        else if (reader.CompareRead(':', out position) == -2
+                        else if (reader.CompareRead(':', out position) == IlTokenReader.CharsEqualResult
                          && ((errorCode = reader.TryReadInteger(out endColumn, out position)) != ParsingErrorCode.NoError || endColumn < 0))
                             message = Number.GetErrorMessageInt(errorCode == ParsingErrorCode.NoError ? ParsingErrorCode.IntNeg : errorCode, "End column of sequence point", -4);
                     }
@@ -190,7 +190,7 @@ namespace ObmeLia.ILSupport
             bool isList;
             string? message;
 
-            if (reader.CompareRead('{', out position) == -2)
+            if (reader.CompareRead('{', out position) == IlTokenReader.CharsEqualResult)
             {
                 startPos = position;
                 data = new RvaData();
@@ -216,7 +216,7 @@ namespace ObmeLia.ILSupport
                         throw Error("'=' expected followed by data declaration body. Data declaration body format: ddItem | '{' ddItem [ ',' ddItem ]* '}'", position);
 
                     data = new RvaData(message, reader.FileName, position);
-                    if (!(isList = reader.CompareRead('{') == -2))
+                    if (!(isList = reader.CompareRead('{') == IlTokenReader.CharsEqualResult))
                     {
                         message = reader.ReadWord(out position);
                         if (message is null || message.Length == 0 || (itemType = TryParseDataItemType(message)) == ConstOrCAArgType.Const)
@@ -227,14 +227,14 @@ namespace ObmeLia.ILSupport
 
             if (isList)
             {
-                if (reader.CompareRead('}', out position) != -2)
+                if (reader.CompareRead('}', out position) != IlTokenReader.CharsEqualResult)
                 {
                     int c;
                     do
                     {
                         ReadDataItem(data, ConstOrCAArgType.Const);
                         c = reader.CompareRead(',', out position);
-                    } while (c == -2);
+                    } while (c == IlTokenReader.CharsEqualResult);
 
                     if (c != '}')
                         throw Error("Unexpected token. Unclosed data declaration item list.", position);
@@ -244,8 +244,8 @@ namespace ObmeLia.ILSupport
             else ReadDataItem(data, itemType);
 
             var datas = rvaDatas;
-            var lok = datas.GetLock();
-            lok.EnterUpgradeableReadLock();
+            var @lock = datas.GetLock();
+            @lock.EnterUpgradeableReadLock();
             try
             {
                 RvaData other;
@@ -277,7 +277,7 @@ namespace ObmeLia.ILSupport
                 // declaration and the current one are reported.
                 LoggerX.Error(merger.logger, message, other.FileName, other.Position);
             }
-            finally { lok.ExitUpgradeableReadLock(); }
+            finally { @lock.ExitUpgradeableReadLock(); }
 
             throw Error(message, position);
         }
@@ -561,7 +561,7 @@ namespace ObmeLia.ILSupport
             // table only when findPending is set, and pending then reports that the result came
             // from there.
             if (declaringType is null && findPending
-             && (pending = merger.pendingTypeDefs.TryGetValue(new PendingTypeDef((ITypeDefOrRef)type), out var key)))
+             && (pending = merger.pendingTypeDefs.TryGetValue(new PendingTypeDef(type), out var key)))
                 declaringType = key.Value!;
 
             if (declaringType is not null || !throwOnError)
@@ -612,8 +612,8 @@ namespace ObmeLia.ILSupport
             if (modules is null || type is null)
                 return null;
 
-            object lok = modules;
-            Monitor.Enter(lok);
+            object @lock = modules;
+            Monitor.Enter(@lock);
 
             try
             {
@@ -629,7 +629,7 @@ namespace ObmeLia.ILSupport
                     }
                 }
             }
-            finally { Monitor.Exit(lok); }
+            finally { Monitor.Exit(@lock); }
 
             return null;
         }
@@ -692,12 +692,12 @@ namespace ObmeLia.ILSupport
             if (modules is null || et is null)
                 return null;
 
-            object lok = modules;
-            Monitor.Enter(lok);
+            object @lock = modules;
+            Monitor.Enter(@lock);
 
             try
             {
-                SigComparer comparer = new((SigComparerOptions)0x101);
+                SigComparer comparer = new(SigComparerOptionsX.TypeExtraNoScope);
                 for (int i = 0, length = modules.Count; i != length; i++)
                 {
                     var exportedTypes = modules[i].ExportedTypes;
@@ -709,7 +709,7 @@ namespace ObmeLia.ILSupport
                     }
                 }
             }
-            finally { Monitor.Exit(lok); }
+            finally { Monitor.Exit(@lock); }
 
             return null;
         }
@@ -723,7 +723,7 @@ namespace ObmeLia.ILSupport
             if (modules is LazyList<ModuleDef> ms)
                 return _FindExportedType(ms, et);
 
-            SigComparer comparer = new((SigComparerOptions)0x101);
+            SigComparer comparer = new(SigComparerOptionsX.TypeExtraNoScope);
             for (int i = 0, length = modules.Count; i != length; i++)
             {
                 var exportedTypes = modules[i].ExportedTypes!;
@@ -877,7 +877,7 @@ namespace ObmeLia.ILSupport
              && (declaringType = Resolve(declaringType, gpContext, out pendingType, throwOnError, findPendingTypeOrMethod)!) is not null
              && (methodDef = ((TypeDef)declaringType).FindMethod(memberRef.Name, memberRef.Signature as MethodSig
              , (SigComparerOptions)0xA03E2, source)) is null
-             && findPendingTypeOrMethod && (pending = merger.pendingMethodDefs.TryGetValue(new PendingMethodDef((IMethodDefOrRef)memberRef), out var key)))
+             && findPendingTypeOrMethod && (pending = merger.pendingMethodDefs.TryGetValue(new PendingMethodDef(memberRef), out var key)))
                 methodDef = key.Value!;
 
             if (methodDef is not null || !throwOnError)
@@ -911,9 +911,9 @@ namespace ObmeLia.ILSupport
 
             SecurityAction action = ds.Action;
             var attrs = ds.SecurityAttributes;
-            var attrsR = attrs;
-            if (attrs is not null && attrsR.Count == 0)
-                attrsR = null;
+            var incomingAttrs = attrs;
+            if (attrs is not null && incomingAttrs.Count == 0)
+                incomingAttrs = null;
 
             for (int i = 0; i != count; i++)
             {
@@ -925,13 +925,13 @@ namespace ObmeLia.ILSupport
                     // incoming entry also has none, since there is nothing to add.
                     if ((attrs = declSec.SecurityAttributes) is null || attrs.Count == 0)
                     {
-                        if (attrsR is null)
+                        if (incomingAttrs is null)
                             return;
                         continue;
                     }
 
-                    if (attrsR is not null)
-                        MergeSecurityAttributes(attrsR, dsModule, attrs, ref reader);
+                    if (incomingAttrs is not null)
+                        MergeSecurityAttributes(incomingAttrs, dsModule, attrs, ref reader);
                 }
             }
 
@@ -952,8 +952,8 @@ namespace ObmeLia.ILSupport
 
             if (dst.Count == 0 && createdNew)
             {
-                object l = dst;
-                Monitor.Enter(l);
+                object @lock = dst;
+                Monitor.Enter(@lock);
                 try
                 {
                     foreach (var gp in src)
@@ -967,7 +967,7 @@ namespace ObmeLia.ILSupport
                     }
                     return null;
                 }
-                finally { Monitor.Exit(l); }
+                finally { Monitor.Exit(@lock); }
             }
 
             ListBuilder<GenericParam> builder = new(src.count);
@@ -975,8 +975,8 @@ namespace ObmeLia.ILSupport
             {
                 GenericParamContext gpContext = gpp is not null ? gpp.IsType ? new((TypeDef)gpp) : new(((MethodDef)gpp).DeclaringType, (MethodDef)gpp) : GenericParamContextX.Default;
 
-                object lok = dst;
-                Monitor.Enter(lok);
+                object @lock = dst;
+                Monitor.Enter(@lock);
 
                 try
                 {
@@ -988,7 +988,7 @@ namespace ObmeLia.ILSupport
                         ushort gpNumber = gp.Number;
                         string gpName = gp.Name.ToComparableValue();
 
-                        bool anyNotEqual = false;
+                        bool matchedAny = false;
                         using (var items = dst.GetEnumerator())
                         {
                             while (items.MoveNext())
@@ -1020,7 +1020,7 @@ namespace ObmeLia.ILSupport
 
                                 // Set for every matching entry, so a source parameter that matched
                                 // nothing is queued below to be added as a new entry.
-                                anyNotEqual = true;
+                                matchedAny = true;
 
                                 item.Flags |= gp.Flags;
 
@@ -1031,9 +1031,9 @@ namespace ObmeLia.ILSupport
                                 if (gpGenericParamConstraints.Count != 0)
                                 {
                                     var comparer = GetSigComparer();
-                                    IList<GenericParamConstraint> lez = item.GenericParamConstraints;
-                                    object l = lez;
-                                    Monitor.Enter(l);
+                                    IList<GenericParamConstraint> existingConstraints = item.GenericParamConstraints;
+                                    object constraintsLock = existingConstraints;
+                                    Monitor.Enter(constraintsLock);
                                     try
                                     {
                                         foreach (var gpc in gpGenericParamConstraints)
@@ -1044,23 +1044,23 @@ namespace ObmeLia.ILSupport
                                             // Constraints are added only if no equal constraint is
                                             // already on the entry, so merging the same
                                             // declaration twice leaves no duplicates.
-                                            if (lez.Count != 0)
+                                            if (existingConstraints.Count != 0)
                                             {
-                                                using var currents = lez.GetEnumerator();
+                                                using var currents = existingConstraints.GetEnumerator();
                                                 while (currents.MoveNext())
                                                     if (comparer.Equals(currents.Current.Constraint, gpc.Constraint))
-                                                        goto EndLinqConstraint;
+                                                        goto NextConstraint;
                                             }
-                                            lez.Add(UpdateRowId(new GenericParamConstraintUser(gpc.Constraint))!);
-                                        EndLinqConstraint: { }
+                                            existingConstraints.Add(UpdateRowId(new GenericParamConstraintUser(gpc.Constraint))!);
+                                        NextConstraint: { }
                                         }
                                     }
-                                    finally { Monitor.Exit(l); }
+                                    finally { Monitor.Exit(constraintsLock); }
                                 }
                             }
                         }
 
-                        if (!anyNotEqual)
+                        if (!matchedAny)
                             builder.Add(gp);
                     }
 
@@ -1080,7 +1080,7 @@ namespace ObmeLia.ILSupport
                     else if (length != 0)
                         dst.Add(UpdateRowId(builder.elem)!);
                 }
-                finally { Monitor.Exit(lok); }
+                finally { Monitor.Exit(@lock); }
             }
             finally { builder.Dispose(); }
 
@@ -1188,19 +1188,19 @@ namespace ObmeLia.ILSupport
             if (createdNew = typeDef is null)
             {
                 bool createdNewDeclType;
-                var tDecl_el = type.ResolutionScope as TypeRef;
+                var declaringTypeRef = type.ResolutionScope as TypeRef;
 
-                if (tDecl_el is not null)
+                if (declaringTypeRef is not null)
                 {
                     // Skips the recursive lookup when the caller already passed the enclosing type
                     // that this reference names.
                     if (declaringType is not null)
                     {
                         var comparer = GetSigComparer();
-                        if (comparer.Equals(declaringType, tDecl_el))
+                        if (comparer.Equals(declaringType, declaringTypeRef))
                             goto CommonCode;
                     }
-                    declaringType = GetOrCreateType(tDecl_el, typeSigPosition, out createdNewDeclType, out _);
+                    declaringType = GetOrCreateType(declaringTypeRef, typeSigPosition, out createdNewDeclType, out _);
                 }
 
             CommonCode:
@@ -1208,14 +1208,14 @@ namespace ObmeLia.ILSupport
                 if (declaringType is not null)
                     typeDef.DeclaringType2 = declaringType;
 
-                var pend_list_type = merger.pendingTypeDefs;
-                PendingTypeDef pend_entry = new(typeDef, tokenReader.FileName, typeSigPosition);
+                var pendingTypes = merger.pendingTypeDefs;
+                PendingTypeDef pendingEntry = new(typeDef, tokenReader.FileName, typeSigPosition);
 
                 // When the type is being declared, any pending placeholder is taken out of the
                 // table and the type is attached to its enclosing type or to the module.
                 if (isCreatingType)
                 {
-                    if (pend_list_type.GetAndRemove(pend_entry, out var item))
+                    if (pendingTypes.GetAndRemove(pendingEntry, out var item))
                         typeDef = item.Value!;
 
                     // The lists below set the declaring type again and refuse a type that already
@@ -1226,7 +1226,7 @@ namespace ObmeLia.ILSupport
                     {
                         // If the enclosing type is itself still pending, the nested type is linked
                         // to the pending instance so both end up in the same tree.
-                        if (pend_list_type.TryGetValue(new(declaringType), out var item2))
+                        if (pendingTypes.TryGetValue(new(declaringType), out var item2))
                             typeDef.DeclaringType = item2.Value;
                         else
                             declaringType.NestedTypes.Add(typeDef);
@@ -1238,13 +1238,13 @@ namespace ObmeLia.ILSupport
                     // When the type is only referenced, the placeholder goes into the pending
                     // table, or an existing one is reused, and stays there until its declaration
                     // is read.
-                    if (pend_list_type.GetOrAdd(pend_entry, out var item))
+                    if (pendingTypes.GetOrAdd(pendingEntry, out var item))
                         typeDef = item.Value!;
-                    pendingTypeResult = item ?? pend_entry;
+                    pendingTypeResult = item ?? pendingEntry;
 
                     if (declaringType is not null)
                     {
-                        if (pend_list_type.TryGetValue(new(declaringType), out var item2))
+                        if (pendingTypes.TryGetValue(new(declaringType), out var item2))
                             typeDef.DeclaringType = item2.Value;
                         else
                             typeDef.DeclaringType2 = declaringType;
@@ -1282,7 +1282,7 @@ namespace ObmeLia.ILSupport
                 }
 
                 if (existing is null)
-                    exportedTypes.Add((ExportedType)source.UpdateRowId(et));
+                    exportedTypes.Add(source.UpdateRowId(et));
             }
 
             if (existing is not null)
@@ -1318,7 +1318,7 @@ namespace ObmeLia.ILSupport
             object? sig;
             if (tokenReader.Peek() == '"')
             {
-                sig = TypeNameParser.ParseAsTypeSigReflection(source, tokenReader.ReadStringSpan(out p, false), (IAssemblyRefFinder)asmRefFinder, GenericParamContextX.Default);
+                sig = TypeNameParser.ParseAsTypeSigReflection(source, tokenReader.ReadStringSpan(out p, false), asmRefFinder, GenericParamContextX.Default);
                 if (sig is null)
                     Throw("Type signature expected for user-defined sub type. Reflection name permitted.", p);
             }
@@ -1340,7 +1340,7 @@ namespace ObmeLia.ILSupport
                 {
                     GenericParamContext genericCtx = gpp is null ? GenericParamContextX.Default :
                         gpp is TypeDef ? new((TypeDef)gpp) : new(((MethodDef)gpp).DeclaringType, (MethodDef)gpp);
-                    var sig = TypeNameParser.ParseAsTypeSigReflection(source, tokenReader.ReadStringSpan(true), (IAssemblyRefFinder)asmRefFinder, genericCtx);
+                    var sig = TypeNameParser.ParseAsTypeSigReflection(source, tokenReader.ReadStringSpan(true), asmRefFinder, genericCtx);
                     if (sig is not null)
                         return sig;
                     Throw("Type signature expected. Reflection name permitted.", p);
@@ -1366,7 +1366,7 @@ namespace ObmeLia.ILSupport
                     if (tokenReader.Peek() == '\'')
                     {
                         ITypeDefOrRef? typeDefOrRef = null;
-                        if (TypeNameParser.ParseAsTypeSigReflection(source, tokenReader.ReadStringSpan(true), (IAssemblyRefFinder)asmRefFinder, genericCtx) is not TypeDefOrRefSig sig
+                        if (TypeNameParser.ParseAsTypeSigReflection(source, tokenReader.ReadStringSpan(true), asmRefFinder, genericCtx) is not TypeDefOrRefSig sig
                          || (typeDefOrRef = sig.TypeDefOrRef) is TypeSpec)
                             Throw("Type reference expected. Reflection name permitted.", p);
 
@@ -1473,8 +1473,8 @@ namespace ObmeLia.ILSupport
                 // keyword; -1 means there is no more input.
                 switch (c = reader.CompareRead('('))
                 {
-                    case -2: goto MethodVoid;
-                    case -1: goto EndLocals;
+                    case IlTokenReader.CharsEqualResult: goto ReadLocalList;
+                    case IlTokenReader.NoCharReadResult: goto EndLocals;
                     default: word = reader.ReadWordNoSkipWhite(out position, out isSpan); break;
                 }
             }
@@ -1495,10 +1495,10 @@ namespace ObmeLia.ILSupport
             }
             else init = true; // ".locals init" case
 
-            if (reader.CompareRead('(') != -2)
+            if (reader.CompareRead('(') != IlTokenReader.CharsEqualResult)
                 goto EndLocals;
 
-        MethodVoid:
+        ReadLocalList:
             if ((c = reader.Read(out position)) != ')')
             {
                 while (true)
@@ -1548,7 +1548,7 @@ namespace ObmeLia.ILSupport
 
                 if (c != ')')
                 {
-                    word = c == -1
+                    word = c == IlTokenReader.NoCharReadResult
                         ? "')' expected. Unclosed local list span."
                         : "Unexpected token in locals directive.";
                     goto Throw;
@@ -1572,7 +1572,7 @@ namespace ObmeLia.ILSupport
             AssemblyRef? retVal = null;
             if (module is not null && comparand is not null && flags != 0)
             {
-                Version? assemblyRefResult = null;
+                Version? bestVersion = null;
 
                 string name;
                 if ((flags & AssemblyNameComparerFlags.Name) != 0)
@@ -1603,11 +1603,11 @@ namespace ObmeLia.ILSupport
                      && ((flags & AssemblyNameComparerFlags.PublicKeyToken) == 0 || AssemblyComparerX.TokenEquals(assemblyRef.PublicKeyOrToken, k))
                      && ((flags & AssemblyNameComparerFlags.Culture) == 0 || AssemblyComparerX.CultureEquals(assemblyRef.Culture, c))
                      && ((flags & AssemblyNameComparerFlags.ContentType) == 0 || (assemblyRef.Attributes & AssemblyAttributes.ContentType_Mask) == attrs)
-                     && (assemblyRefResult == null || (flags & AssemblyNameComparerFlags.Version) != 0
-                     || (assemblyRef.Version != null && !AssemblyComparerX.VersionGT(assemblyRefResult, assemblyRef.Version))))
+                     && (bestVersion == null || (flags & AssemblyNameComparerFlags.Version) != 0
+                     || (assemblyRef.Version != null && !AssemblyComparerX.VersionGT(bestVersion, assemblyRef.Version))))
                     {
                         retVal = assemblyRef;
-                        assemblyRefResult = assemblyRef.Version;
+                        bestVersion = assemblyRef.Version;
                     }
                 }
 
@@ -1662,7 +1662,7 @@ namespace ObmeLia.ILSupport
             if (s == ScopeType.ModuleDef)
                 return ModuleEqualityComparerX.Equals(source, (ModuleDef)scope, (SigComparerOptions)0xB03EE);
             else if (s == ScopeType.AssemblyRef)
-                return AssemblyComparerX.Equals((IAssembly)source.Assembly, (IAssembly)scope, (SigComparerOptions)0xB03EE);
+                return AssemblyComparerX.Equals(source.Assembly, (IAssembly)scope, (SigComparerOptions)0xB03EE);
             return NameComparerX.EqualsIgnoreCase(((ModuleRef)scope).FullName, source.FullName);
         }
 
@@ -1754,7 +1754,7 @@ namespace ObmeLia.ILSupport
             saved ??= (resolutionScope = source);
             while (true)
             {
-                if ((num = reader.CompareReadNoSkipWhite('.')) == -2)
+                if ((num = reader.CompareReadNoSkipWhite('.')) == IlTokenReader.CharsEqualResult)
                 {
                     if (output is null)
                         output = StringBuilderCache.Acquire(n.Length);
@@ -1783,7 +1783,7 @@ namespace ObmeLia.ILSupport
                         goto Error;
                     // After a '/' the type just built becomes the resolution scope of the
                     // following nested name.
-                    if (num != -2)
+                    if (num != IlTokenReader.CharsEqualResult)
                         saved = typeRef;
                 }
                 else break;
@@ -1818,9 +1818,9 @@ namespace ObmeLia.ILSupport
             next = default;
             List<TypeSig> typeSigs = [];
             var c = reader.CompareRead(')');
-            if (c != -2)
+            if (c != IlTokenReader.CharsEqualResult)
             {
-                if (c != -1)
+                if (c != IlTokenReader.NoCharReadResult)
                 {
                     TypeSig typeSig;
                     do
@@ -1836,7 +1836,7 @@ namespace ObmeLia.ILSupport
                         return typeSigs;
                 }
 
-                throw Error(c == -1
+                throw Error(c == IlTokenReader.NoCharReadResult
                     ? "Unclosed method parameter signature span."
                     : "Unexpected token. Method parameter type signature expected. Unclosed method parameter signature span.", position);
             }
@@ -1998,7 +1998,7 @@ namespace ObmeLia.ILSupport
             GenericParamUser gpUser;
 
             genParams.Clear();
-            if (reader.CompareRead('<') != -2)
+            if (reader.CompareRead('<') != IlTokenReader.CharsEqualResult)
                 return;
 
             // The set drops type constraints that compare equal, so listing the same constraint
@@ -2009,7 +2009,7 @@ namespace ObmeLia.ILSupport
             {
                 switch (reader.Peek(out pos))
                 {
-                    case -1:
+                    case IlTokenReader.NoCharReadResult:
                         kw = TOKEN_MUST_CLOSE;
                         goto Throw;
 
@@ -2019,7 +2019,7 @@ namespace ObmeLia.ILSupport
                         do
                         {
                             var sig = ReadTypeSig(gpp, out bool isUnmanaged, ReadTypeSigFlags.AllowTypeDefOrRefResult, TypeDefKind.None);
-                            ITypeDefOrRef tdr = sig as ITypeDefOrRef ?? X.ToTypeDefOrRef2((TypeSig)sig);
+                            ITypeDefOrRef tdr = sig as ITypeDefOrRef ?? X.ToTypeDefOrRef2(sig);
                             requiresIsUnmanaged |= isUnmanaged;
                             newConstraints.Add(new GenericParamConstraintUser(tdr));
                             c = reader.Read(out pos);
@@ -2135,14 +2135,14 @@ namespace ObmeLia.ILSupport
                     {
                         if (constraints is LazyList<GenericParamConstraint> lz)
                         {
-                            object lok = lz;
-                            Monitor.Enter(lok);
+                            object @lock = lz;
+                            Monitor.Enter(@lock);
                             try
                             {
                                 foreach (var gpc in newConstraints)
                                     lz.Add(gpc);
                             }
-                            finally { Monitor.Exit(lok); }
+                            finally { Monitor.Exit(@lock); }
                         }
                         else
                         {
