@@ -44,12 +44,8 @@ namespace ObmeLia.Comparison.Equality.Generic {
 		IEqualityComparer<CallingConventionSig>,
 		IEqualityComparer<MethodBaseSig>
 	{
-		/// <summary>
-		/// The options value is kept as a raw number. Change it only together with IlReaderOptions
-		/// if the two should stay in step.
-		/// </summary>
-		public const SigComparerOptions DefaultOptions = (SigComparerOptions)721902u;
-		public const SigComparerOptions IlReaderOptions = (SigComparerOptions)721902u;
+		public const SigComparerOptions DefaultOptions = AssemblyComparerX.DefaultSigComparerOptions;
+		public const SigComparerOptions IlReaderOptions = AssemblyComparerX.DefaultSigComparerOptions;
 		private static readonly SignatureEqualityComparer _Default       = new SignatureEqualityComparer(DefaultOptions);
 		private static readonly SignatureEqualityComparer _IlReaderComparer = new SignatureEqualityComparer(IlReaderOptions);
 		public static SignatureEqualityComparer Default {
@@ -101,7 +97,7 @@ namespace ObmeLia.Comparison.Equality.Generic {
 			o is SignatureEqualityComparer &&
 			base.Equals( o ) &&
 			options == ((SignatureEqualityComparer)o).options &&
-			ModuleEqualityComparerX.Equals(source, ((SignatureEqualityComparer)o).source, AssemblyNameComparerFlags.Name | AssemblyNameComparerFlags.Version | AssemblyNameComparerFlags.PublicKeyToken | AssemblyNameComparerFlags.Culture, false);
+			ModuleEqualityComparerX.Equals(source, ((SignatureEqualityComparer)o).source, AssemblyComparerX.DefaultComparerFlags, false);
 
 		/// <summary>
 		/// The source module name is hashed ignoring case, and a null source hashes as a null name.
