@@ -431,7 +431,7 @@ namespace ObmeLia.Memory {
 		/// <summary>
 		/// Specifies if the type has references or not.
 		/// </summary>
-		/// <exception cref="ArgumentNull"></exception>
+		/// <exception cref="ArgumentNullException"></exception>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SkipLocalsInit]
 		public unsafe static bool IsReferenceOrContainsReferences(this Type type) {
@@ -462,7 +462,7 @@ namespace ObmeLia.Memory {
 		/// <summary>
 		/// Specifies if the type is blittable or not.
 		/// </summary>
-		/// <exception cref="ArgumentNull"></exception>
+		/// <exception cref="ArgumentNullException"></exception>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		[SkipLocalsInit]
 		public static bool IsBlittable(this Type type) {
