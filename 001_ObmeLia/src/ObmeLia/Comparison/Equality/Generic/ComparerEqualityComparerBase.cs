@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Diagnostics.CodeAnalysis;
-using INTERNAL = System.Runtime.CompilerServices.SkipLocalsInitAttribute;
 using Unsafe = ObmeLia.Memory.Unsafe;
 
 namespace ObmeLia.Comparison.Equality.Generic
@@ -99,7 +98,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 		
 
 		/// <summary>Returns a value indicating when the first equal value in a given array.</summary>
-		[INTERNAL]
+		[SkipLocalsInit]
 		public virtual int IndexOf(T[] array, T? value, int startIndex, int count)
 		{
 			if (array is null)
@@ -121,7 +120,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 		}
 		
 		/// <summary>Returns a value indicating when the last equal value in a given array.</summary>
-		[INTERNAL]
+		[SkipLocalsInit]
 		public virtual int LastIndexOf(T[] array, T? value, int startIndex, int count)
 		{
 			if (array is null)
