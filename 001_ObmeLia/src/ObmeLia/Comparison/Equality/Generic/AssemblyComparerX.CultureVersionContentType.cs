@@ -11,8 +11,6 @@ using Debug = System.Diagnostics.Debug;
 
 namespace ObmeLia.Comparison.Equality.Generic
 	{
-	using NETUnsafe = Memory.Unsafe;
-
 	// ReSharper disable once PartialTypeWithSinglePart
 	public static partial class AssemblyComparerX
 		{
@@ -304,50 +302,50 @@ namespace ObmeLia.Comparison.Equality.Generic
 			if ( a == b )
 				return false;
 
-			int aux0, aux1;
+			int bPart, aPart;
 			if ( a is null )
 				{
-				aux1 = b!.Major;
-				if ( aux1 == 0 )
+				bPart = b!.Major;
+				if ( bPart == 0 )
 					{
-					aux1 = b.Minor;
-					if ( aux1 == 0 )
+					bPart = b.Minor;
+					if ( bPart == 0 )
 						{
-						aux1 = b.Build;
+						bPart = b.Build;
 						// Continues to Revision only when Build is -1 or 0.
-						if ( (aux1 + 1 >>> 1) == 0 )
+						if ( (bPart + 1 >>> 1) == 0 )
 							{
-							aux1 = b.Revision;
-							if ( aux1 == -1 )
-								aux1 = 0;
+							bPart = b.Revision;
+							if ( bPart == -1 )
+								bPart = 0;
 							}
 						}
 					}
 
-				// aux1 is the first component of b that is not zero, or 0 if b is all zero. A null
+				// bPart is the first component of b that is not zero, or 0 if b is all zero. A null
 				// a is greater only when that component is negative.
-				return aux1 < 0;
+				return bPart < 0;
 				}
 
 			if ( b is null )
 				{
-				aux1 = a.Major;
-				if ( aux1 == 0 )
+				aPart = a.Major;
+				if ( aPart == 0 )
 					{
-					aux1 = a.Minor;
-					if ( aux1 == 0 )
+					aPart = a.Minor;
+					if ( aPart == 0 )
 						{
-						aux1 = a.Build;
-						if ( (aux1 + 1 >>> 1) == 0 )
+						aPart = a.Build;
+						if ( (aPart + 1 >>> 1) == 0 )
 							{
-							aux1 = a.Revision;
-							if ( aux1 == -1 )
-								aux1 = 0;
+							aPart = a.Revision;
+							if ( aPart == -1 )
+								aPart = 0;
 							}
 						}
 					}
 
-				return aux1 > 0;
+				return aPart > 0;
 				}
 
 			if ( a.Major != b.Major )
@@ -355,22 +353,22 @@ namespace ObmeLia.Comparison.Equality.Generic
 			if ( a.Minor != b.Minor )
 				return a.Minor > b.Minor;
 
-			aux1 = a.Build;
-			aux0 = b.Build;
-			if ( aux1 == -1 )
-				aux1 = 0;
-			if ( aux0 == -1 )
-				aux0 = 0;
-			if ( aux1 != aux0 )
-				return aux1 > aux0;
+			aPart = a.Build;
+			bPart = b.Build;
+			if ( aPart == -1 )
+				aPart = 0;
+			if ( bPart == -1 )
+				bPart = 0;
+			if ( aPart != bPart )
+				return aPart > bPart;
 
-			aux1 = a.Revision;
-			aux0 = b.Revision;
-			if ( aux1 == -1 )
-				aux1 = 0;
-			if ( aux0 == -1 )
-				aux0 = 0;
-			return aux1 > aux0;
+			aPart = a.Revision;
+			bPart = b.Revision;
+			if ( aPart == -1 )
+				aPart = 0;
+			if ( bPart == -1 )
+				bPart = 0;
+			return aPart > bPart;
 			}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -385,48 +383,48 @@ namespace ObmeLia.Comparison.Equality.Generic
 			if ( a == b )
 				return false;
 
-			int aux0, aux1;
+			int bPart, aPart;
 			if ( a is null )
 				{
-				aux1 = b!.Major;
-				if ( aux1 == 0 )
+				bPart = b!.Major;
+				if ( bPart == 0 )
 					{
-					aux1 = b.Minor;
-					if ( aux1 == 0 )
+					bPart = b.Minor;
+					if ( bPart == 0 )
 						{
-						aux1 = b.Build;
-						if ( (aux1 + 1 >>> 1) == 0 )
+						bPart = b.Build;
+						if ( (bPart + 1 >>> 1) == 0 )
 							{
-							aux1 = b.Revision;
-							if ( aux1 == -1 )
-								aux1 = 0;
+							bPart = b.Revision;
+							if ( bPart == -1 )
+								bPart = 0;
 							}
 						}
 					}
 
 				// A null a is less than b when b's first component that is not zero is positive.
-				return aux1 > 0;
+				return bPart > 0;
 				}
 
 			if ( b is null )
 				{
-				aux1 = a.Major;
-				if ( aux1 == 0 )
+				aPart = a.Major;
+				if ( aPart == 0 )
 					{
-					aux1 = a.Minor;
-					if ( aux1 == 0 )
+					aPart = a.Minor;
+					if ( aPart == 0 )
 						{
-						aux1 = a.Build;
-						if ( (aux1 + 1 >>> 1) == 0 )
+						aPart = a.Build;
+						if ( (aPart + 1 >>> 1) == 0 )
 							{
-							aux1 = a.Revision;
-							if ( aux1 == -1 )
-								aux1 = 0;
+							aPart = a.Revision;
+							if ( aPart == -1 )
+								aPart = 0;
 							}
 						}
 					}
 
-				return aux1 < 0;
+				return aPart < 0;
 				}
 
 			if ( a.Major != b.Major )
@@ -434,23 +432,23 @@ namespace ObmeLia.Comparison.Equality.Generic
 			if ( a.Minor != b.Minor )
 				return a.Minor < b.Minor;
 
-			aux1 = a.Build;
-			aux0 = b.Build;
-			if ( aux1 == -1 )
-				aux1 = 0;
-			if ( aux0 == -1 )
-				aux0 = 0;
-			if ( aux1 != aux0 )
-				return aux1 < aux0;
+			aPart = a.Build;
+			bPart = b.Build;
+			if ( aPart == -1 )
+				aPart = 0;
+			if ( bPart == -1 )
+				bPart = 0;
+			if ( aPart != bPart )
+				return aPart < bPart;
 
 			// Major, minor and build versions are the same, so the revisions decide.
-			aux1 = a.Revision;
-			aux0 = b.Revision;
-			if ( aux1 == -1 )
-				aux1 = 0;
-			if ( aux0 == -1 )
-				aux0 = 0;
-			return aux1 < aux0;
+			aPart = a.Revision;
+			bPart = b.Revision;
+			if ( aPart == -1 )
+				aPart = 0;
+			if ( bPart == -1 )
+				bPart = 0;
+			return aPart < bPart;
 			}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -8,7 +8,7 @@ using ObmeLia.ILSupport.Extensions;
 
 namespace ObmeLia.Comparison.Equality.Generic
 	{
-	using NETUnsafe = Memory.Unsafe;
+	using Unsafe = ObmeLia.Memory.Unsafe;
 
 	// ReSharper disable once PartialTypeWithSinglePart
 	[SuppressMessage("ReSharper", "IntroduceOptionalParameters.Global")]
@@ -59,7 +59,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 			}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public static bool HasName(string name) => !NETUnsafe.IsNullOrEmpty(name);
+		public static bool HasName(string name) => !Unsafe.IsNullOrEmpty(name);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static bool HasName(UTF8String name) => !UTF8String.IsNullOrEmpty(name);
@@ -71,7 +71,7 @@ namespace ObmeLia.Comparison.Equality.Generic
 		public static bool HasPublicKey(PublicKeyBase pubKey) => !PublicKeyBase.IsNullOrEmpty2(pubKey);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public static bool HasCulture(string? culture) => !NETUnsafe.IsNullOrEmpty(culture);
+		public static bool HasCulture(string? culture) => !Unsafe.IsNullOrEmpty(culture);
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static bool HasCulture(UTF8String culture) => !UTF8String.IsNullOrEmpty(culture);
