@@ -20,7 +20,7 @@ namespace ObmeLia
     using static ObmeLia.Memory.Unsafe;
     public static partial class ArrayX
     {
-        internal static readonly bool ArrayDelegatesInit;
+        internal static readonly bool ArrayDelegatesMissing;
         private static readonly Func<Array, Array, bool> _Array_IsSimpleCopy;
         private static readonly Action<Array, int, Array, int, int> _Array_CopySlow;
         private static readonly Action<Array, object?, nint> _Array_InternalSetValue;
@@ -74,32 +74,32 @@ namespace ObmeLia
             {
                 Throw.ArgumentNullException(source is null ? ThrowArg.source : ThrowArg.destination);
             }
-            Type pMethodTable;
+            Type arrayType;
             nuint cbCount;
             // The raw byte move is used only when both arrays share one type, are
             // single-dimensional and hold at least count elements. Anything else goes to the
             // element-wise path.
-            if ((pMethodTable = source.GetType()) == destination.GetType() &&
-                pMethodTable.IsSZArray &&
+            if ((arrayType = source.GetType()) == destination.GetType() &&
+                arrayType.IsSZArray &&
                 source.GetLengthNu() >= count && destination.GetLengthNu() >= count)
             {
-                Type elementType = pMethodTable.GetElementType()!;
+                Type elementType = arrayType.GetElementType()!;
                 // Byte length is element size times count; 1 000 000 000 longs need 8 000 000 000
                 // bytes, beyond 32 bits, which is why the count is native-sized.
                 cbCount = (nuint)RuntimeHelpers.SizeOf(elementType.TypeHandle) * count;
-                ref byte arrayDataReference = ref GetArrayDataReference(source);
-                ref byte arrayDataReference2 = ref GetArrayDataReference(destination);
+                ref byte sourceData = ref GetArrayDataReference(source);
+                ref byte destinationData = ref GetArrayDataReference(destination);
 
                 // Arrays holding references must be moved with the write barrier so the garbage
                 // collector sees the new references; a plain memmove is only for data without GC
                 // pointers.
                 if (elementType.IsReferenceOrContainsReferences())
                 {
-                    Memory.Unsafe.BulkMoveWithWriteBarrier(ref arrayDataReference2, ref arrayDataReference, cbCount);
+                    Memory.Unsafe.BulkMoveWithWriteBarrier(ref destinationData, ref sourceData, cbCount);
                 }
                 else
                 {
-                    Memory.Unsafe.Memmove(ref arrayDataReference2, ref arrayDataReference, cbCount);
+                    Memory.Unsafe.Memmove(ref destinationData, ref sourceData, cbCount);
                 }
             }
             else
@@ -159,16 +159,15 @@ namespace ObmeLia
         [SkipLocalsInit]
         static ArrayX()
         {
-            Type type;
             Type t_Array = TypeOf<Array>.Value;
-            type = TypeOf<int>.Value;
+            Type t_Int32 = TypeOf<int>.Value;
             _Array_IsSimpleCopy = CreateDelegate<Func<Array, Array, bool>>(GetMethod(t_Array, "IsSimpleCopy", InitArray<Type>(t_Array, t_Array), BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
-            _Array_CopySlow = CreateDelegate<Action<Array, int, Array, int, int>>(GetMethod(t_Array, "CopySlow", InitArray<Type>(t_Array, type, t_Array, type, type), BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
+            _Array_CopySlow = CreateDelegate<Action<Array, int, Array, int, int>>(GetMethod(t_Array, "CopySlow", InitArray<Type>(t_Array, t_Int32, t_Array, t_Int32, t_Int32), BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
             _Array_InternalSetValue = CreateDelegate<Action<Array, object?, nint>>(GetMethod(t_Array, "InternalSetValue", InitArray<Type>(TypeOf<object>.Value, TypeOf<nint>.Value), BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic));
-            // True when at least one reflected member failed to bind, not when all bound.
-            ArrayDelegatesInit = (_Array_IsSimpleCopy is null ||
-                                  _Array_CopySlow is null ||
-                                  _Array_InternalSetValue is null);
+            // True when at least one reflected member failed to bind.
+            ArrayDelegatesMissing = (_Array_IsSimpleCopy is null ||
+                                     _Array_CopySlow is null ||
+                                     _Array_InternalSetValue is null);
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private static MethodInfo? GetMethod(Type type, string name, Type[] types, BindingFlags flags) => type.GetMethod(name, flags, default, CallingConventions.Any, types, default);

@@ -17,12 +17,12 @@ namespace ObmeLia.Runtime.InteropServices
         internal static bool UseOriginalForFileX() => true;
 
         /// <summary>
-        /// Non-short-circuit | evaluates ArrayDelegatesInit every time; the result is true unless
+        /// Non-short-circuit | evaluates ArrayDelegatesMissing every time; the result is true unless
         /// on .NET Framework 4 or lower with a known version.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal static bool UseOriginalForArrays() =>
-            ArrayX.ArrayDelegatesInit | IsClrMono || UseOriginalForArrays(TargetFramework, Version);
+            ArrayX.ArrayDelegatesMissing | IsClrMono || UseOriginalForArrays(TargetFramework, Version);
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         static bool UseOriginalForArrays(TargetFramework runtime, Version version) =>
