@@ -215,10 +215,10 @@ namespace ObmeLia.Extensions
 		private static bool FileExists(string fullPath)
 		{
 			WIN32_FILE_ATTRIBUTE_DATA data = default;
-			// FillAttributeInfo returns 0 on success. The 0x10 bit must be clear here, and
+			// FillAttributeInfo returns 0 on success. The Directory bit must be clear here, and
 			// DirectoryExists requires it set, so a path never counts as both.
 			return FillAttributeInfo(fullPath, ref data, returnErrorOnNotFound: true) == 0 &&
-				data.dwFileAttributes != -1 && (data.dwFileAttributes & 0x10) == 0;
+				data.dwFileAttributes != -1 && (data.dwFileAttributes & (int)FileAttributes.Directory) == 0;
 		}
 
 		private static bool DirectoryExists(string path, out int lastError)
@@ -227,7 +227,7 @@ namespace ObmeLia.Extensions
 			lastError = FillAttributeInfo(path, ref data, returnErrorOnNotFound: true);
 			return lastError == 0
 				&& data.dwFileAttributes != -1 &&
-				(data.dwFileAttributes & 0x10) != 0;
+				(data.dwFileAttributes & (int)FileAttributes.Directory) != 0;
 		}
 
 		#endregion
@@ -371,8 +371,8 @@ namespace ObmeLia.Extensions
 			// little-endian char pairs.
 			if (length >= 4)
 			{
-				var charSeperator = Path.DirectorySeparatorChar;
-				var charAltSeperator = Path.AltDirectorySeparatorChar;
+				var separator = Path.DirectorySeparatorChar;
+				var altSeparator = Path.AltDirectorySeparatorChar;
 				var chars = (char*)buffer;
 
 				// "\\?\" or "\??\"
@@ -382,16 +382,16 @@ namespace ObmeLia.Extensions
 				if ((num == 0x005C005Cu || num == 0x003F005Cu) && *(uint*)(chars + 2) == 0x005C003Fu) return true;
 
 				var ch = chars[0];
-				if (ch == charSeperator || ch == charAltSeperator)
+				if (ch == separator || ch == altSeparator)
 				{
 					ch = chars[1];
-					if (ch == charSeperator || ch == charAltSeperator)
+					if (ch == separator || ch == altSeparator)
 					{
 						ch = chars[2];
 						if ('.' == ch || '?' == ch)
 						{
 							ch = chars[3];
-							return ch == charSeperator || ch == charAltSeperator;
+							return ch == separator || ch == altSeparator;
 						}
 					}
 				}
