@@ -35,7 +35,7 @@ public static class PathX
 				FileStream testFile = new(
 					path: testFilePath,
 					mode: FileMode.CreateNew, access: FileAccess.ReadWrite, share: FileShare.None,
-					bufferSize: 4096, // default, good balance
+					bufferSize: FileX.DefaultBufferSize, // good balance
 					options: FileOptions.DeleteOnClose);
 
 				try
