@@ -24,14 +24,14 @@ public static partial class StringHash
 
         while (maxLength > 0)
         {
-            hash0 = ((hash0 << 5) + hash0) ^ *buffer;
+            hash0 = ((hash0 << Shift) + hash0) ^ *buffer;
 
             if (maxLength <= 1)
             {
                 break;
             }
 
-            hash1 = ((hash1 << 5) + hash1) ^ *(buffer + 1); buffer += 2; maxLength -= 2;
+            hash1 = ((hash1 << Shift) + hash1) ^ *(buffer + 1); buffer += 2; maxLength -= 2;
         }
 
         return (Factor * hash1) + hash0;
@@ -62,14 +62,14 @@ public static partial class StringHash
 
         for (uint i = 0; i < maxLength; i++)
         {
-            hash0 = ((hash0 << 5) + hash0) ^ (reverse ? buffer[maxLength - 1 - i] : buffer[i]);
+            hash0 = ((hash0 << Shift) + hash0) ^ (reverse ? buffer[maxLength - 1 - i] : buffer[i]);
 
             if (++i == maxLength)
             {
                 break;
             }
 
-            hash1 = ((hash1 << 5) + hash1) ^ (reverse ? buffer[maxLength - 1 - i] : buffer[i]);
+            hash1 = ((hash1 << Shift) + hash1) ^ (reverse ? buffer[maxLength - 1 - i] : buffer[i]);
         }
 
         return (Hash64Factor * hash1) + hash0;

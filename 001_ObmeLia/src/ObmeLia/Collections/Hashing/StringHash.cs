@@ -74,9 +74,9 @@ public static partial class StringHash
     {
         if (charCount == 0)
         {
-            // An empty buffer returns a fixed value that is not derived from Seed, so it never
-            // passes through the combine step below.
-            return 371857150;
+            // An empty buffer returns the empty-text hash, the value the combine step below
+            // gives when both lanes stay at Seed.
+            return unchecked((Factor * Seed) + Seed);
         }
 
         if (maxLength >= charCount)
@@ -99,7 +99,7 @@ public static partial class StringHash
             // Two interleaved lanes walk the text from its end: hash0 takes the odd positions
             // counted from the end and hash1 the even ones, so two characters are mixed per
             // iteration.
-            ch = *(buffer + (maxLength - 1)); hash0 = ((hash0 << 5) + hash0) ^ ch;
+            ch = *(buffer + (maxLength - 1)); hash0 = ((hash0 << Shift) + hash0) ^ ch;
 
             // When only one character remains, hash1 gets no input for it; the count then drops by
             // two, so the loop stops at zero or after this break.
@@ -110,7 +110,7 @@ public static partial class StringHash
 
             // Assigning maxLength inside the index moves the window back by two and reads the
             // character that sits before the one hash0 just took.
-            ch = *(buffer + (maxLength = maxLength - 2)); hash1 = ((hash1 << 5) + hash1) ^ ch;
+            ch = *(buffer + (maxLength = maxLength - 2)); hash1 = ((hash1 << Shift) + hash1) ^ ch;
         }
 
         // The lanes are combined as Factor * hash1 + hash0 with uint wraparound; swapping the
@@ -138,7 +138,7 @@ public static partial class StringHash
 
         while (maxLength > 0)
         {
-            hash0 = ((hash0 << 5) + hash0) ^ *buffer;
+            hash0 = ((hash0 << Shift) + hash0) ^ *buffer;
 
             if (maxLength <= 1)
             {
@@ -147,7 +147,7 @@ public static partial class StringHash
 
             // hash1 takes the second character of each pair; the pointer and count then advance
             // together by two.
-            hash1 = ((hash1 << 5) + hash1) ^ *(buffer + 1); buffer += 2; maxLength -= 2;
+            hash1 = ((hash1 << Shift) + hash1) ^ *(buffer + 1); buffer += 2; maxLength -= 2;
         }
 
         return (Factor * hash1) + hash0;
@@ -181,14 +181,14 @@ public static partial class StringHash
 
         while (maxLength > 0)
         {
-            ch = *(buffer + (maxLength - 1)); hash0 = ((hash0 << 5) + hash0) ^ ch;
+            ch = *(buffer + (maxLength - 1)); hash0 = ((hash0 << Shift) + hash0) ^ ch;
 
             if (maxLength <= 1)
             {
                 break;
             }
 
-            ch = *(buffer + (maxLength = maxLength - 2)); hash1 = ((hash1 << 5) + hash1) ^ ch;
+            ch = *(buffer + (maxLength = maxLength - 2)); hash1 = ((hash1 << Shift) + hash1) ^ ch;
         }
 
         return (Factor * hash1) + hash0;
