@@ -29,9 +29,9 @@ internal static class EqualityComparerXX
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static IEqualityComparer InvokeGenericMethodDefinition(Type type)
+	public static IEqualityComparer GetDefault(Type type)
 	{
-		return (IEqualityComparer)InvokeGenericMethodDefinition<IEqualityComparer>(GetDefault_GenericMethodDefinition, type);
+		return InvokeGenericMethodDefinition<IEqualityComparer>(GetDefault_GenericMethodDefinition, type);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
