@@ -1839,14 +1839,14 @@ string? comparand)
     }
 
     /// <summary>
-    /// Looks for c in a char buffer whose size bSiz is given in bytes, not chars.
+    /// Looks for c in a char buffer whose size byteCount is given in bytes, not chars.
     /// </summary>
     [SkipLocalsInit]
-    private static unsafe bool TrimHelper_CharBufferContainsChar(char c, byte* b, nuint bSiz)
+    private static unsafe bool TrimHelper_CharBufferContainsChar(char c, byte* b, nuint byteCount)
     {
         // Each pass covers 16 bytes (8 chars). The pointer moves 8 bytes inside the condition, and
         // the continue adds the other 8.
-        for (uint num = (uint)(bSiz >> 4); num > 0; num--)
+        for (uint num = (uint)(byteCount >> 4); num > 0; num--)
         {
             if (*(ushort*)b != c && *(ushort*)(b + 2) != c && *(ushort*)(b + 4) != c && *(ushort*)(b + 6) != c && *(ushort*)(b += 8) != c && *(ushort*)(b + 2) != c && *(ushort*)(b + 4) != c && *(ushort*)(b + 6) != c)
             {
@@ -1857,7 +1857,7 @@ string? comparand)
         }
 
         // The bytes left after the 16-byte blocks are scanned in 4-byte pairs of chars.
-        for (uint num = (uint)(((nuint)bSiz & 0xFu) >>> 2); num > 0; num--)
+        for (uint num = (uint)((byteCount & 0xFu) >>> 2); num > 0; num--)
         {
             if (*(ushort*)b != c && *(ushort*)(b + 2) != c)
             {
@@ -1868,7 +1868,7 @@ string? comparand)
         }
 
         // A remainder below 4 bytes is at most one char, which is tested last.
-        if (((nuint)bSiz & 3u) != 0 && *(ushort*)b == c)
+        if ((byteCount & 3u) != 0 && *(ushort*)b == c)
         {
             return true;
         }
