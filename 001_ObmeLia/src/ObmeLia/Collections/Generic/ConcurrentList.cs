@@ -1732,7 +1732,7 @@ public class ConcurrentList<T> : IList<T>, System.Collections.IList, IConcurrent
             // enumerator; it is released only by Dispose, so an enumerator that is never disposed
             // keeps writers blocked on this thread's lock.
             var ls = list.GetLock();
-            var b = false;
+            var enumeratorCreated = false;
             ls.EnterReadLock();
             try
             {
@@ -1741,7 +1741,7 @@ public class ConcurrentList<T> : IList<T>, System.Collections.IList, IConcurrent
                 e = list.list.GetEnumerator();
                 // This flag records that the inner enumerator exists, so the failure path disposes
                 // it only when it was actually created.
-                b = true;
+                enumeratorCreated = true;
                 // The lock is wrapped so that a finalizer can still reach it if the enumerator is
                 // dropped without Dispose.
                 r = new(ls);
@@ -1755,7 +1755,7 @@ public class ConcurrentList<T> : IList<T>, System.Collections.IList, IConcurrent
                 CriticalFinalizerReaderLock? readerLock = null;
                 try
                 {
-                    if (b)
+                    if (enumeratorCreated)
                         e.Dispose();
                 }
                 catch (Exception exx)

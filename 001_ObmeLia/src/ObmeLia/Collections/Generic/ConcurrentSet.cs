@@ -167,10 +167,10 @@ public class ConcurrentSet<T> : IEnumerable<T>, ISet<T>, IConcurrentSet<T>
 		{
 			ObmeLia.Memory.Unsafe.SkipInit(out this);
 
-			bool lockTaken;
+			bool enumeratorCreated;
 			ReaderWriterLockSlim l = list.GetLock();
 
-			lockTaken = false;
+			enumeratorCreated = false;
 			// The enumerator waits here with no timeout, unlike Count and Comparer, and it is made
 			// under the lock so no writer can change the set while it is open.
 			l.EnterReadLock();
@@ -179,7 +179,7 @@ public class ConcurrentSet<T> : IEnumerable<T>, ISet<T>, IConcurrentSet<T>
 				this.e = list.GetSet().GetEnumerator();
 				// This is set only after the set's enumerator exists, so the cleanup below
 				// disposes only an enumerator that was actually made.
-				lockTaken = true;
+				enumeratorCreated = true;
 				this.r = new(l);
 				this.disposed = false;
 			}
@@ -191,7 +191,7 @@ public class ConcurrentSet<T> : IEnumerable<T>, ISet<T>, IConcurrentSet<T>
 				{
 					try
 					{
-						if (lockTaken) e.Dispose();
+						if (enumeratorCreated) e.Dispose();
 					}
 					catch (Exception exx)
 					{
