@@ -256,10 +256,9 @@ namespace ObmeLia.Globalization
         #region Compare
         /// <summary>Compares two strings ordinally, ignoring case; <see langword="null"/> sorts first.</summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static int Compare(string a, string b)
+        public static int CompareIgnoreCase(string a, string b)
         {
-            // This compares ignoring case, even though the method name does not say so. Two nulls
-            // compare equal, and a single null sorts first.
+            // Two nulls compare equal, and a single null sorts first.
             if (ReferenceEquals(a, b))
             {
                 return 0;
