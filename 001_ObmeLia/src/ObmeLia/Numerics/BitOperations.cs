@@ -272,7 +272,7 @@ namespace ObmeLia.Numerics {
         public static nuint RotateRight(nint value, int offset) => Environment.Is64BitProcess ? (nuint)RotateRight((ulong)value, offset) : RotateRight((uint)value, offset);
 
         [StructLayout(LayoutKind.Sequential, Size = 32, Pack = 32)]
-        private readonly struct DeBruijn {
+        private readonly struct Rotations {
             [CLSCompliantAttribute(false)]
             public static uint RotateLeft(uint value, int offset) => (value << offset) | (value >> (32 - offset));
             [CLSCompliantAttribute(false)]
