@@ -47,7 +47,7 @@ namespace ObmeLia.Comparison.Equality.Generic {
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public AssemblyComparer(AssemblyNameComparerFlags flags = AssemblyNameComparerFlags.Name | AssemblyNameComparerFlags.Version | AssemblyNameComparerFlags.PublicKeyToken | AssemblyNameComparerFlags.Culture) : base() { this.flags = flags; }
+		public AssemblyComparer(AssemblyNameComparerFlags flags = AssemblyComparerX.DefaultComparerFlags) : base() { this.flags = flags; }
 
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -82,7 +82,7 @@ namespace ObmeLia.Comparison.Equality.Generic {
 		}
 
 		[SkipLocalsInit]
-		public static bool Equals(ModuleDef a, ModuleDef b, AssemblyNameComparerFlags flags = AssemblyNameComparerFlags.Name | AssemblyNameComparerFlags.Version | AssemblyNameComparerFlags.PublicKeyToken | AssemblyNameComparerFlags.Culture, bool mscorlibIsNotSpecial = false) {
+		public static bool Equals(ModuleDef a, ModuleDef b, AssemblyNameComparerFlags flags = AssemblyComparerX.DefaultComparerFlags, bool mscorlibIsNotSpecial = false) {
 			if (ReferenceEquals(a, b)) return true;
 			if (a is null || b is null) return false;
 			var asm_a = a.Assembly;
@@ -143,7 +143,7 @@ namespace ObmeLia.Comparison.Equality.Generic {
 		}
 
 		[SkipLocalsInit]
-		public static bool Equals(IModule a, IModule b, AssemblyNameComparerFlags flags = AssemblyNameComparerFlags.Name | AssemblyNameComparerFlags.Version | AssemblyNameComparerFlags.PublicKeyToken | AssemblyNameComparerFlags.Culture, bool mscorlibIsNotSpecial = false) {
+		public static bool Equals(IModule a, IModule b, AssemblyNameComparerFlags flags = AssemblyComparerX.DefaultComparerFlags, bool mscorlibIsNotSpecial = false) {
 			if (ReferenceEquals(a, b)) return true;
 			if (a is null || b is null) return false;
 			bool isMod_a = a is ModuleDef;
@@ -188,7 +188,7 @@ namespace ObmeLia.Comparison.Equality.Generic {
 		}
 
 		[SkipLocalsInit]
-		public static int GetHashCode(IModule a, AssemblyNameComparerFlags flags = AssemblyNameComparerFlags.Name | AssemblyNameComparerFlags.Version | AssemblyNameComparerFlags.PublicKeyToken | AssemblyNameComparerFlags.Culture) {
+		public static int GetHashCode(IModule a, AssemblyNameComparerFlags flags = AssemblyComparerX.DefaultComparerFlags) {
 			if (a is null) return 0;
 			// Same rule as the options overload; flags only narrow Equals, so they need not enter.
 			return IsCorLibMainModule(a) ? NameGetHashCode("mscorlib") : NameGetHashCode(a.Name);
