@@ -125,18 +125,18 @@ internal static partial class EqualityX
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static bool OpEquals(double a, double b)
 	{
-		var aUint = new UInt64OrDouble(a).AsUInt64;
-		var bUint = new UInt64OrDouble(b).AsUInt64;
+		var aBits = new UInt64OrDouble(a).AsUInt64;
+		var bBits = new UInt64OrDouble(b).AsUInt64;
 
-		if (aUint == bUint ||
-			(aUint | bUint) << 1 == 0)
+		if (aBits == bBits ||
+			(aBits | bBits) << 1 == 0)
 		{
 			return true;
 		}
 
 		// Same rule as the float version: above the shifted infinity pattern 0xFFE0000000000000
 		// means NaN.
-		if (aUint << 1 > 0xFFE0000000000000 && bUint << 1 > 0xFFE0000000000000)
+		if (aBits << 1 > 0xFFE0000000000000 && bBits << 1 > 0xFFE0000000000000)
 		{
 			return true;
 		}
