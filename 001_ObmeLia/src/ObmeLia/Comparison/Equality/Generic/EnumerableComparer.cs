@@ -170,8 +170,7 @@ namespace ObmeLia.Comparison.Equality.Generic
         {
             // With no comparer, GenericEqualityComparer's object semantics are used: nulls equal,
             // otherwise object.Equals.
-            var eq = comparer ?? GenericEqualityComparer.Default;
-            return eq.Equals;
+            return (comparer ?? GenericEqualityComparer.Default).Equals;
         }
 
         [MethodImpl(_AggressiveInlining)]
@@ -183,8 +182,7 @@ namespace ObmeLia.Comparison.Equality.Generic
         [return: NotNull]
         public static HashCodeFunc<object> GetHashCodeFuncOrDefault(IEqualityComparer? comparer = null)
         {
-            var eq = comparer ?? GenericEqualityComparer.Default;
-            return eq.GetHashCode;
+            return (comparer ?? GenericEqualityComparer.Default).GetHashCode;
         }
 
         [MethodImpl(_AggressiveInlining)]
