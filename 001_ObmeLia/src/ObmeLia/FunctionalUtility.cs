@@ -102,7 +102,7 @@ internal partial struct ByteArrayBuilder : IDisposable
 }
 /// <summary>
 /// Provides a list implementation which relies on shared ArrayPools.<para/>
-/// The default pool implementation <see cref="TlsOverPerCoreLockedStacksArrayPool{T}"/> of <see cref="ArrayPool{T}.Shared"/> is used.<para/>
+/// The default pool implementation <see cref="DefaultArrayPool{T}"/> of <see cref="ArrayPool{T}.Shared"/> is used; it keeps no arrays for reuse.<para/>
 /// Sophisticated logic prevents allocation of an array on shared heap as long as possible, reducing the number of small object allocations. This is important when using small lists are used at excessive rate with a quick access suffiency.
 /// </summary>
 [StructLayout(LayoutKind.Sequential,Pack=8)]
@@ -287,7 +287,6 @@ public partial struct ListBuilder<T>
     public void Insert(int index, T item)
     {
         ref var c=ref count;
-        ref var aa=ref arr;
         var l=c;
         if((uint)index>(uint)l) Throw.ArgumentOutOfRangeException_ListInsert(ThrowArg.index);
         if(l==0) elem=item;
@@ -305,17 +304,17 @@ public partial struct ListBuilder<T>
                     break;
                 case var _ when l==cap:
                     if(cap>>>30!=0) Throw.New<OutOfMemoryException>();
-                    var arrOld=aa;
+                    var arrOld=array;
                     var pool=ArrayPool<T>.Shared;
                     a=pool.Rent(cap<<=1);
                     CopyCountGT1(arrOld,a,l);
-                    arr=a;
+                    array=a;
                     cp=cap;
                     pool.Return(arrOld,true);
                     break;
                 // The count is below cap, so the current array already has a free slot at index l.
                 default:
-                    a=aa;
+                    a=array;
                     break;
             }
             // The tail is shifted right by one to open the slot at index.
