@@ -20,7 +20,7 @@ namespace ObmeLia
         public ConcurrentListBuilder() { }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        ~ConcurrentListBuilder() => Dispose2();
+        ~ConcurrentListBuilder() => DisposeCore();
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public ReaderWriterLockSlim GetLock() => l;
@@ -50,11 +50,11 @@ namespace ObmeLia
                 // happens if that call throws.
                 GC.SuppressFinalize(this);
             }
-            finally { Dispose2(); }
+            finally { DisposeCore(); }
         }
 
         [SkipLocalsInit]
-        void Dispose2()
+        void DisposeCore()
         {
             // Exchange makes only the first of Dispose and the finalizer do the release; later
             // calls return at once.
