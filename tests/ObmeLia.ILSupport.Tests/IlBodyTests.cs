@@ -48,8 +48,8 @@ public class IlBodyTests
     [InlineData(".locals init ([0] int32 r)\n.try\n{\nnewobj instance void [System.Runtime]System.InvalidOperationException::.ctor()\nthrow\n}\ncatch [System.Runtime]System.InvalidOperationException\n{\npop\nldarg.0\nldc.i4.s 10\nmul\nstloc.0\nleave E\n}\nE: ldloc.0\nret", 3, 30)]
     // By label ranges, catching what the core library throws.
     [InlineData(".locals init ([0] int32 r)\nT0: ldstr \"x\"\ncall int32 [System.Runtime]System.Int32::Parse(string)\nstloc.0\nleave.s E\nT1: pop\nldc.i4.7\nstloc.0\nleave.s E\nT2:\n.try T0 to T1 catch [System.Runtime]System.FormatException handler T1 to T2\nE: ldloc.0\nret", 0, 7)]
-    // A raw forward offset counts from the end of the branch.
-    [InlineData("ldarg.0\nbrtrue.s 2\nldc.i4.0\nret\nldc.i4.1\nret", 1, 1)]
+    // A raw forward offset counts from the end of the branch, also over a switch.
+    [InlineData("ldarg.0\nbrtrue.s 12\nldarg.0\nswitch (A)\nA: ldc.i4.0\nret\nldc.i4.1\nret", 1, 1)]
     [InlineData("ldarg.0\nswitch (A, B)\nldc.i4.s 99\nret\nA: ldc.i4.s 10\nret\nB: ldc.i4.s 20\nret", 1, 20)]
     public void BodiesRunAsWritten(string body, int x, int expected)
         => Assert.Equal(expected, CallTodo(body, x));

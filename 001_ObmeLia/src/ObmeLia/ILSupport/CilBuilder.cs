@@ -256,7 +256,9 @@ namespace ObmeLia.ILSupport
                                         offset += 8;
                                         break;
                                     case OperandType.InlineSwitch:
-                                        offset += (((ICollection<Instruction>)current.Operand).Count + 1) * 4;
+                                        // A later switch still holds its label list, so the
+                                        // count is read through the non-generic collection.
+                                        offset += (((System.Collections.ICollection)current.Operand).Count + 1) * 4;
                                         break;
                                     case OperandType.InlineVar:
                                         offset += 2;
