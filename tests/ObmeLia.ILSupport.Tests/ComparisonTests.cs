@@ -22,7 +22,7 @@ public class ComparisonTests
     }
 
     // Two core libraries, as main modules or as assembly references, are one scope whatever their
-    // names and versions, so they hash alike.
+    // names and versions, so they hash alike; unless the options say the core library is not special.
     [Fact]
     public void CorLibsAreOneScope()
     {
@@ -33,6 +33,8 @@ public class ComparisonTests
         var y = new AssemblyRefUser("System.Private.CoreLib", new Version(4, 0, 0, 0));
         Assert.True(IResolutionScopeEqualityComparer.Default.Equals(x, y));
         Assert.Equal(IResolutionScopeEqualityComparer.Default.GetHashCode(x), IResolutionScopeEqualityComparer.Default.GetHashCode(y));
+        Assert.False(ModuleEqualityComparerX.Equals(a, b, SigComparerOptions.MscorlibIsNotSpecial));
+        Assert.False(ModuleEqualityComparerX.Equals((IModule)a, b, SigComparerOptions.MscorlibIsNotSpecial));
     }
 
     static ModuleDef CorLibModule(string name)

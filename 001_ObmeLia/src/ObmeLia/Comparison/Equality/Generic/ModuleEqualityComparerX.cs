@@ -53,10 +53,10 @@ namespace ObmeLia.Comparison.Equality.Generic {
 			if (a is null || b is null) return false;
 			var asm_a = a.Assembly;
 			var asm_b = b.Assembly;
-			// In this overload the IgnoreMultiDimensionalArrayLowerBoundsAndSizes bit turns off
-			// the core library shortcut. Without it, the first module of each assembly can match
-			// when both are the core library, even if names or versions differ.
-			if ((options & SigComparerOptions.IgnoreMultiDimensionalArrayLowerBoundsAndSizes) == 0 && asm_a is not null && asm_b is not null) {
+			// The MscorlibIsNotSpecial bit turns off the core library shortcut. Without it, the
+			// first module of each assembly can match when both are the core library, even if
+			// names or versions differ.
+			if ((options & SigComparerOptions.MscorlibIsNotSpecial) == 0 && asm_a is not null && asm_b is not null) {
 				//If they are the "primary" modules of their assemblies, and they are both CorLib, return true
 				//The CorLib condition cannot be removed as there would be great risk of "interferring" between guest modules here
 				IList<ModuleDef> modules = asm_a.Modules;
@@ -119,7 +119,7 @@ namespace ObmeLia.Comparison.Equality.Generic {
 
 			// Only a ModuleDef has an assembly, so the core library shortcut needs both sides to
 			// be ModuleDefs.
-			if ((options & SigComparerOptions.IgnoreMultiDimensionalArrayLowerBoundsAndSizes) == 0 && asm_a is not null && asm_b is not null) {
+			if ((options & SigComparerOptions.MscorlibIsNotSpecial) == 0 && asm_a is not null && asm_b is not null) {
 				IList<ModuleDef> modules = asm_a.Modules;
 				if (modules.Count != 0) {
 					var m = modules[0];
