@@ -1,3 +1,6 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ObmeLia.ILSupport.Tests;
@@ -21,5 +24,34 @@ public class BaseLayerTests
         Assert.Equal(2, q.TryDequeue());
         Assert.Equal(4, q.TryDequeue());
         Assert.Null(q.TryDequeue());
+    }
+
+    // Below two items the value lives in elem: a builder built empty or cleared reads the one item
+    // added next, not its old array.
+    [Fact]
+    public void BuildersReadTheItemAddedAfterClear()
+    {
+        var list = new ListBuilder<int>();
+        list.Add(1); list.Add(2); list.Clear(); list.Add(3);
+        Assert.Equal(3, list[0]);
+        var bytes = new ByteArrayBuilder(Array.Empty<byte>());
+        bytes.Add(7);
+        Assert.Equal(7, bytes[0]);
+    }
+
+    // Two sets merged into each other at once both finish, holding the same items.
+    [Fact]
+    public async Task ConcurrentSetsMergeIntoEachOther()
+    {
+        RsIlConcurrentSet<int> a = new(), b = new();
+        a.Add(1); b.Add(2);
+        var start = new Barrier(2);
+        void Merge(RsIlConcurrentSet<int> into, RsIlConcurrentSet<int> from)
+        {
+            start.SignalAndWait();
+            for (int i = 0; i != 100000; i++) into.UnionWith(from);
+        }
+        await Task.WhenAll(Task.Run(() => Merge(a, b)), Task.Run(() => Merge(b, a))).WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.True(a.SetEquals(b));
     }
 }

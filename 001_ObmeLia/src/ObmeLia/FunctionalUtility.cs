@@ -34,7 +34,7 @@ internal partial struct ByteArrayBuilder : IDisposable
     public byte this[int index]
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        get=>arr?[index]??elem;
+        get=>count>>>1==0?elem:arr[index];
     }
     public void Dispose()
     {
@@ -349,10 +349,11 @@ public partial struct ListBuilder<T>
     public void Clear()
     {
         count=default;elem=default;
-        // Without an array, cap resets so the next rent falls back to 4. With one, the array and
-        // its capacity are kept and only its slots are cleared.
+        // Without an array, cap resets so the next rent falls back to 4. With one, the array goes
+        // back to the pool, since fewer than two items live in elem, and its capacity is kept for
+        // the next rent.
         if(arr==null) cap=default;
-        else Array.Clear(arr,default,cap);
+        else{ArrayPool<T>.SharedReturn(arr,true); arr=null;}
     }
     public void RemoveAt(int index)
     {

@@ -600,12 +600,15 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
     }
 
     /// <summary>
-    /// Holds this set's write lock, and when other is also a concurrent set, takes its read lock as
-    /// well, so its contents cannot change during the merge. Other enumerables are read without any
-    /// locking.
+    /// Holds this set's write lock. When other is also a concurrent set, a copy taken under its read
+    /// lock is merged, and the copy's read lock is held as well. Other enumerables are read without
+    /// any locking.
     /// </summary>
     public void UnionWith(IEnumerable<T> other)
     {
+        // Another concurrent set is first copied under its own read lock alone: waiting for it
+        // while holding this set's write lock would deadlock two sets merged into each other.
+        if (other is RsIlConcurrentSet<T> concurrentOther) other = new RsIlConcurrentSet<T>(concurrentOther, concurrentOther.Comparer);
         ReaderWriterLockSlim @lock = GetLock();
         @lock.EnterWriteLock();
         try
@@ -634,11 +637,12 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
     }
 
     /// <summary>
-    /// Same locking scheme as UnionWith: a write lock on this set, plus a read lock on other when
-    /// it is a concurrent set.
+    /// Same locking scheme as UnionWith: a write lock on this set, and a concurrent set other is
+    /// copied first.
     /// </summary>
     public void IntersectWith(IEnumerable<T> other)
     {
+        if (other is RsIlConcurrentSet<T> concurrentOther) other = new RsIlConcurrentSet<T>(concurrentOther, concurrentOther.Comparer);
         ReaderWriterLockSlim @lock = GetLock();
         @lock.EnterWriteLock();
         try
@@ -668,6 +672,7 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
 
     public void ExceptWith(IEnumerable<T> other)
     {
+        if (other is RsIlConcurrentSet<T> concurrentOther) other = new RsIlConcurrentSet<T>(concurrentOther, concurrentOther.Comparer);
         ReaderWriterLockSlim @lock = GetLock();
         @lock.EnterWriteLock();
         try
@@ -697,6 +702,7 @@ public sealed partial class RsIlConcurrentSet<T> : RsIlConcurrentSetBase<T>, ICo
 
     public void SymmetricExceptWith(IEnumerable<T> other)
     {
+        if (other is RsIlConcurrentSet<T> concurrentOther) other = new RsIlConcurrentSet<T>(concurrentOther, concurrentOther.Comparer);
         ReaderWriterLockSlim @lock = GetLock();
         @lock.EnterWriteLock();
         try
