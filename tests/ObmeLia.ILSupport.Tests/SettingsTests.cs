@@ -60,6 +60,17 @@ public class SettingsTests
         Assert.True(module.Assembly.EnableJITcompileTracking);
     }
 
+    // A module applied after an assembly is set up too.
+    [Fact]
+    public void ApplyToSetsUpEachModule()
+    {
+        var cmdLine = new CommandLine(ModuleLoader2.GetModuleCreationOptions(), ["/Input=" + typeof(object).Assembly.Location, "/Output=out.dll"], null);
+        cmdLine.ApplyTo(new AssemblyDefUser("A") { Modules = { new ModuleDefUser("A.dll") } });
+        var module = new ModuleDefUser("B.dll");
+        cmdLine.ApplyTo(module);
+        Assert.True(module.EnableTypeDefFindCache);
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]

@@ -344,7 +344,9 @@ public partial struct CommandLine
         if (module is not null && Enter())
         {
             var cl = this;
-            if (cl.Add(module))
+            // Only looks the module up: ApplyTo2 adds it, and an entry added here would make
+            // ApplyTo2 skip the setup.
+            if (cl.appliedModules?.Contains(module) != true)
             {
                 try
                 {
