@@ -28,12 +28,14 @@ public class ProgramStartTests
     [Theory]
     [InlineData("/FileAlignment=abc", "error: Invalid command format. (Command name: 'FileAlignment')")]
     [InlineData("/Input=missing.dll", "error: File not found. Name: 'missing.dll' (Command name: 'Input')")]
-    public void CommandLineErrorIsLoggedAndStops(string arg, string message)
+    [InlineData(null, "error: No output file. (Command name: 'Output')")]
+    public void CommandLineErrorIsLoggedAndStops(string? arg, string message)
     {
         var dir = TestModules.NewDir();
         var output = Path.Combine(dir, "out.dll");
+        var input = "/Input=" + TestModules.WriteInput(dir);
 
-        Assert.Contains(message, TestModules.Run("/Input=" + TestModules.WriteInput(dir), "/Output=" + output, arg));
+        Assert.Contains(message, arg is null ? TestModules.Run(input) : TestModules.Run(input, "/Output=" + output, arg));
         Assert.False(File.Exists(output));
     }
 }

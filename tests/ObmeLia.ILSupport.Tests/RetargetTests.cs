@@ -58,9 +58,12 @@ public class RetargetTests
         var dir = TestModules.NewDir();
         WriteCore(dir);
         var options = new FrameworkLibraryOptions { FrameworkName = new FrameworkName(".NETCoreApp", new Version(8, 0)) };
-        var e = Assert.Throws<ResolveException>(() => FrameworkRedirect2.Invoke(WriteInput(dir), Path.Combine(dir, "out.dll"), options));
+        var input = WriteInput(dir);
+        var e = Assert.Throws<ResolveException>(() => FrameworkRedirect2.Invoke(input, Path.Combine(dir, "out.dll"), options));
         Assert.Contains("System.NotImplementedException", e.Message);
         Assert.False(File.Exists(Path.Combine(dir, "out.dll")));
+        // A missing output is refused before the redirect.
+        Assert.Throws<ArgumentNullException>(() => FrameworkRedirect2.Invoke(input, null!, options));
     }
 
     [Theory]

@@ -161,6 +161,9 @@ public partial struct CommandLine
         // The run loads Input first; with none given, and no other error to stop it, that is the error.
         if (Input is null && !Logger.HasError)
             _ = LoggerX.Error(Logger, new InvalidCommandFormatException(nameof(Input), "No input file."));
+        // Without Output, the run would do all its work and then have nowhere to write it.
+        if (Output is null && !Logger.HasError)
+            _ = LoggerX.Error(Logger, new InvalidCommandFormatException(nameof(Output), "No output file."));
     }
 
     /// <summary>

@@ -14,9 +14,10 @@ namespace ObmeLia.ILSupport
 {
     public static class FrameworkRedirect2
     {
-        public static void Invoke(string input, [MaybeNull] string? output, [MaybeNull] FrameworkLibraryOptions? options)
+        public static void Invoke(string input, string output, [MaybeNull] FrameworkLibraryOptions? options)
         {
             if (input is null) Throw.ArgumentNullException(ThrowArg.input);
+            if (output is null) Throw.ArgumentNullException(ThrowArg.output);
             input = FileX.GetFullPath(input!);
 
             Logger logger = Logger.Default;
